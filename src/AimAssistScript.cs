@@ -10,7 +10,7 @@ public class AimAssistScript : MonoBehaviour
     /// Picks the target whose aim point lies closest to the ray from checkFrom along dir, not the
     /// one nearest checkFrom. Returns (-999,-999) with a null target when nothing qualifies.
     /// </summary>
-    public static Vector2 GetClosestTarget(Vector2 checkFrom, float maxDist, Vector2 dir, float snapRange, out AimAssistScript targetAimAssistScript, List<AimAssistScript> ignoreAimAssistScript = null, bool ignoreButtons = false)
+    public static Vector2 GetClosestTarget(Vector2 checkFrom, float maxDist, Vector2 dir, float snapRange, out AimAssistScript targetAimAssistScript, List<AimAssistScript> ignoreAimAssistScript = null, bool ignoreButtons = false, bool ignoreObstructions = false)
     {
         float snapRangeToUse = snapRange;
         Vector2 closesAimPoint = Vector2.one * -999;
@@ -32,9 +32,9 @@ public class AimAssistScript : MonoBehaviour
                         if (distToRay < snapRangeToUse)
                         {
                             // Layer mask 64 is layer 6 only; a hit on the target's own transform
-                            // still counts as a clear line.
+                            // still counts as a clear line. ignoreObstructions skips the check.
                             var hit = Physics2D.Linecast(checkFrom, aimPos, 64);
-                            if (!hit || hit.transform == aimAssistScript.transform)
+                            if (ignoreObstructions || !hit || hit.transform == aimAssistScript.transform)
                             {
                                 // Shrinking the snap range makes each later candidate beat the
                                 // current best on ray distance.

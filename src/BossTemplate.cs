@@ -120,7 +120,7 @@ public class BossTemplate : MonoBehaviour
             {
                 health -= hitScript.hitStrength;
                 BossHealthBarScript.instance.SetHealth(health / maxHealth);
-                EffectsScript.instance.WhiteFlash(hitScript.hitPos - Vector3.forward * 0.2f, hitScript.hitDirection);
+                EffectsScript.instance.WhiteFlash((Vector3)hitScript.hitPos - Vector3.forward * 0.2f, hitScript.hitDirection);
                 CameraScript.instance.Screenshake(0.05f);
                 CameraScript.instance.ScreenshakePushback(hitScript.hitDirection * -0.35f);
                 if (health <= 0f)

@@ -439,7 +439,7 @@ public class BoxBossScript : MonoBehaviour {
 
 			eye.position=bodyPos;
 			// The iris follows the player at 5% of the offset, capped at 0.55.
-			iris.localPosition=Dampen.Damp(Vector2.ClampMagnitude((((Vector2) PlayerScript.instance.transform.position-(Vector2)eye.position)*0.05f),0.55f), iris.localPosition, 0.3f);
+			iris.localPosition=Dampen.Damp(Vector2.ClampMagnitude((((Vector2) PlayerScript.instance.transform.position-(Vector2)eye.position)*0.05f),0.55f), (Vector2)iris.localPosition, 0.3f);
 		
 			dangerZones[0].center=eye.transform.position;
 			dangerZones[1].min=new Vector3(CHB.position.x,CHB.position.y-1,-3f);

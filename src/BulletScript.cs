@@ -60,7 +60,7 @@ public class BulletScript : MonoBehaviour
     internal bool hardPushSlideBlocks;
     bool hasHit;
 
-    public static BulletScript FireBullet(Vector3 origin, Vector3 dir, float speed, float strength, float length, float maxDist, float angleOffset, bool hitFriendly, bool hitUnfriendly, bool slowBullet)
+    public static BulletScript FireBullet(Vector3 origin, Vector3 dir, float speed, float strength, float length, float maxDist, float angleOffset = 0, bool hitFriendly = false, bool hitUnfriendly = true, bool slowBullet = false)
     {
         BulletScript bullet;
         if (slowBullet)

@@ -39,7 +39,7 @@ public class ConsistentLineCircleScript : MonoBehaviour
     /// Thickness starts at 0 and then follows sizeCurve times thickness as the size goes from
     /// startSize to endSize.
     /// </summary>
-    public void TriggerCircle(float startSize, float endSize, float moveSpeed, float thickness)
+    public void TriggerCircle(float startSize, float endSize, float moveSpeed = 1.3f, float thickness = 0.4f)
     {
         circleThickness = 0;
         circleSize = initialSize = startSize;

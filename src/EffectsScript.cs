@@ -197,7 +197,7 @@ public class EffectsScript : MonoBehaviour
     /// When big is true, the decal is picked from tiles 0-2 (top row). Otherwise it is picked from
     /// 4-7. For example, 5 gives uvBias x = (5 mod 3) * 0.33 = 0.66 and y = 0.66 - 1 * 0.33 = 0.33.
     /// </summary>
-    public void BloodSplatter(Vector2 pos, bool big)
+    public void BloodSplatter(Vector2 pos, bool big = false)
     {
         //Only happens if blood and gore is turned on.
         if (RootScript.bloodAndGore)
@@ -231,7 +231,7 @@ public class EffectsScript : MonoBehaviour
     /// Large explosion with camera shake and pushback toward the player. When deliverDamage is set,
     /// it hits every HitScript within damageRadius on layer mask 1224.
     /// </summary>
-    public void Explosion(Vector3 pos, Vector3 dir, bool deliverDamage, float damageRadius)
+    public void Explosion(Vector3 pos, Vector3 dir, bool deliverDamage, float damageRadius = 0)
     {
 
         // The timestamp is static and is shared with the small explosions, so any explosion within

@@ -526,7 +526,7 @@ public class EnemyScript : MonoBehaviour {
                 EffectsScript.instance.Blood(hitScript.hitPos, hitScript.hitDirection);
               }
               if (emitGreyBlood) {
-                EffectsScript.instance.Smoke(hitScript.hitPos + Vector3.back * 0.05f, hitScript.hitDirection);
+                EffectsScript.instance.Smoke((Vector3)hitScript.hitPos + Vector3.back * 0.05f, hitScript.hitDirection);
               }
 
               if (impactSounds != null && impactSounds.Length > 0) {
@@ -563,7 +563,7 @@ public class EnemyScript : MonoBehaviour {
                 }
 
                 if (emitGreyBlood) {
-                  EffectsScript.instance.BloodMistGrey(hitScript.hitPos + Vector3.back * 0.05f, hitScript.hitDirection);
+                  EffectsScript.instance.BloodMistGrey((Vector3)hitScript.hitPos + Vector3.back * 0.05f, hitScript.hitDirection);
                 }
 
                 if (blowToPieces) {
@@ -611,7 +611,7 @@ public class EnemyScript : MonoBehaviour {
                   // enemies have died since the last drop, and only if the line from the player is
                   // not blocked by layer mask 9792. With 12 enemies and no revolver this takes 7
                   // kills. The counter resets only when a weapon spawns.
-                  if (PlayerScript.instance.weaponSpawnEnemiesKilled > (PlayerScript.instance.primaryWeapon == PlayerScript.PrimaryWeapon.Revolver ? RootScript.nrOfEnemies / 3 : RootScript.nrOfEnemies / 2) &&
+                  if (PlayerScript.instance.weaponSpawnEnemiesKilled > (PlayerScript.instance.primaryWeapon == PlayerScript.PrimaryWeapon.Pistol ? RootScript.nrOfEnemies / 3 : RootScript.nrOfEnemies / 2) &&
                       !Physics2D.Linecast(PlayerScript.instance.transform.position, transform.position, 9792)) {
                     /// BALANCING -> amount of enemies before a new weapon is spawned (half or third)
                     PlayerScript.instance.SpawnRandomWeapon(transform.position);
@@ -854,7 +854,7 @@ public class EnemyScript : MonoBehaviour {
               moveDir = Vector2.ClampMagnitude(morePos - (Vector2)transform.position + Vector2.up * 0.1f, speedTarget) * speedMultiplier;
             }
 
-            fakePhysics.speed += Dampen.DampAdd(moveDir, fakePhysics.speed, 0.05f);
+            fakePhysics.speed += Dampen.DampAdd((Vector3)moveDir, fakePhysics.speed, 0.05f);
 
             if (enemyType == EnemyType.Saw) {
               float speedRatio = fakePhysics.speed.magnitude / speedTarget;

@@ -74,7 +74,7 @@ public class FakeFlyingEnemyForSatanScript : MonoBehaviour
 		moveDir = Vector2.ClampMagnitude(movePos - (Vector2)transform.position + Vector2.up*0.1f, moveSpeed);
 
 		// The speed eases toward the target direction rather than jumping to it.
-		fakePhysics.speed += Dampen.DampAdd(moveDir, fakePhysics.speed, 0.05f);
+		fakePhysics.speed += Dampen.DampAdd((Vector3)moveDir, fakePhysics.speed, 0.05f);
 	}
 
 	void LateUpdate()

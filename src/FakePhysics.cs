@@ -121,7 +121,7 @@ public class FakePhysics : MonoBehaviour
 		speed = Vector3.zero;
 		rotationSpeed = 0;
 	}
-	public void TeleportToPos(Vector3 pos, bool resetSpeed)
+	public void TeleportToPos(Vector3 pos, bool resetSpeed = true)
 	{
 		this.transform.position = prevPos = new Vector2(pos.x, pos.y);
 		this.transform.rotation = startRot;

@@ -313,7 +313,7 @@ public class FinalBossScript : MonoBehaviour
         {
             float bulletAng = ((float)i / bulletNr) * 360 * Mathf.Deg2Rad;
 
-            BulletScript.FireBullet(startPos, new Vector3(Mathf.Cos(bulletAng), Mathf.Sin(bulletAng), 0), 0.25f, 1, 1f, 50);
+            BulletScript.FireBullet(startPos, new Vector3(Mathf.Cos(bulletAng), Mathf.Sin(bulletAng), 0), 0.25f, 1, 1f, 50, 0, true, false, true);
         }
 
 
@@ -790,9 +790,9 @@ public class FinalBossScript : MonoBehaviour
                 {
                     // Three-bullet fan fired straight down every 12 ticks. The last argument gives
                     // the spread offsets of 20 and -20.
-                    BulletScript.FireBullet((Vector2)sprinklePosL.position, Vector3.down, 0.35f, 1, 1f, 30);
-                    BulletScript.FireBullet((Vector2)sprinklePosL.position, Vector3.down, 0.35f, 1, 1f, 30, 20);
-                    BulletScript.FireBullet((Vector2)sprinklePosL.position, Vector3.down, 0.35f, 1, 1f, 30, -20);
+                    BulletScript.FireBullet((Vector2)sprinklePosL.position, Vector3.down, 0.35f, 1, 1f, 30, 0, true, false, true);
+                    BulletScript.FireBullet((Vector2)sprinklePosL.position, Vector3.down, 0.35f, 1, 1f, 30, 20, true, false, true);
+                    BulletScript.FireBullet((Vector2)sprinklePosL.position, Vector3.down, 0.35f, 1, 1f, 30, -20, true, false, true);
 
                     sprinkleTimer = 12;
                 }

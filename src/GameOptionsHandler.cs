@@ -415,7 +415,7 @@ public class GameOptionsHandler : MonoBehaviour
         AddOption(LocalizePlatformSpecificScript.Localize("mRumble"), "GameRumble");
         AddOption(LocalizationManager.GetTranslation("mShowTimer"), "GameShowTimer");
 
-        if (ModeSelectorScript.instance.activeMode == GameMode.Story)
+        if (ModeSelectorScript.instance.activeMode == ModeSelectorScript.ActiveMode.MainMenu)
         {
             AddButton(LocalizationManager.GetTranslation("mClearSave"), ClearAllSavedData);
         }
@@ -613,7 +613,7 @@ public class GameOptionsHandler : MonoBehaviour
 
             gameObject.SetActive(false);
 
-            if(ModeSelectorScript.instance.activeMode == GameMode.Story)
+            if(ModeSelectorScript.instance.activeMode == ModeSelectorScript.ActiveMode.MainMenu)
             {
                 ModeSelectorScript.instance.ActivateMainMenu();
             }

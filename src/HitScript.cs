@@ -62,7 +62,7 @@ public class HitScript : MonoBehaviour
 	}
 
 
-	public void DoHit(bool hitUnfriendly, bool hitFriendly, float strength, Vector3 dir, Vector3 normal, Vector3 pos, bool isExplosion, bool forceHit, BulletScript bullet, float delay)
+	public void DoHit(bool hitUnfriendly, bool hitFriendly, float strength, Vector3 dir, Vector3 normal, Vector3 pos, bool isExplosion = false, bool forceHit = false, BulletScript bullet = null, float delay = 0)
     {
 		// With dontDetectConsecutiveHits, any call within two frames of the last one is ignored,
 		// even when it was rejected.

@@ -205,8 +205,8 @@ public class JumpShooterScript : MonoBehaviour
     {
         // Shoots both ways, left cannon to the right and right cannon to the left, each offset 0.4
         // from its cannon.
-        BulletScript.FireBullet(cannonL.position + Vector3.right * 0.4f, Vector3.right, 0.2f, 1, 1, 25, 0);
-        BulletScript.FireBullet(cannonR.position - Vector3.right * 0.4f, -Vector3.right, 0.2f, 1, 1, 25, 0);
+        BulletScript.FireBullet(cannonL.position + Vector3.right * 0.4f, Vector3.right, 0.2f, 1, 1, 25, 0, true, false, true);
+        BulletScript.FireBullet(cannonR.position - Vector3.right * 0.4f, -Vector3.right, 0.2f, 1, 1, 25, 0, true, false, true);
         if (playSound)
         {
             SFX.Play(shootSound, transform.position, 0.8f, 1.1f, 0.5f, 0.6f);

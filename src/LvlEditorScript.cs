@@ -2066,7 +2066,7 @@ public class LvlEditorScript : MonoBehaviour
     #endregion
 
     #region Preview
-    public static GameObject CreatePreviewFromGameObject(GameObject sourceObj, Transform parent, Vector2 posOffset, bool doFlip, int rotValue, string materialNameExtension = "")    //Default material names are EditorPreview or EditorPreview3, based on bool
+    public static GameObject CreatePreviewFromGameObject(GameObject sourceObj, Transform parent, Vector2 posOffset, bool doFlip = false, int rotValue = 0, string materialNameExtension = "")    //Default material names are EditorPreview or EditorPreview3, based on bool
     {
         GameObject newPreview = Instantiate(sourceObj, parent, false);
         newPreview.transform.localPosition = posOffset;
@@ -2142,7 +2142,7 @@ public class LvlEditorScript : MonoBehaviour
         }
     }
 
-    public void UpdateTileToPlaceInfo(bool resetRotAndFlip)
+    public void UpdateTileToPlaceInfo(bool resetRotAndFlip = true)
     {
         ClearPreview();
 

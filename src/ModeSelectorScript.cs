@@ -185,7 +185,7 @@ public class ModeSelectorScript : MonoBehaviour
 
         if (PlatformManager.instance.AllowAchievements())
         {
-            PlatformManager.instance.UnlockAchievement(AchievementHandlerScript.Achievements.Editor);
+            PlatformManager.instance.UnlockAchievement((int)PlatformManager.AchievementsList.Editor);
         }
         if (PauseMenuScript.instance!=null)
         {

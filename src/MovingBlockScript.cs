@@ -111,7 +111,7 @@ public class MovingBlockScript : MonoBehaviour
                 {
                     // One preview tile per group member, offset from this block by its grid
                     // distance times tileSize.
-                    GameObject tempPrev = LvlEditorScript.CreatePreviewFromGameObject(LvlBuilderScript.instance.GetLvlPieceInfo(objSettings.tileType).refObj, previewObj, (curNeighbour - objSettings.pos) * LvlBuilderScript.tileSize, inheritConnections: false);
+                    GameObject tempPrev = LvlEditorScript.CreatePreviewFromGameObject(LvlBuilderScript.instance.GetLvlPieceInfo(objSettings.tileType).refObj, previewObj, (curNeighbour - objSettings.pos) * LvlBuilderScript.tileSize);
 
                     Transform[] children = tempPrev.transform.GetComponentsInChildren<Transform>();
                     for (int i = 0; i < children.Length; i++)
@@ -214,7 +214,7 @@ public class MovingBlockScript : MonoBehaviour
             }
             else
             {
-                LvlEditorScript.CreatePreviewFromGameObject(LvlBuilderScript.instance.GetLvlPieceInfo(objSettings.tileType).refObj, previewObj, Vector2.zero, inheritConnections: false);
+                LvlEditorScript.CreatePreviewFromGameObject(LvlBuilderScript.instance.GetLvlPieceInfo(objSettings.tileType).refObj, previewObj, Vector2.zero);
             }
 
             previewObjAnimated = GameObject.Instantiate(previewObj.gameObject, transform).transform;

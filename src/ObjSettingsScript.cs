@@ -74,6 +74,22 @@ public class ObjSettingsScript : MonoBehaviour
         SpecialPipeFlip
     }
 
+    /// <summary>
+    /// A piece's settings as the editor reads them when it flips or rotates a placed piece; settings
+    /// is null for a piece without ObjSettingsScript.
+    /// </summary>
+    public class AdjustedItemInfo
+    {
+        public ObjSettingsScript settings;
+        public bool gamepad;
+
+        public AdjustedItemInfo(ObjSettingsScript settings, bool gamepad)
+        {
+            this.settings = settings;
+            this.gamepad = gamepad;
+        }
+    }
+
     public ObjSetting[] objSettings;
 
     /// <summary>

@@ -495,7 +495,7 @@ public class OrbBossScript : MonoBehaviour {
 			if (orbTargetPos != Vector2.zero) {
 				orbFakePhysics.bounciness = 0;
 				orbFakePhysics.gravity = 0;
-				orbFakePhysics.speed += Dampen.DampAdd(orbTargetPos, orb.position, 0.005f);
+				orbFakePhysics.speed += Dampen.DampAdd((Vector3)orbTargetPos, orb.position, 0.005f);
 				// Damping and the 0.3 cap keep homing from overshooting and oscillating around the
 				// target.
 				orbFakePhysics.speed *= Mathf.Pow(0.94f, RootScript.timescale);

@@ -10,6 +10,18 @@ public class PlatformManager : MonoBehaviour
 
     public static PlatformManager instance;
 
+    /// <summary>
+    /// Achievement numbers; the Steam id is "Ach_" + number. 11 is the 17 finished levels of campaign 1.
+    /// </summary>
+    public enum AchievementsList
+    {
+        MC_NoHits = 0,
+        MC_AllKilled = 1,
+        MC_TimeChallenge = 2,
+        MC_GroundSkip = 3,
+        Editor = 4
+    }
+
     void Awake()
     {
         instance = this;

@@ -474,7 +474,7 @@ public class PlayerScript : MonoBehaviour
     /// sets fire mode, magazine size and ammo bar. Ammo is refilled even when the weapon stays the
     /// same.
     /// </summary>
-    public void SetPrimaryWeapon(PrimaryWeapon weapon, bool doDropAnims)
+    public void SetPrimaryWeapon(PrimaryWeapon weapon, bool doDropAnims = false)
     {
         if (primaryWeapon != weapon)
         {
@@ -911,7 +911,7 @@ public class PlayerScript : MonoBehaviour
     /// Adds secondary ammo up to the maximum. The pickup bump only shows when the HUD is fully
     /// visible.
     /// </summary>
-    public void IncreaseSecondaryAmmo(int amount)
+    public void IncreaseSecondaryAmmo(int amount = 1)
     {
         if (altAmmo < maxAltAmmo)
         {

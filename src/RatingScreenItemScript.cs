@@ -84,11 +84,11 @@ public class RatingScreenItemScript : MonoBehaviour
         {
             if (succeeded)
             {
-                SFX.Play(RatingScreenScript.instance.badgeWinSound, transform.position, 0.9f, 1.1f, 0.9f, 1, cullingDistance: 128);
+                SFX.Play(RatingScreenScript.instance.badgeWinSound, transform.position, 0.9f, 1.1f, 0.9f, 1, priority: 128);
             }
             else
             {
-                SFX.Play(RatingScreenScript.instance.badgeLoseSound, transform.position, 0.9f, 1.1f, 0.9f, 1, cullingDistance: 128);
+                SFX.Play(RatingScreenScript.instance.badgeLoseSound, transform.position, 0.9f, 1.1f, 0.9f, 1, priority: 128);
             }
             playedSound = true;
         }

@@ -54,7 +54,7 @@ public class RatingScreenScript : MonoBehaviour
         okToProceed = doRestartLevel = false;
         timer = 0;
 
-        SFX.Play(triggerSound, transform.position, 0.9f, 1.1f, 0.9f, 1, cullingDistance: 128);
+        SFX.Play(triggerSound, transform.position, 0.9f, 1.1f, 0.9f, 1, priority: 128);
 
         canvasGroup.alpha = 0;
 
@@ -112,7 +112,7 @@ public class RatingScreenScript : MonoBehaviour
         if (LvlBuilderScript.instance != null && LvlBuilderScript.instance.framesSinceLvlBuilt > 5)
         {
             SFX.instance.theAudioMixer.FindSnapshot("Default").TransitionTo(1f);
-            SFX.Play(SFX.instance.clickExecuteAudio, transform.position, 1.3f, 1.4f, 0.9f, 1, cullingDistance: 128);
+            SFX.Play(SFX.instance.clickExecuteAudio, transform.position, 1.3f, 1.4f, 0.9f, 1, priority: 128);
         }
 
         okToProceed = true;

@@ -427,7 +427,7 @@ public class SawBossScript : MonoBehaviour
                     // The centre swings horizontally across the arena, staying 12 units from each
                     // wall so the outermost blade stays inside.
                     targetPos = new Vector2(bossArea.areaBounds.center.x + Mathf.Sin(bladeMoveMult + timer * 0.75f) * (bossArea.areaBounds.extents.x - 12), bossArea.areaBounds.center.y);
-                    transform.position = Dampen.Damp(targetPos, transform.position, 0.1f);
+                    transform.position = Dampen.Damp(targetPos, (Vector2)transform.position, 0.1f);
                     if (timer < -8)
                     {
                         timer = 0;
@@ -496,7 +496,7 @@ public class SawBossScript : MonoBehaviour
                 {
                     health -= hitScript.hitStrength;
                     BossHealthBarScript.instance.SetHealth(health / maxHealth);
-                    EffectsScript.instance.WhiteFlash(hitScript.hitPos - Vector3.forward * 0.2f, hitScript.hitDirection);
+                    EffectsScript.instance.WhiteFlash((Vector3)hitScript.hitPos - Vector3.forward * 0.2f, hitScript.hitDirection);
                     // The regular boss drops a weapon each time health crosses 3/4, 2/4 and 1/4 of
                     // max; the final boss drops one only on death.
                     if ((finalBoss && health <= 0) || (!finalBoss && health > 0 && health < (maxHealth / 4) * weaponSpawnHealthRef))

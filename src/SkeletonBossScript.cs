@@ -162,7 +162,7 @@ public class SkeletonBossScript : MonoBehaviour
 		}
 		else
 		{
-			MusicMixerScript.instance.ChangeSong(activate: true);
+			MusicMixerScript.instance.ChangeSong(forceChange: true);
 		}
 	}
 
@@ -208,7 +208,7 @@ public class SkeletonBossScript : MonoBehaviour
 				if (!changeMoveDoOnce)
 				{
 					theAnimator.CrossFadeInFixedTime("StartTaunt", 0.2f);
-					BossHealthBarScript.instance.DoActivate(LocalizationManager.GetTranslation("gBoss4"), turnPurple: false);
+					BossHealthBarScript.instance.DoActivate(LocalizationManager.GetTranslation("gBoss4"));
 					SFX.Play(startSound, base.transform.position);
 					changeMoveDoOnce = true;
 				}
@@ -390,7 +390,7 @@ public class SkeletonBossScript : MonoBehaviour
 				{
 					SFX.Play(hurtPlayerSound, PlayerScript.instance.transform.position, 0.9f, 1.1f, 0.8f);
 				}
-				PlayerScript.instance.hitScript.DoHit(knockback: true, sweetspot: true, 1f, (PlayerScript.instance.transform.position - base.transform.position).normalized, Vector3.up, base.transform.position);
+				PlayerScript.instance.hitScript.DoHit(hitUnfriendly: true, hitFriendly: true, 1f, (PlayerScript.instance.transform.position - base.transform.position).normalized, Vector3.up, base.transform.position);
 			}
 		}
 		// Set every frame while this boss is active, even in edit mode or after death.
@@ -421,7 +421,7 @@ public class SkeletonBossScript : MonoBehaviour
 					{
 						SFX.Play(hurtPlayerSound, PlayerScript.instance.transform.position, 0.9f, 1.1f, 0.8f);
 					}
-					PlayerScript.instance.hitScript.DoHit(knockback: true, sweetspot: true, 1f, (PlayerScript.instance.transform.position - swordR.position).normalized, Vector3.up, base.transform.position);
+					PlayerScript.instance.hitScript.DoHit(hitUnfriendly: true, hitFriendly: true, 1f, (PlayerScript.instance.transform.position - swordR.position).normalized, Vector3.up, base.transform.position);
 				}
 				Bounds theBounds2 = new Bounds(swordL.position + Vector3.down * 1f + Vector3.left * 1.75f, new Vector3(4.5f, 4f, 3f));
 				DebugScript.DrawWireCube(theBounds2.center, theBounds2.size / 2f, Color.red);
@@ -431,7 +431,7 @@ public class SkeletonBossScript : MonoBehaviour
 					{
 						SFX.Play(hurtPlayerSound, PlayerScript.instance.transform.position, 0.9f, 1.1f, 0.8f);
 					}
-					PlayerScript.instance.hitScript.DoHit(knockback: true, sweetspot: true, 1f, (PlayerScript.instance.transform.position - swordL.position).normalized, Vector3.up, base.transform.position);
+					PlayerScript.instance.hitScript.DoHit(hitUnfriendly: true, hitFriendly: true, 1f, (PlayerScript.instance.transform.position - swordL.position).normalized, Vector3.up, base.transform.position);
 				}
 			}
 			else

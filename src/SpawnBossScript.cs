@@ -703,7 +703,7 @@ public class SpawnBossScript : MonoBehaviour
                 // counter reaches 0 the threshold is 0, so no further drops happen. The final boss
                 // drops only on its killing hit.
                 if ((finalBoss && health <= 0) || (!finalBoss && health > 0 && health < (maxHealth / 4) * weaponSpawnHealthRef)) {
-                    WeaponItemScript w = PlayerScript.instance.SpawnRandomWeapon(finalBoss ? FinalBossScript.instance.transform.position : face.position + Vector3.up * (finalBoss ? 0 : 5));
+                    WeaponPickupScript w = PlayerScript.instance.SpawnRandomWeapon(finalBoss ? FinalBossScript.instance.transform.position : face.position + Vector3.up * (finalBoss ? 0 : 5));
                     w.droppedByEnemyTimer = -300;
                     CameraScript.instance.Screenshake(0.8f);
                     weaponSpawnHealthRef--;

@@ -38,7 +38,7 @@ public class SpeechScript : MonoBehaviour
 
 
     #region Functions
-    public void Speak(string txt, SpeechTriggerScript speechTrigger)
+    public void Speak(string txt, SpeechTriggerScript speechTrigger = null)
     {
         //Set text
         speakText = txt;

@@ -200,7 +200,7 @@ public class SpreadBlockScript : MonoBehaviour
                 }
                 // Springs the visual scale back toward 1 with frame-rate-aware damping, so new
                 // blocks grow from their 0.2 to 0.4 start.
-                wobbleSpeed += Dampen.DampAdd(Vector2.one, visuals.localScale, 0.25f);
+                wobbleSpeed += Dampen.DampAdd(Vector2.one, (Vector2)visuals.localScale, 0.25f);
                 wobbleSpeed *= Mathf.Pow(0.85f, RootScript.timescale);
                 visuals.localScale += (Vector3)wobbleSpeed * RootScript.timescale;
             }

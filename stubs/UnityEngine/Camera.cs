@@ -1,0 +1,68 @@
+// Stand-in for Unity's Camera (an orthographic camera at its transform looking down +z, over the whole screen) and RectTransformUtility.
+namespace UnityEngine
+{
+    public class Camera : Behaviour
+    {
+        public float orthographicSize { get; set; } = 5;
+        public Color backgroundColor { get; set; } = new Color(49 / 255f, 77 / 255f, 121 / 255f, 5 / 255f);
+
+        /// <summary>The first enabled camera on an active object tagged "MainCamera".</summary>
+        public static Camera main
+        {
+            get
+            {
+                foreach (GameObject go in StandInPlayerLoop.objects)
+                {
+                    if (go.tag != "MainCamera" || !go.activeInHierarchy) continue;
+                    foreach (Camera c in go.GetComponents<Camera>()) if (c.enabled) return c;
+                }
+                return null;
+            }
+        }
+
+        float HalfHeight => orthographicSize;
+        float HalfWidth => orthographicSize * Screen.width / Screen.height;
+
+        /// <summary>Camera space: x right, y up, z the distance in front of the camera.</summary>
+        Vector3 ToCamera(Vector3 world)
+        {
+            Quaternion r = transform.rotation;
+            return new Quaternion(-r.x, -r.y, -r.z, r.w) * (world - transform.position);
+        }
+
+        Vector3 FromCamera(Vector3 local) => transform.position + transform.rotation * local;
+
+        public Vector3 WorldToViewportPoint(Vector3 position)
+        {
+            Vector3 l = ToCamera(position);
+            return new Vector3(l.x / (2 * HalfWidth) + 0.5f, l.y / (2 * HalfHeight) + 0.5f, l.z);
+        }
+
+        public Vector3 ViewportToWorldPoint(Vector3 position)
+            => FromCamera(new Vector3((position.x - 0.5f) * 2 * HalfWidth, (position.y - 0.5f) * 2 * HalfHeight, position.z));
+
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 v = WorldToViewportPoint(position);
+            return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
+        }
+
+        public Vector3 ScreenToWorldPoint(Vector3 position)
+            => ViewportToWorldPoint(new Vector3(position.x / Screen.width, position.y / Screen.height, position.z));
+    }
+
+    public static class RectTransformUtility
+    {
+        /// <summary>
+        /// The screen point on the plane of rect, in rect's local space. Without a camera (an overlay canvas)
+        /// screen pixels are world units. True when the plane is hit, inside the rectangle or not.
+        /// </summary>
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+        {
+            Vector3 world = cam == null ? new Vector3(screenPoint.x, screenPoint.y, rect.position.z)
+                : cam.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, rect.position.z - cam.transform.position.z));
+            localPoint = rect.InverseTransformPoint(world);
+            return true;
+        }
+    }
+}

@@ -1,0 +1,125 @@
+// Stand-in for Unity's player loop and Time: one Step() is one 1/60 s frame (Start, FixedUpdate, Update,
+// coroutines, LateUpdate, then the destroys of the frame). Reset() drops every object, for tests.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public static class StandInPlayerLoop
+    {
+        internal static readonly List<GameObject> objects = new List<GameObject>();
+        internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+        static readonly List<(Object obj, float at)> destroyQueue = new List<(Object, float)>();
+        internal static bool quitRequested;
+        static float fixedAccumulator;
+
+        /// <summary>Stand-in parts with state of their own (devices, registries) clear it here.</summary>
+        internal static event Action OnReset;
+
+        internal static void QueueDestroy(Object obj, float at) => destroyQueue.Add((obj, at));
+
+        /// <summary>Runs one frame. Returns false once Application.Quit() was called (after OnApplicationQuit).</summary>
+        public static bool Step()
+        {
+            Time.frameCount++;
+            Time.unscaledDeltaTime = 1f / 60f;
+            Time.unscaledTime += Time.unscaledDeltaTime;
+            Time.realtimeSinceStartup += Time.unscaledDeltaTime;
+            Time.deltaTime = Time.unscaledDeltaTime * Time.timeScale;
+            Time.time += Time.deltaTime;
+            Time.timeSinceLevelLoad += Time.deltaTime;
+
+            RunStarts();
+            fixedAccumulator += Time.deltaTime;
+            float frameDelta = Time.deltaTime;
+            for (int i = 0; fixedAccumulator >= Time.fixedDeltaTime && i < 8; i++)
+            {
+                fixedAccumulator -= Time.fixedDeltaTime;
+                Time.deltaTime = Time.fixedDeltaTime;
+                Broadcast("FixedUpdate");
+            }
+            Time.deltaTime = frameDelta;
+            Broadcast("Update");
+            foreach (MonoBehaviour m in behaviours.ToArray())
+            {
+                if (m.destroyed) continue;
+                foreach (Coroutine co in m.coroutines.ToArray()) co.Advance();
+            }
+            Broadcast("LateUpdate");
+            RunDestroys();
+            if (!quitRequested) return true;
+            foreach (MonoBehaviour m in behaviours.ToArray()) if (!m.destroyed && m.awoken) m.Send("OnApplicationQuit");
+            return false;
+        }
+
+        static void RunStarts()
+        {
+            bool any = true;
+            while (any)
+            {
+                any = false;
+                foreach (MonoBehaviour m in behaviours.ToArray())
+                {
+                    if (m.started || m.destroyed || !m.awoken || !m.isActiveAndEnabled) continue;
+                    m.started = true;
+                    any = true;
+                    if (m.Send("Start") is System.Collections.IEnumerator routine) m.StartCoroutine(routine);
+                }
+            }
+        }
+
+        static void Broadcast(string message)
+        {
+            foreach (MonoBehaviour m in behaviours.ToArray())
+            {
+                if (m.started && !m.destroyed && m.isActiveAndEnabled) m.Send(message);
+            }
+        }
+
+        static void RunDestroys()
+        {
+            var due = destroyQueue.Where(d => d.at <= Time.time).ToList();
+            destroyQueue.RemoveAll(d => d.at <= Time.time);
+            foreach (var (obj, _) in due) Object.DestroyImmediate(obj);
+            behaviours.RemoveAll(m => m.destroyed);
+        }
+
+        /// <summary>Drops every object (they compare equal to null from now on), resets time and the stand-ins' state.</summary>
+        public static void Reset()
+        {
+            foreach (GameObject go in objects) go.destroyed = true;
+            foreach (MonoBehaviour m in behaviours) m.destroyed = true;
+            objects.Clear();
+            behaviours.Clear();
+            destroyQueue.Clear();
+            quitRequested = false;
+            fixedAccumulator = 0;
+            Time.frameCount = 0;
+            Time.time = Time.unscaledTime = Time.realtimeSinceStartup = Time.timeSinceLevelLoad = 0;
+            Time.deltaTime = Time.unscaledDeltaTime = 1f / 60f;
+            Time.timeScale = 1;
+            Time.fixedDeltaTime = 0.02f;
+            OnReset?.Invoke();
+        }
+    }
+
+    public static class Time
+    {
+        public static float deltaTime { get; internal set; } = 1f / 60f;
+        public static float unscaledDeltaTime { get; internal set; } = 1f / 60f;
+        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float time { get; internal set; }
+        public static float unscaledTime { get; internal set; }
+        public static float realtimeSinceStartup { get; internal set; }
+        public static float timeSinceLevelLoad { get; internal set; }
+        public static int frameCount { get; internal set; }
+        public static float timeScale { get; set; } = 1;
+    }
+
+    public class AsyncOperation : YieldInstruction
+    {
+        public bool allowSceneActivation { get; set; } = true;
+        public bool isDone { get; internal set; }
+    }
+}
