@@ -76,7 +76,7 @@ namespace UnityEngine
         public static Object Load(string path)
         {
             if (registered.TryGetValue(path, out Object obj)) return obj;
-            TextAsset text = ReadText(Path.Combine(Root, path + ".txt"));
+            TextAsset text = ReadText(path);
             if (text != null) return text;
             return path.StartsWith("Materials/") ? Placeholder(path, typeof(Material)) : null;
         }
@@ -88,7 +88,7 @@ namespace UnityEngine
                 if (obj is T t) return t;
                 if (obj is GameObject g && typeof(Component).IsAssignableFrom(typeof(T))) return g.GetComponent<T>();
             }
-            if (typeof(T) == typeof(TextAsset)) return ReadText(Path.Combine(Root, path + ".txt")) as T;
+            if (typeof(T) == typeof(TextAsset)) return ReadText(path) as T;
             if (typeof(T) == typeof(GameObject) || typeof(Component).IsAssignableFrom(typeof(T))) return null;
             return (T)Placeholder(path, typeof(T));
         }
@@ -98,15 +98,24 @@ namespace UnityEngine
             if (typeof(T) != typeof(TextAsset)) return new T[0];
             string dir = Path.Combine(Root, path);
             if (!Directory.Exists(dir)) return new T[0];
-            return Directory.GetFiles(dir, "*.txt", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal)
-                .Select(f => ReadText(f) as T).ToArray();
+            return Directory.GetFiles(dir, "*", SearchOption.AllDirectories).Where(f => textExtensions.Contains(Path.GetExtension(f)))
+                .OrderBy(f => f, StringComparer.Ordinal).Select(f => ReadFile(f) as T).ToArray();
         }
 
-        static TextAsset ReadText(string file)
+        static readonly string[] textExtensions = { ".txt", ".csv", ".json", ".bytes" };
+
+        /// <summary>A text asset is Resources/&lt;path&gt; with one of the extensions Unity reads as text.</summary>
+        static TextAsset ReadText(string path)
         {
-            if (!File.Exists(file)) return null;
-            return new TextAsset { name = Path.GetFileNameWithoutExtension(file), text = File.ReadAllText(file) };
+            foreach (string ext in textExtensions)
+            {
+                string file = Path.Combine(Root, path + ext);
+                if (File.Exists(file)) return ReadFile(file);
+            }
+            return null;
         }
+
+        static TextAsset ReadFile(string file) => new TextAsset { name = Path.GetFileNameWithoutExtension(file), text = File.ReadAllText(file) };
 
         static Object Placeholder(string path, Type type)
         {

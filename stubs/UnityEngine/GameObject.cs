@@ -115,6 +115,7 @@ namespace UnityEngine
         internal Component AttachUnwoken(Type type)
         {
             var c = (Component)Activator.CreateInstance(type, true);
+            InitSerializedFields(c);
             c.gameObject = this;
             components.Add(c);
             if (c is MonoBehaviour m) StandInPlayerLoop.behaviours.Add(m);

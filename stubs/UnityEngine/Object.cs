@@ -199,6 +199,28 @@ namespace UnityEngine
             return clonedCache[type] = list.ToArray();
         }
 
+        /// <summary>
+        /// As Unity's serializer does for a new component: null serialized strings, arrays, lists and
+        /// serializable classes become empty ones.
+        /// </summary>
+        internal static void InitSerializedFields(object obj, int depth = 0)
+        {
+            if (depth > 7) return;
+            foreach (FieldInfo f in SerializedFields(obj.GetType()))
+            {
+                Type t = f.FieldType;
+                if (f.GetValue(obj) != null || typeof(Object).IsAssignableFrom(t) || t.IsValueType) continue;
+                if (t == typeof(string)) f.SetValue(obj, "");
+                else if (t.IsArray) f.SetValue(obj, Array.CreateInstance(t.GetElementType(), 0));
+                else
+                {
+                    object value = Activator.CreateInstance(t);
+                    if (!t.IsGenericType && t.Assembly != typeof(Object).Assembly) InitSerializedFields(value, depth + 1);
+                    f.SetValue(obj, value);
+                }
+            }
+        }
+
         static void CopyFields(object src, object dst, Dictionary<Object, Object> map)
         {
             foreach (FieldInfo f in ClonedFields(src.GetType())) f.SetValue(dst, CopyValue(f.GetValue(src), map));

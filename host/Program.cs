@@ -1,0 +1,288 @@
+// The start: does Unity's part of booting the game headless. Scene.Build() creates the objects that the
+// boot code finds by name or through its fields, with the game's own components on them, and registers
+// the prefabs it loads by name; Main then runs the stand-in player loop.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using TMPro;
+
+public static class Scene
+{
+    static readonly List<GameObject> roots = new List<GameObject>();
+
+    /// <summary>Builds the main scene inactive, then wakes its root objects in order, as a scene load does.</summary>
+    public static void Build()
+    {
+        roots.Clear();
+        var actions = InputActionAsset.FromJson(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Controls.inputactions")));
+        Root("PlayerInput", typeof(PlayerInput)).GetComponent<PlayerInput>().actions = actions;
+        Root("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+
+        GameObject root = Root("Root", typeof(PlatformManager), typeof(SaveHandler), typeof(RootScript), typeof(RebindSaveLoad),
+            typeof(SFX), typeof(EffectsScript), typeof(CheckpointHandlerScript), typeof(AchievementsStats), typeof(AutoSplitterData),
+            typeof(AudioEffectsHandlerScript), typeof(ControllerRumbleScript));
+        root.GetComponent<RebindSaveLoad>().actions = actions;
+        Kids(root.transform, "FireLight", typeof(Light), "MuzzleFlash", typeof(ParticleSystem), "MuzzleFlashBig", typeof(ParticleSystem),
+            "Smoke", typeof(ParticleSystem), "Sparks", typeof(ParticleSystem), "FootSplash", typeof(ParticleSystem), "Blood", typeof(ParticleSystem),
+            "BloodMist", typeof(ParticleSystem), "BloodMistGrey", typeof(ParticleSystem), "Explosion", typeof(ParticleSystem),
+            "ExplosionSmall", typeof(ParticleSystem), "BloodExplosionSmall", typeof(ParticleSystem), "WhiteFlash", typeof(ParticleSystem),
+            "WhiteFlashBig", typeof(ParticleSystem));
+        Root("Music", typeof(AudioSource), typeof(MusicHandlerScript), typeof(MusicMixerScript));
+        Root("FPSCounter", typeof(Fps));
+        GameObject camera = Root("Main Camera", typeof(Camera), typeof(UnityEngine.Rendering.Universal.UniversalAdditionalCameraData), typeof(CameraScript));
+        camera.tag = "MainCamera";
+        Root("Global Volume", typeof(UnityEngine.Rendering.Volume));
+
+        GameObject gameAssets = Root("GameAssets");
+        Transform canvas = Child(gameAssets.transform, "Canvas", typeof(RectTransform));
+        Kids(canvas, "Blackfade", typeof(Image), "SkipPrompt", "DebugText", typeof(TextMeshProUGUI), "HeartInfo", "ThrowPrompt",
+            "BlackBars", "HurtScreen", typeof(Image), "DeadScreen", typeof(AudioSource), "DeadScreen/TextBubble/Text", typeof(TextMeshProUGUI),
+            "DeadScreen/RestartPrompt", "DeadScreen/DeadSkipPrompt", "MouseCursor", "JumpGuide", "Ammo", typeof(CanvasGroup), "Ammo/Weapon/Icon", typeof(Image));
+        Kids(gameAssets.transform, "PickupIndicator");
+        Kids(canvas, "Ammo/Primary/Bullet", "Ammo/Secondary/Bullet");
+        Transform player = Child(gameAssets.transform, "Player", typeof(CircleCollider2D), typeof(HitScript), typeof(FakePhysics), typeof(PlayerScript));
+        Kids(player, "PlayerVisuals", typeof(Animator), "PlayerVisuals/Player", typeof(SkinnedMeshRenderer),
+            "PlayerVisuals/PlayerInside", typeof(SkinnedMeshRenderer), "LaserSight", "LaserSight2", "LaserSight3", "Flame", typeof(ParticleSystem),
+            "PlayerVisuals/Armature/Center/Head/Hat", "PlayerVisuals/Armature/Center/CarryPos",
+            "PlayerVisuals/Armature/Center/ArmUpper.L/ArmLower.L/FirePos",
+            "PlayerVisuals/Armature/Center/ArmUpper.R/ArmLower.R/Shotgun/FirePos", "PlayerVisuals/Armature/Center/ArmUpper.R/ArmLower.R/Shotgun", typeof(MeshRenderer),
+            "PlayerVisuals/Armature/Center/LegUpper.L/LegLower.L/Foot", "PlayerVisuals/Armature/Center/LegUpper.R/LegLower.R/Foot");
+        foreach (string gun in new[] { "Pistol", "BurstPistol", "MachineGun", "Bouncer", "Penetrator", "Flamethrower", "Minigun", "SpreadPistol",
+            "Exploder", "LaserGun", "SplinterGun", "SplitAutoAimer", "DoubleShooter", "CloudGun", "SplitLaser", "HomingBouncer", "ZigZagZapper" })
+        {
+            Child(player, "PlayerVisuals/Armature/Center/ArmUpper.L/ArmLower.L/" + gun, typeof(MeshRenderer));
+        }
+        foreach (string sound in new[] { "Pistol", "LowAmmo", "Shotgun", "NoAmmo", "Reload", "MovementWind", "MovementSlide", "Footstep", "Pipe" })
+        {
+            Child(player, "Audio/" + sound, typeof(AudioSource));
+        }
+        Kids(canvas, "InGameTimer", typeof(InGameTimerScript), "InGameTimer/TotalTimer", typeof(TextMeshProUGUI),
+            "InGameTimer/CurrentTimer", typeof(TextMeshProUGUI), "InGameTimer/AccessibilityIndicator",
+            "BossHealthBar", typeof(Image), typeof(BossHealthBarScript), "BossHealthBar/Name/Text", typeof(TextMeshProUGUI), "BossHealthBar/HealthBar", typeof(Image),
+            "Speech", typeof(SpeechScript), "Speech/Background/Mask/Text", typeof(TextMeshProUGUI), "Speech/Background/Button",
+            "PauseMenu", typeof(CanvasGroup), typeof(PauseMenuScript), "PauseMenu/NextLevel", "PauseMenu/PrevLevel",
+            "RatingScreen", typeof(CanvasGroup), typeof(RatingScreenScript), "RatingScreen/Title", typeof(TextMeshProUGUI),
+            "RatingScreen/Continue", "RatingScreen/Restart", "RatingScreen/Framing", "RatingScreen/LineTop", "RatingScreen/LineBottom");
+        foreach (string item in new[] { "KillAll", "Speedrun", "NoDamage", "AllInOne" })
+        {
+            Kids(canvas, "RatingScreen/" + item, typeof(Image), typeof(CanvasGroup), typeof(RatingScreenItemScript),
+                "RatingScreen/" + item + "/Stats", typeof(TextMeshProUGUI), "RatingScreen/" + item + "/Image", typeof(Image));
+        }
+
+        GameObject editor = Root("LvlEditor", typeof(LvlBuilderScript), typeof(LvlEditorScript));
+        Kids(editor.transform, "LvlEditorAssets/TileSelector", "LvlEditorAssets/EditorCamera", typeof(Camera),
+            "LvlEditorAssets/EditorCanvasCamera", typeof(Camera), "LvlEditorAssets/Canvas/LoadedLevelText", typeof(TextMeshProUGUI),
+            "LvlEditorAssets/Canvas/OnlyOnePieceText", typeof(TextMeshProUGUI));
+
+        GameObject menus = Root("Menus", typeof(RectTransform));
+        Transform mainMenu = Child(menus.transform, "MainMenu", typeof(MainMenuScript));
+        Kids(mainMenu, "LogoHolder", typeof(Animator), "Menu/Logo", "WhiteFlash", typeof(Image), "BlackFade", typeof(Image),
+            "PressToStart", typeof(TextMeshProUGUI), "Menu/UnlockAll", "Menu/GodMode", "Menu/BonusCampaign", "Menu/BuyGame",
+            "Menu/CustomCampaign", typeof(Button), "Menu/CustomCampaign/Text", typeof(TextMeshProUGUI), typeof(I2.Loc.Localize));
+        Transform options = Child(menus.transform, "Options", typeof(CanvasGroup), typeof(GameOptionsHandler));
+        Kids(options, "Frame/Header", typeof(TextMeshProUGUI), "Frame/ApplyButton", "Frame/ControlsSetup");
+        Transform prompts = Child(menus.transform, "Prompts", typeof(MenuPromptsScript));
+        Kids(prompts, "Holder/Frame", "Holder/Frame/Ok", typeof(Button), typeof(UISelectOnEnterScript), "Holder/Frame/Cancel", typeof(Button), typeof(UISelectOnEnterScript));
+        var promptScript = prompts.GetComponent<MenuPromptsScript>();
+        promptScript.okButton = prompts.Find("Holder/Frame/Ok").GetComponent<Button>();
+        promptScript.defaultButton = prompts.Find("Holder/Frame/Cancel").GetComponent<Button>();
+        promptScript.okUISelectOnEnterScript = prompts.Find("Holder/Frame/Ok").GetComponent<UISelectOnEnterScript>();
+        promptScript.cancelUISelectOnEnterScript = prompts.Find("Holder/Frame/Cancel").GetComponent<UISelectOnEnterScript>();
+
+        Transform custom = Child(menus.transform, "CustomCampaignMenu", typeof(CanvasGroup), typeof(CustomCampaignMenuScript));
+        Kids(custom, "Background/Box/MyCampaigns/Activated", "Background/Box/MyCampaigns/Text", typeof(TextMeshProUGUI),
+            "NewCampaign/Text", typeof(TextMeshProUGUI), "SteamWorkshop", typeof(Button), "SteamWorkshop/Activated", "SteamWorkshop/Text", typeof(TextMeshProUGUI),
+            "CampaignItem", typeof(Button), typeof(CustomCampaignMenuItemScript), "CampaignItem/Name", typeof(TextMeshProUGUI),
+            "CampaignItem/Description", typeof(TextMeshProUGUI), "CampaignItem/Author", typeof(TextMeshProUGUI), "CampaignItem/Preview/Image", typeof(RawImage),
+            "CampaignItem/ButtonPrompts/Play", "CampaignItem/ButtonPrompts/Edit/Text", typeof(TextMeshProUGUI), typeof(HUDInputPrompt));
+        var customScript = custom.GetComponent<CustomCampaignMenuScript>();
+        customScript.newCampaignButton = (RectTransform)custom.Find("NewCampaign");
+        customScript.steamWorkshopButton = custom.Find("SteamWorkshop").GetComponent<Button>();
+        customScript.campaignMenuRef = (RectTransform)custom.Find("CampaignItem");
+        customScript.scrollbar = Scrollbar(custom);
+
+        Transform editCampaign = Child(menus.transform, "EditCampaignMenu", typeof(CanvasGroup), typeof(EditCampaignMenuScript));
+        Kids(editCampaign, "Upload", typeof(Button), "Upload/Text", typeof(TextMeshProUGUI));
+        var editScript = editCampaign.GetComponent<EditCampaignMenuScript>();
+        editScript.uploadButton = editCampaign.Find("Upload").GetComponent<Button>();
+        Transform playlist = Child(editCampaign, "LevelPlaylist", typeof(LevelPlaylistMenuScript));
+        Kids(playlist, "LevelItem", typeof(LevelPlaylistMenuItemScript), "LevelItem/Name", typeof(TextMeshProUGUI), typeof(CopyColorFromParentScript),
+            "LevelItem/Highlight");
+        var playlistScript = playlist.GetComponent<LevelPlaylistMenuScript>();
+        editScript.levelPlaylist = playlistScript;
+        playlistScript.refMenuItem = (RectTransform)playlist.Find("LevelItem");
+        Scrollbar(playlist);
+
+        Transform credits = Child(menus.transform, "Credits", typeof(CreditsScript));
+        Kids(credits, "Canvas/Text/EndOfText");
+        Transform rating = Child(menus.transform, "UGCRating", typeof(UGCRatingScreenScript));
+        Kids(rating, "Fade", typeof(Image), "Title", typeof(TextMeshProUGUI), "Author", typeof(TextMeshProUGUI), "ImageHolder/Image", typeof(RawImage),
+            "VoteUp", typeof(Image), "VoteDown", typeof(Image));
+
+        GameObject worldMap = Root("WorldMap", typeof(WorldMapScript));
+        Kids(worldMap.transform, "WorldMapCamera", typeof(Camera), "WorldMapBase", "LevelMarker", "WayLine", "ArchPoint", "LevelMarkerHighlight",
+            "Explosion", typeof(ParticleSystem), "Canvas/Fade", typeof(Image), "Canvas/BlackBars", "Canvas/Next", "Canvas/Previous",
+            "Canvas/NextLevel", "Canvas/PreviousLevel", "Canvas/Play", "Canvas/BlackLower");
+        foreach (string text in new[] { "LevelText", "CampaignName", "BestTime" }) Child(worldMap.transform, "Canvas/Black/" + text, typeof(TextMeshProUGUI));
+        for (int i = 1; i <= 4; i++) Kids(worldMap.transform, "Canvas/Black/ChallengeIcon" + i, typeof(Image), "Canvas/Black/ChallengeIcon" + i + "/Icon", typeof(Image));
+
+        Prefab("Bullet", typeof(BulletScript));
+        Prefab("SlowBullet", typeof(BulletScript));
+        Prefab("InputKey", typeof(SpriteRenderer), "Text", typeof(TextMeshPro));
+        Prefab("InputKeyUI", typeof(RectTransform), "Text", typeof(TextMeshProUGUI));
+        Prefab("SpecialLvlPieces/BlackFill", "Outline");
+        Prefab("BackgroundAssets");
+        Prefab("lvlEditor/TileSelectorMarked");
+        Prefab("lvlEditor/Node");
+        Prefab("lvlEditor/NodeLine");
+
+        root.AddComponent<ModeSelectorScript>();
+        foreach (GameObject go in roots) Fill(go);
+        foreach (GameObject go in roots) go.SetActive(true);
+    }
+
+    /// <summary>A ScrollbarScript with the parts it looks up.</summary>
+    static ScrollbarScript Scrollbar(Transform parent)
+    {
+        Kids(parent, "Scrollbar", typeof(Image), typeof(ScrollbarScript), "Scrollbar/Scroll", "Scrollbar/TopFiller", typeof(Image),
+            "Scrollbar/BottomFiller", typeof(Image), "Scrollbar/DarkInside", typeof(Image));
+        return parent.Find("Scrollbar").GetComponent<ScrollbarScript>();
+    }
+
+    /// <summary>A prefab the code loads by name: a blank object with just the components and children given.</summary>
+    static GameObject Prefab(string path, params object[] spec)
+    {
+        bool rect = spec.Length > 0 && (spec[0] as Type) == typeof(RectTransform);
+        var go = rect ? new GameObject(Path.GetFileName(path), typeof(RectTransform)) : new GameObject(Path.GetFileName(path));
+        go.SetActive(false);
+        Kids(go.transform, spec.Skip(rect ? 1 : 0).Prepend("").ToArray());
+        Fill(go);
+        Resources.StandInRegister(path, go);
+        go.SetActive(true);
+        return go;
+    }
+
+    /// <summary>Children by path ("" is the object itself), each followed by the components it holds.</summary>
+    static void Kids(Transform parent, params object[] spec)
+    {
+        Transform last = null;
+        foreach (object o in spec)
+        {
+            if (o is string path) last = path == "" ? parent : Child(parent, path);
+            else if (last.GetComponent((Type)o) == null) last.gameObject.AddComponent((Type)o);
+        }
+    }
+
+    /// <summary>A root object, inactive until the whole scene is built.</summary>
+    static GameObject Root(string name, params Type[] components)
+    {
+        var go = components.Contains(typeof(RectTransform)) ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
+        go.SetActive(false);
+        foreach (Type t in components) if (t != typeof(RectTransform)) go.AddComponent(t);
+        roots.Add(go);
+        return go;
+    }
+
+    /// <summary>The child at a path ("a/b"), made blank where missing; UI parents get RectTransform children.</summary>
+    static Transform Child(Transform parent, string path, params Type[] components)
+    {
+        Transform t = parent;
+        string[] parts = path.Split('/');
+        foreach (string part in parts)
+        {
+            Transform next = t.Find(part);
+            if (next == null)
+            {
+                bool rect = t is RectTransform || (part == parts[parts.Length - 1] && components.Contains(typeof(RectTransform)));
+                next = (rect ? new GameObject(part, typeof(RectTransform)) : new GameObject(part)).transform;
+                next.SetParent(t, false);
+            }
+            t = next;
+        }
+        foreach (Type c in components)
+        {
+            if (c == typeof(RectTransform)) continue;
+            if (t.GetComponent(c) == null) t.gameObject.AddComponent(c);
+        }
+        return t;
+    }
+
+    /// <summary>
+    /// Serialized references the scene would hold: an empty field that holds an engine object gets a blank
+    /// child named after the field (with the component when it is one), an asset field a placeholder asset.
+    /// Fields of the game's own scripts are wired by hand.
+    /// </summary>
+    static void Fill(GameObject go)
+    {
+        foreach (MonoBehaviour m in go.GetComponentsInChildren<MonoBehaviour>(true))
+        {
+            if (m.GetType().Assembly == typeof(GameObject).Assembly) continue;
+            for (Type type = m.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsPublic || f.IsDefined(typeof(SerializeField)))
+                    {
+                        object value = f.GetValue(m);
+                        if (value == null || (value is UnityEngine.Object o && o == null)) f.SetValue(m, Blank(m.transform, f.Name, f.FieldType));
+                        else if (value is Array a && a.Length == 0 && IsAsset(f.FieldType.GetElementType()))
+                        {
+                            Array one = Array.CreateInstance(f.FieldType.GetElementType(), 1);
+                            one.SetValue(Blank(m.transform, f.Name, f.FieldType.GetElementType()), 0);
+                            f.SetValue(m, one);
+                        }
+                    }
+                }
+            }
+        }
+    }
+
+    static bool IsAsset(Type t) => typeof(UnityEngine.Object).IsAssignableFrom(t) && !typeof(Component).IsAssignableFrom(t) && t != typeof(GameObject)
+        && t != typeof(InputActionAsset) && t.Assembly == typeof(GameObject).Assembly;
+
+    static readonly Dictionary<Type, Type> concrete = new Dictionary<Type, Type>
+    {
+        { typeof(TMPro.TMP_Text), typeof(TMPro.TextMeshProUGUI) },
+        { typeof(Renderer), typeof(MeshRenderer) },
+        { typeof(Collider2D), typeof(BoxCollider2D) },
+        { typeof(UnityEngine.UI.Graphic), typeof(UnityEngine.UI.Image) },
+        { typeof(UnityEngine.UI.MaskableGraphic), typeof(UnityEngine.UI.Image) },
+        { typeof(UnityEngine.UI.Selectable), typeof(UnityEngine.UI.Button) },
+    };
+
+    static object Blank(Transform owner, string name, Type type)
+    {
+        if (type == typeof(GameObject)) return Child(owner, name).gameObject;
+        if (type == typeof(Transform) || type == typeof(RectTransform)) return Child(owner, name);
+        if (typeof(Component).IsAssignableFrom(type) && type.Assembly == typeof(GameObject).Assembly)
+        {
+            return Child(owner, name, concrete.TryGetValue(type, out Type c) ? c : type).GetComponent(type);
+        }
+        if (!IsAsset(type)) return null;
+        // One mixer for the whole game, so every mixer field sees the same snapshots and volumes.
+        string path = type.Namespace == "UnityEngine.Audio" ? "AudioMixer" : name;
+        return typeof(Resources).GetMethod("Load", 1, new[] { typeof(string) }).MakeGenericMethod(type).Invoke(null, new object[] { path });
+    }
+}
+
+public static class Program
+{
+    /// <summary>Runs the game until Application.Quit() or --frames N (default 600) frames.</summary>
+    public static int Main(string[] args)
+    {
+        int frames = 600;
+        int i = Array.IndexOf(args, "--frames");
+        if (i >= 0 && i + 1 < args.Length) frames = int.Parse(args[i + 1]);
+        bool firstBoot = !Directory.Exists(Application.persistentDataPath) || Directory.GetFiles(Application.persistentDataPath, "SaveData.scm", SearchOption.AllDirectories).Length == 0;
+        Scene.Build();
+        Debug.Log("Save file: " + PCSaveHandler.saveDataPath + (firstBoot ? " (first boot: default options written)" : " (options read back)"));
+        for (int f = 0; f < frames && StandInPlayerLoop.Step(); f++) { }
+        Debug.Log("Mode: " + ModeSelectorScript.instance.activeMode);
+        return 0;
+    }
+}
