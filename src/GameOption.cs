@@ -85,7 +85,7 @@ public class GameOption : MonoBehaviour
                 {
                     // Steps up by 10 and snaps to a multiple of 10; for example 47 becomes 57,
                     // which rounds to 60. Values of 91 to 99 go to 100 first.
-                    curValue = Mathf.RoundToInt(Mathf.Repeat(curValue + 10, 101) / 10) * 10;
+                    curValue = Mathf.RoundToInt(Mathf.Clamp(curValue + 10f, 0, 100) / 10) * 10;
                 }
             }
             else
