@@ -31,11 +31,11 @@ public class PCSaveHandler : SaveHandlerInterface
             {
                 DirectoryInfo demoSaveGamePath = Directory.GetParent(Application.persistentDataPath);
 
-                demoSaveDataPath = demoSaveGamePath.FullName + @"\" + "Shotgun Cop Man Demo" + @"\";
+                demoSaveDataPath = demoSaveGamePath.FullName + "/" + "Shotgun Cop Man Demo" + "/";
 
                 if (id != "")
                 {
-                    demoSaveDataPath = demoSaveDataPath + id + "\\" + "SaveData.scm";
+                    demoSaveDataPath = demoSaveDataPath + id + "/" + "SaveData.scm";
                 }
                 else
                 {
