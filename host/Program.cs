@@ -25,8 +25,9 @@ public static class Scene
 
         GameObject root = Root("Root", typeof(PlatformManager), typeof(SaveHandler), typeof(RootScript), typeof(RebindSaveLoad),
             typeof(SFX), typeof(EffectsScript), typeof(CheckpointHandlerScript), typeof(AchievementsStats), typeof(AutoSplitterData),
-            typeof(AudioEffectsHandlerScript), typeof(ControllerRumbleScript));
+            typeof(AudioEffectsHandlerScript), typeof(ControllerRumbleScript), typeof(ControlsHelperScript));
         root.GetComponent<RebindSaveLoad>().actions = actions;
+        Child(root.transform, "rebindScreen").gameObject.SetActive(false);
         Kids(root.transform, "FireLight", typeof(Light), "MuzzleFlash", typeof(ParticleSystem), "MuzzleFlashBig", typeof(ParticleSystem),
             "Smoke", typeof(ParticleSystem), "Sparks", typeof(ParticleSystem), "FootSplash", typeof(ParticleSystem), "Blood", typeof(ParticleSystem),
             "BloodMist", typeof(ParticleSystem), "BloodMistGrey", typeof(ParticleSystem), "Explosion", typeof(ParticleSystem),
@@ -85,7 +86,11 @@ public static class Scene
             "PressToStart", typeof(TextMeshProUGUI), "Menu/UnlockAll", "Menu/GodMode", "Menu/BonusCampaign", "Menu/BuyGame",
             "Menu/CustomCampaign", typeof(Button), "Menu/CustomCampaign/Text", typeof(TextMeshProUGUI), typeof(I2.Loc.Localize));
         Transform options = Child(menus.transform, "Options", typeof(CanvasGroup), typeof(GameOptionsHandler));
-        Kids(options, "Frame/Header", typeof(TextMeshProUGUI), "Frame/ApplyButton", "Frame/ControlsSetup");
+        Kids(options, "Frame/Header", typeof(TextMeshProUGUI), "Frame/ApplyButton", "Frame/ControlsSetup",
+            "optionSingle", typeof(GameOption), "optionSingle/Header", typeof(TextMeshProUGUI), "optionSingle/Tick/Fill", typeof(Image),
+            "optionMulti", typeof(GameOption), "optionMulti/Header", typeof(TextMeshProUGUI), "optionMulti/OptionText", typeof(TextMeshProUGUI),
+            "optionSlider", typeof(GameOption), "optionSlider/Header", typeof(TextMeshProUGUI), "optionSlider/OptionText", typeof(TextMeshProUGUI),
+            "optionSlider/Slider/Inside", "optionSlider/Slider/MeasurePoint", "optionButton", typeof(OptionButton), "optionButton/Text", typeof(TextMeshProUGUI));
         Transform prompts = Child(menus.transform, "Prompts", typeof(MenuPromptsScript));
         Kids(prompts, "Holder/Frame", "Holder/Frame/Ok", typeof(Button), typeof(UISelectOnEnterScript), "Holder/Frame/Cancel", typeof(Button), typeof(UISelectOnEnterScript));
         var promptScript = prompts.GetComponent<MenuPromptsScript>();
