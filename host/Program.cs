@@ -32,7 +32,11 @@ public static class Scene
             "BloodMist", typeof(ParticleSystem), "BloodMistGrey", typeof(ParticleSystem), "Explosion", typeof(ParticleSystem),
             "ExplosionSmall", typeof(ParticleSystem), "BloodExplosionSmall", typeof(ParticleSystem), "WhiteFlash", typeof(ParticleSystem),
             "WhiteFlashBig", typeof(ParticleSystem));
-        Root("Music", typeof(AudioSource), typeof(MusicHandlerScript), typeof(MusicMixerScript));
+        Root("Music", typeof(AudioSource), typeof(MusicHandlerScript)).GetComponent<MusicHandlerScript>().musicTracks =
+            new[] { Resources.Load<AudioClip>("Music/Track1"), Resources.Load<AudioClip>("Music/Track2") };
+        var musicLibrary = new MusicMixerLibrary();
+        foreach (FieldInfo f in typeof(MusicMixerLibrary).GetFields()) f.SetValue(musicLibrary, new List<AudioClip> { Resources.Load<AudioClip>("Music/" + f.Name) });
+        Root("MusicMixer", typeof(MusicMixerScript)).GetComponent<MusicMixerScript>().activeLibrary = musicLibrary;
         Root("FPSCounter", typeof(Fps));
         GameObject camera = Root("Main Camera", typeof(Camera), typeof(UnityEngine.Rendering.Universal.UniversalAdditionalCameraData), typeof(CameraScript));
         camera.tag = "MainCamera";
@@ -44,6 +48,8 @@ public static class Scene
             "BlackBars", "HurtScreen", typeof(Image), "DeadScreen", typeof(AudioSource), "DeadScreen/TextBubble/Text", typeof(TextMeshProUGUI),
             "DeadScreen/RestartPrompt", "DeadScreen/DeadSkipPrompt", "MouseCursor", "JumpGuide", "Ammo", typeof(CanvasGroup), "Ammo/Weapon/Icon", typeof(Image));
         Kids(gameAssets.transform, "PickupIndicator");
+        Kids(gameAssets.transform, "Heart", typeof(AudioSource), typeof(CircleCollider2D), typeof(FakePhysics), typeof(HeartScript), "Heart/Square", "Heart/BallL",
+            "Heart/BallR", "Heart/SquareOL", "Heart/BallLOL", "Heart/BallROL", "Heart/SquareOL2", "Heart/BallLOL2", "Heart/BallROL2", "Heart/Beam");
         Kids(canvas, "Ammo/Primary/Bullet", "Ammo/Secondary/Bullet");
         Transform player = Child(gameAssets.transform, "Player", typeof(CircleCollider2D), typeof(HitScript), typeof(FakePhysics), typeof(PlayerScript));
         Kids(player, "PlayerVisuals", typeof(Animator), "PlayerVisuals/Player", typeof(SkinnedMeshRenderer),
@@ -75,9 +81,20 @@ public static class Scene
         }
 
         GameObject editor = Root("LvlEditor", typeof(LvlBuilderScript), typeof(LvlEditorScript));
+        Transform editorCanvas = Child(editor.transform, "LvlEditorAssets/Canvas", typeof(RectTransform));
         Kids(editor.transform, "LvlEditorAssets/TileSelector", "LvlEditorAssets/EditorCamera", typeof(Camera),
             "LvlEditorAssets/EditorCanvasCamera", typeof(Camera), "LvlEditorAssets/Canvas/LoadedLevelText", typeof(TextMeshProUGUI),
             "LvlEditorAssets/Canvas/OnlyOnePieceText", typeof(TextMeshProUGUI));
+        Kids(editor.transform, "LvlEditorAssets/BoxSelector", typeof(BoxSelectorScript));
+        Kids(editorCanvas, "ControlHints", typeof(TextMeshProUGUI), typeof(LvlEditorControlHintsScript), "ControlHints/Line",
+            "PieceMenu", typeof(PieceMenuScript), "PieceMenu/PieceMenu/ItemHighlighter", "PieceMenu/PieceMenu/CategoryHeader", typeof(TextMeshProUGUI),
+            "PieceMenu/PieceMenu/MousePosMeasurer", "PieceMenu/Hint/Text", typeof(TextMeshProUGUI));
+        Scrollbar(editorCanvas.Find("PieceMenu"));
+        editor.GetComponent<LvlBuilderScript>().lvlStyles = new[] { new LvlBuilderScript.LvlStyle(), new LvlBuilderScript.LvlStyle() };
+        editor.GetComponent<LvlBuilderScript>().lvlPieces = new[] {
+            Piece(1, "Fill", LvlBuilderScript.LvlPieceInfo.TerrainDefinition.Full),
+            Piece(12, "StartPoint", LvlBuilderScript.LvlPieceInfo.TerrainDefinition.Empty, typeof(AudioSource), typeof(ObjSettingsScript), typeof(StartPointScript),
+                "Icon", "StartEndPointVisuals") };
 
         GameObject menus = Root("Menus", typeof(RectTransform));
         Transform mainMenu = Child(menus.transform, "MainMenu", typeof(MainMenuScript));
@@ -86,13 +103,26 @@ public static class Scene
             "Menu/CustomCampaign", typeof(Button), "Menu/CustomCampaign/Text", typeof(TextMeshProUGUI), typeof(I2.Loc.Localize));
         Transform options = Child(menus.transform, "Options", typeof(CanvasGroup), typeof(GameOptionsHandler));
         Kids(options, "Frame/Header", typeof(TextMeshProUGUI), "Frame/ApplyButton", "Frame/ControlsSetup");
-        Transform prompts = Child(menus.transform, "Prompts", typeof(MenuPromptsScript));
+        Kids(options, "", typeof(ControlsHelperScript), "RebindScreen");
+        options.GetComponent<ControlsHelperScript>().rebindScreen = options.Find("RebindScreen").gameObject;
+        options.Find("RebindScreen").gameObject.SetActive(false);
+        var optionsHandler = options.GetComponent<GameOptionsHandler>();
+        optionsHandler.optionSingle = Prefab("Options/OptionSingle", typeof(RectTransform), typeof(GameOption), "Header", typeof(TextMeshProUGUI), "Tick/Fill", typeof(Image));
+        optionsHandler.optionMulti = Prefab("Options/OptionMulti", typeof(RectTransform), typeof(GameOption), "Header", typeof(TextMeshProUGUI), "OptionText", typeof(TextMeshProUGUI));
+        optionsHandler.optionSlider = Prefab("Options/OptionSlider", typeof(RectTransform), typeof(GameOption), "Header", typeof(TextMeshProUGUI),
+            "OptionText", typeof(TextMeshProUGUI), "Slider/Inside", "Slider/MeasurePoint");
+        optionsHandler.optionButton = Prefab("Options/OptionButton", typeof(RectTransform), typeof(OptionButton), "Text", typeof(TextMeshProUGUI));
+        Transform prompts = Root("Prompts", typeof(RectTransform), typeof(MenuPromptsScript)).transform;
         Kids(prompts, "Holder/Frame", "Holder/Frame/Ok", typeof(Button), typeof(UISelectOnEnterScript), "Holder/Frame/Cancel", typeof(Button), typeof(UISelectOnEnterScript));
         var promptScript = prompts.GetComponent<MenuPromptsScript>();
         promptScript.okButton = prompts.Find("Holder/Frame/Ok").GetComponent<Button>();
         promptScript.defaultButton = prompts.Find("Holder/Frame/Cancel").GetComponent<Button>();
         promptScript.okUISelectOnEnterScript = prompts.Find("Holder/Frame/Ok").GetComponent<UISelectOnEnterScript>();
         promptScript.cancelUISelectOnEnterScript = prompts.Find("Holder/Frame/Cancel").GetComponent<UISelectOnEnterScript>();
+        Kids(prompts, "Holder/Frame/Input/Field", typeof(TMP_InputField), "OnScreenKeyboard", typeof(OnScreenKeyboardScript),
+            "OnScreenKeyboard/Key", typeof(Button), typeof(OnScreenKeyboardKeyScript), "OnScreenKeyboard/Key/Text", typeof(TextMeshProUGUI));
+        promptScript.inputField = prompts.Find("Holder/Frame/Input/Field").GetComponent<TMP_InputField>();
+        promptScript.inputHolder = (RectTransform)prompts.Find("Holder/Frame/Input");
 
         Transform custom = Child(menus.transform, "CustomCampaignMenu", typeof(CanvasGroup), typeof(CustomCampaignMenuScript));
         Kids(custom, "Background/Box/MyCampaigns/Activated", "Background/Box/MyCampaigns/Text", typeof(TextMeshProUGUI),
@@ -118,14 +148,18 @@ public static class Scene
         playlistScript.refMenuItem = (RectTransform)playlist.Find("LevelItem");
         Scrollbar(playlist);
 
+        Kids(menus.transform, "ImageEditor", typeof(ImageEditorScript), "ImageEditor/Frame", typeof(Image), typeof(Button));
+        menus.transform.Find("ImageEditor").GetComponent<ImageEditorScript>().brushShapes = new[] { new Texture2D(4, 4), new Texture2D(4, 4), new Texture2D(4, 4) };
         Transform credits = Child(menus.transform, "Credits", typeof(CreditsScript));
         Kids(credits, "Canvas/Text/EndOfText");
         Transform rating = Child(menus.transform, "UGCRating", typeof(UGCRatingScreenScript));
         Kids(rating, "Fade", typeof(Image), "Title", typeof(TextMeshProUGUI), "Author", typeof(TextMeshProUGUI), "ImageHolder/Image", typeof(RawImage),
             "VoteUp", typeof(Image), "VoteDown", typeof(Image));
 
+        Kids(Root("DemoScreen", typeof(RectTransform), typeof(DemoScreenScript)).transform, "Frame/ShopButton", "Frame/Image");
         GameObject worldMap = Root("WorldMap", typeof(WorldMapScript));
-        Kids(worldMap.transform, "WorldMapCamera", typeof(Camera), "WorldMapBase", "LevelMarker", "WayLine", "ArchPoint", "LevelMarkerHighlight",
+        Kids(worldMap.transform, "WorldMapCamera", typeof(Camera), "WorldMapBase", "LevelMarker", typeof(MeshRenderer), typeof(WorldMapMarkerScript),
+            "LevelMarker/LevelMarker_Inside", "WorldMapPlayer", typeof(AudioSource), typeof(WorldMapPlayerScript), "WorldMapPlayer/Visuals", typeof(Animator), "WayLine", "ArchPoint", "LevelMarkerHighlight",
             "Explosion", typeof(ParticleSystem), "Canvas/Fade", typeof(Image), "Canvas/BlackBars", "Canvas/Next", "Canvas/Previous",
             "Canvas/NextLevel", "Canvas/PreviousLevel", "Canvas/Play", "Canvas/BlackLower");
         foreach (string text in new[] { "LevelText", "CampaignName", "BestTime" }) Child(worldMap.transform, "Canvas/Black/" + text, typeof(TextMeshProUGUI));
@@ -135,7 +169,9 @@ public static class Scene
         Prefab("SlowBullet", typeof(BulletScript));
         Prefab("InputKey", typeof(SpriteRenderer), "Text", typeof(TextMeshPro));
         Prefab("InputKeyUI", typeof(RectTransform), "Text", typeof(TextMeshProUGUI));
-        Prefab("SpecialLvlPieces/BlackFill", "Outline");
+        GameObject blackFill = Prefab("SpecialLvlPieces/BlackFill", typeof(BoxCollider2D), "Outline");
+        blackFill.layer = 6;
+        blackFill.GetComponent<BoxCollider2D>().offset = new Vector2(0.5f, 0.5f);
         Prefab("BackgroundAssets");
         Prefab("lvlEditor/TileSelectorMarked");
         Prefab("lvlEditor/Node");
@@ -145,6 +181,11 @@ public static class Scene
         foreach (GameObject go in roots) Fill(go);
         foreach (GameObject go in roots) go.SetActive(true);
     }
+
+    /// <summary>A level piece of the builder's list, its object a blank prefab with the components and children given.</summary>
+    static LvlBuilderScript.LvlPieceInfo Piece(int id, string name, LvlBuilderScript.LvlPieceInfo.TerrainDefinition terrain, params object[] spec) =>
+        new LvlBuilderScript.LvlPieceInfo { id = id, name = name, terrainDefinition = terrain, category = LvlBuilderScript.LvlPieceInfo.Category.LevelPiece,
+            refObj = Prefab("LvlPieces/" + name, spec) };
 
     /// <summary>A ScrollbarScript with the parts it looks up.</summary>
     static ScrollbarScript Scrollbar(Transform parent)
@@ -258,7 +299,8 @@ public static class Scene
     static object Blank(Transform owner, string name, Type type)
     {
         if (type == typeof(GameObject)) return Child(owner, name).gameObject;
-        if (type == typeof(Transform) || type == typeof(RectTransform)) return Child(owner, name);
+        if (type == typeof(Transform)) return Child(owner, name);
+        if (type == typeof(RectTransform)) return Child(owner, name, type);
         if (typeof(Component).IsAssignableFrom(type) && type.Assembly == typeof(GameObject).Assembly)
         {
             return Child(owner, name, concrete.TryGetValue(type, out Type c) ? c : type).GetComponent(type);
