@@ -101,6 +101,7 @@ public static class Scene
         Kids(mainMenu, "LogoHolder", typeof(Animator), "Menu/Logo", "WhiteFlash", typeof(Image), "BlackFade", typeof(Image),
             "PressToStart", typeof(TextMeshProUGUI), "Menu/UnlockAll", "Menu/GodMode", "Menu/BonusCampaign", "Menu/BuyGame",
             "Menu/CustomCampaign", typeof(Button), "Menu/CustomCampaign/Text", typeof(TextMeshProUGUI), typeof(I2.Loc.Localize));
+        mainMenu.Find("Menu").gameObject.SetActive(false);
         Transform options = Child(menus.transform, "Options", typeof(CanvasGroup), typeof(GameOptionsHandler));
         Kids(options, "Frame/Header", typeof(TextMeshProUGUI), "Frame/ApplyButton", "Frame/ControlsSetup");
         Kids(options, "", typeof(ControlsHelperScript), "RebindScreen");

@@ -119,7 +119,15 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction
     {
+        bool done;
+
         public bool allowSceneActivation { get; set; } = true;
-        public bool isDone { get; internal set; }
+
+        /// <summary>As in Unity, a loaded scene held back with allowSceneActivation = false is not done until it is allowed.</summary>
+        public bool isDone
+        {
+            get { return done && allowSceneActivation; }
+            internal set { done = value; }
+        }
     }
 }
