@@ -48,7 +48,7 @@ public static class Scene
             "BlackBars", "HurtScreen", typeof(Image), "DeadScreen", typeof(AudioSource), "DeadScreen/TextBubble/Text", typeof(TextMeshProUGUI),
             "DeadScreen/RestartPrompt", "DeadScreen/DeadSkipPrompt", "MouseCursor", "JumpGuide", "Ammo", typeof(CanvasGroup), "Ammo/Weapon/Icon", typeof(Image));
         Kids(gameAssets.transform, "PickupIndicator");
-        Kids(gameAssets.transform, "Heart", typeof(AudioSource), typeof(CircleCollider2D), typeof(FakePhysics), typeof(HeartScript), "Heart/Square", "Heart/BallL",
+        Kids(gameAssets.transform, "Heart", typeof(AudioSource), typeof(FakePhysics), typeof(HeartScript), "Heart/Square", "Heart/BallL",
             "Heart/BallR", "Heart/SquareOL", "Heart/BallLOL", "Heart/BallROL", "Heart/SquareOL2", "Heart/BallLOL2", "Heart/BallROL2", "Heart/Beam");
         Kids(canvas, "Ammo/Primary/Bullet", "Ammo/Secondary/Bullet");
         Transform player = Child(gameAssets.transform, "Player", typeof(CircleCollider2D), typeof(HitScript), typeof(FakePhysics), typeof(PlayerScript));
@@ -160,7 +160,8 @@ public static class Scene
         Kids(Root("DemoScreen", typeof(RectTransform), typeof(DemoScreenScript)).transform, "Frame/ShopButton", "Frame/Image");
         GameObject worldMap = Root("WorldMap", typeof(WorldMapScript));
         Kids(worldMap.transform, "WorldMapCamera", typeof(Camera), "WorldMapBase", "LevelMarker", typeof(MeshRenderer), typeof(WorldMapMarkerScript),
-            "LevelMarker/LevelMarker_Inside", "WorldMapPlayer", typeof(AudioSource), typeof(WorldMapPlayerScript), "WorldMapPlayer/Visuals", typeof(Animator), "WayLine", "ArchPoint", "LevelMarkerHighlight",
+            "LevelMarker/LevelMarker_Inside", "WorldMapPlayer", typeof(AudioSource), typeof(WorldMapPlayerScript), "WorldMapPlayer/Visuals", typeof(Animator),
+            "WayLine", "ArchPoint", "LevelMarkerHighlight",
             "Explosion", typeof(ParticleSystem), "Canvas/Fade", typeof(Image), "Canvas/BlackBars", "Canvas/Next", "Canvas/Previous",
             "Canvas/NextLevel", "Canvas/PreviousLevel", "Canvas/Play", "Canvas/BlackLower");
         foreach (string text in new[] { "LevelText", "CampaignName", "BestTime" }) Child(worldMap.transform, "Canvas/Black/" + text, typeof(TextMeshProUGUI));
