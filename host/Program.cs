@@ -52,6 +52,7 @@ public static class Scene
             "Heart/BallR", "Heart/SquareOL", "Heart/BallLOL", "Heart/BallROL", "Heart/SquareOL2", "Heart/BallLOL2", "Heart/BallROL2", "Heart/Beam");
         Kids(canvas, "Ammo/Primary/Bullet", "Ammo/Secondary/Bullet");
         Transform player = Child(gameAssets.transform, "Player", typeof(CircleCollider2D), typeof(HitScript), typeof(FakePhysics), typeof(PlayerScript));
+        player.gameObject.layer = 3;
         Kids(player, "PlayerVisuals", typeof(Animator), "PlayerVisuals/Player", typeof(SkinnedMeshRenderer),
             "PlayerVisuals/PlayerInside", typeof(SkinnedMeshRenderer), "LaserSight", "LaserSight2", "LaserSight3", "Flame", typeof(ParticleSystem),
             "PlayerVisuals/Armature/Center/Head/Hat", "PlayerVisuals/Armature/Center/CarryPos",
@@ -260,7 +261,7 @@ public static class Scene
     /// child named after the field (with the component when it is one), an asset field a placeholder asset.
     /// Fields of the game's own scripts are wired by hand.
     /// </summary>
-    static void Fill(GameObject go)
+    public static void Fill(GameObject go)
     {
         foreach (MonoBehaviour m in go.GetComponentsInChildren<MonoBehaviour>(true))
         {

@@ -40,6 +40,8 @@ namespace UnityEngine
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == parentTransform) return;
+            // As in Unity, a transform never becomes a child of itself or of one of its own children.
+            for (Transform t = p; t != null; t = t.parentTransform) if (t == this) return;
             var before = gameObject.ActiveStates();
             Vector3 pos = position, scale = lossyScale;
             Quaternion rot = rotation;

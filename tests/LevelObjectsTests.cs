@@ -1,0 +1,208 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+using Terrain = LvlBuilderScript.LvlPieceInfo.TerrainDefinition;
+
+/// <summary>
+/// Level objects in play: each test opens the level editor on the host's scene, writes its pieces and their settings
+/// into the level as the editor does (tile "type.RRV1V2...", SetOptionValue), presses the editor's play key and steps.
+/// </summary>
+public class LevelObjectsTests
+{
+    static LvlBuilderScript Builder => LvlBuilderScript.instance;
+    static int nextType;
+
+    static void Steps(int n)
+    {
+        for (int i = 0; i < n; i++) StandInPlayerLoop.Step();
+    }
+
+    static void Press(string control)
+    {
+        InputAction.StandInSet(control, true);
+        StandInPlayerLoop.Step();
+        InputAction.StandInSet(control, false);
+    }
+
+    /// <summary>
+    /// Boots into the level editor on an empty w x h level with a floor row at y = 0 and the start point at (sx, 1).
+    /// </summary>
+    static void Editor(int w, int h, int sx)
+    {
+        TestSupport.NewDataDir();
+        StartPointScript.allStartPoints.Clear();
+        Scene.Build();
+        Steps(2);
+        ModeSelectorScript.instance.ActivateLevelEditor("Level1");
+        Steps(1);
+        Builder.lvl = new string[w, h];
+        for (int x = 0; x < w; x++) Builder.lvl[x, 0] = "1";
+        Builder.lvl[sx, 1] = "12";
+        nextType = 100;
+    }
+
+    /// <summary>
+    /// A piece type of the builder's list: a prefab (an asset) with the components and children given, paths ("" is
+    /// the piece) each followed by its components; setup then sets the prefab's fields. A piece's scripts update in
+    /// the order listed, so ObjSettingsScript, which clears its "settings changed" flag of the first frame that the
+    /// others read, comes last.
+    /// </summary>
+    static int Type(string name, Action<GameObject> setup, params object[] spec)
+    {
+        var piece = new GameObject(name);
+        piece.SetActive(false);
+        Transform last = piece.transform;
+        foreach (object o in spec)
+        {
+            if (o is string path) last = path == "" ? piece.transform : Child(piece.transform, path);
+            else last.gameObject.AddComponent((Type)o);
+        }
+        setup?.Invoke(piece);
+        Scene.Fill(piece);
+        Resources.StandInRegister("LvlPieces/" + name, piece);
+        piece.SetActive(true);
+        var info = new LvlBuilderScript.LvlPieceInfo { id = nextType++, name = name, refObj = piece };
+        Builder.lvlPieces = Builder.lvlPieces.Append(info).ToArray();
+        return info.id;
+    }
+
+    static Transform Child(Transform parent, string path)
+    {
+        foreach (string part in path.Split('/'))
+        {
+            Transform next = parent.Find(part);
+            if (next == null)
+            {
+                next = new GameObject(part).transform;
+                next.SetParent(parent, false);
+            }
+            parent = next;
+        }
+        return parent;
+    }
+
+    /// <summary>Places a piece at (x, y) with settings given as id, value pairs, as the editor writes them.</summary>
+    static void Place(int type, int x, int y, params int[] settings)
+    {
+        Builder.lvl[x, y] = type.ToString();
+        for (int i = 0; i < settings.Length; i += 2) Builder.SetOptionValue(new Vector2(x, y), settings[i], settings[i + 1]);
+    }
+
+    /// <summary>The editor's play key: the level is built in play mode, which it enters at the end of the next frame.</summary>
+    static void Play()
+    {
+        Press("<Keyboard>/p");
+        Steps(1);
+    }
+
+    static GameObject At(int x, int y) => Builder.lvlGameObjectRef[x, y];
+
+    /// <summary>The option ids of the piece's (first, or index-th) IOScript.</summary>
+    static IOScript Io(GameObject piece, int input, int output, int index = 0)
+    {
+        var io = piece.GetComponents<IOScript>()[index];
+        io.inputChannelOptionId = input;
+        io.outputChannelOptionId = output;
+        return io;
+    }
+
+    static bool On(int x, int y, string child) => At(x, y).transform.Find(child).gameObject.activeSelf;
+    static float Angle(int x, int y, string child) => At(x, y).transform.Find(child).localRotation.eulerAngles.z;
+
+    /// <summary>A logic gate: its main IOScript reads options 1 and writes option 3, the second one reads option 2.</summary>
+    static void Gate(GameObject p, bool or)
+    {
+        IOScript[] io = p.GetComponents<IOScript>();
+        Io(p, 1, 3, 0);
+        Io(p, 2, -1, 1);
+        var gate = p.GetComponent<LogicGateScript>();
+        (gate.mainIO, gate.secondaryIO, gate.isOrGate) = (io[0], io[1], or);
+    }
+
+    [Fact]
+    public void SwitchesZonesTimersAndGatesDriveTheChannelsThatDoorsLasersSawsAndStoppersFollow()
+    {
+        Editor(24, 8, 2);
+        int button = Type("Button", p => Io(p, -1, 1), typeof(InteractScript), typeof(IOScript), typeof(ButtonScript), typeof(ObjSettingsScript));
+        int floorSwitch = Type("ButtonSwitch", p => Io(p, -1, 1), "Flipper", "", typeof(BoxCollider2D), typeof(HitScript), typeof(AimAssistScript),
+            typeof(IOScript), typeof(ButtonSwitchScript), typeof(ObjSettingsScript));
+        int zone = Type("TriggerZone", p => Io(p, -1, 3), "Icon", "Zone", typeof(SpriteRenderer), "", typeof(IOScript), typeof(TriggerZoneScript), typeof(ObjSettingsScript));
+        int noCheckpoint = Type("NoCheckpointZone", null, "Icon", "Zone", typeof(SpriteRenderer), "", typeof(IOScript), typeof(NoCheckpointZoneScript), typeof(ObjSettingsScript));
+        int timer = Type("TimerGate", p => Io(p, -1, 1), "Icon", "", typeof(IOScript), typeof(TimerGateScript), typeof(ObjSettingsScript));
+        int and = Type("AndGate", p => Gate(p, false), "Icon", "", typeof(IOScript), typeof(IOScript), typeof(LogicGateScript), typeof(ObjSettingsScript));
+        int or = Type("OrGate", p => Gate(p, true), "Icon", "", typeof(IOScript), typeof(IOScript), typeof(LogicGateScript), typeof(ObjSettingsScript));
+        int door = Type("Door", p => Io(p, 1, -1), typeof(MeshFilter), typeof(BoxCollider2D), typeof(IOScript), typeof(DoorScript), typeof(ObjSettingsScript));
+        int turret = Type("LaserTurret", p => Io(p, 2, -1), "Turret/Beam", "", typeof(MeshFilter), typeof(IOScript), typeof(LaserTurretScript), typeof(ObjSettingsScript));
+        int rotatingLaser = Type("LaserRotating", p =>
+        {
+            var laser = p.GetComponent<LaserRotatingScript>();
+            laser.ioScriptRotation = Io(p, 4, -1, 0);
+            laser.ioScriptLaser = Io(p, 5, -1, 1);
+        }, "LaserBase/LaserBeam", "LaserBase", typeof(MeshFilter), "", typeof(IOScript), typeof(IOScript), typeof(LaserRotatingScript), typeof(ObjSettingsScript));
+        int saw = Type("SawBladeRotating", p => Io(p, 1, -1), "SawHolder", "", typeof(IOScript), typeof(SawBladeRotatingScript), typeof(ObjSettingsScript));
+        int stopper = Type("SpeechStopper", p => Io(p, 1, -1), "Icon", "", typeof(IOScript), typeof(SpeechStopperScript), typeof(ObjSettingsScript));
+        int oneWay = Type("OneWayDoor", p => p.layer = 6, typeof(BoxCollider2D), typeof(HitScript), typeof(OneWayDoorScript), typeof(ObjSettingsScript));
+
+        Place(button, 1, 6, 1, 1);                              // channel 1
+        Place(floorSwitch, 6, 1, 1, 2);                         // channel 2
+        Place(zone, 10, 1, 3, 3, 4, 0, 5, 0, 6, 50, 7, 50);    // channel 3 while the player is in its tile
+        Place(timer, 2, 6, 1, 4, 3, 5, 4, 5);                   // channel 4: on 0.5 s, off 0.5 s
+        Place(and, 3, 6, 1, 1, 2, 2, 3, 5);                     // 1 AND 2 -> 5
+        Place(or, 4, 6, 1, 3, 2, 4, 3, 6);                      // 3 OR 4 -> 6
+        Place(noCheckpoint, 2, 3, 4, 0, 5, 0, 6, 50, 7, 48);    // the start tile, always on
+        Place(door, 8, 5, 1, 5);
+        Place(turret, 9, 5, 1, 50, 2, 6);
+        Place(rotatingLaser, 10, 5, 2, 60, 3, 50, 4, 4, 5, 3);  // turns on 4, fires on 3
+        Place(saw, 11, 5, 1, 2, 2, 60, 3, 50);
+        Place(stopper, 13, 5, 1, 3);
+        Place(oneWay, 16, 1);
+        Play();
+        int saves = 0;
+        CheckpointHandlerScript.CheckpointSaved.AddListener(() => saves++);
+        Steps(10);
+        Transform player = PlayerScript.instance.transform;
+        Assert.Equal(new Vector3(4, 2, 0), player.position);
+        Assert.True(On(9, 5, "Turret/Beam"));                   // the timer's on time, through the OR gate
+        float angle = Angle(10, 5, "LaserBase");
+        Steps(30);
+        Assert.False(On(9, 5, "Turret/Beam"));
+        Assert.NotEqual(angle, Angle(10, 5, "LaserBase"));
+        angle = Angle(10, 5, "LaserBase");
+        Steps(2);
+        Assert.Equal(angle, Angle(10, 5, "LaserBase"));         // paused with the timer
+        Assert.Equal(0, saves);                                 // no checkpoint saved in the zone
+
+        At(1, 6).GetComponent<InteractScript>().isInteracting = true;
+        SpeechScript.instance.Speak("Hi");
+        Steps(3);
+        Assert.True(At(8, 5).GetComponent<BoxCollider2D>().enabled);   // the AND gate waits for the switch
+        Assert.Equal(0f, Angle(11, 5, "SawHolder"));
+        Assert.True(SpeechScript.instance.activated);
+
+        PlayerScript.instance.Teleport(new Vector2(13.5f, 2.5f), true);   // on the switch's right half
+        Steps(3);
+        Assert.Equal(1, saves);
+        Assert.False(At(8, 5).GetComponent<BoxCollider2D>().enabled);
+        Assert.True(At(8, 5).transform.position.z > 0);                    // sliding open
+        Assert.NotEqual(0f, Angle(11, 5, "SawHolder"));
+        Assert.False(On(10, 5, "LaserBase/LaserBeam"));
+
+        PlayerScript.instance.Teleport(new Vector2(20, 2.5f), true);      // into the trigger zone
+        Steps(3);
+        Assert.True(On(9, 5, "Turret/Beam"));
+        Assert.True(On(10, 5, "LaserBase/LaserBeam"));
+        Assert.False(SpeechScript.instance.activated);
+
+        InputAction.StandInSet("<Keyboard>/d", true);           // through the one-way door from its front
+        Steps(50);
+        InputAction.StandInSet("<Keyboard>/d", false);
+        Assert.True(player.position.x > 36);
+        InputAction.StandInSet("<Keyboard>/a", true);           // and not back
+        Steps(40);
+        InputAction.StandInSet("<Keyboard>/a", false);
+        Assert.Equal(33.5f, player.position.x, 1);
+        Assert.True(At(16, 1).GetComponent<BoxCollider2D>().enabled);
+    }
+}
