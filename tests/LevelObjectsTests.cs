@@ -97,6 +97,9 @@ public class LevelObjectsTests
         Steps(1);
     }
 
+    static void Near(Vector3 expected, Vector3 actual, float within = 0.01f) =>
+        Assert.True(Vector3.Distance(expected, actual) < within, $"expected {expected}, was {actual}");
+
     static GameObject At(int x, int y) => Builder.lvlGameObjectRef[x, y];
 
     /// <summary>The option ids of the piece's (first, or index-th) IOScript.</summary>
@@ -204,5 +207,66 @@ public class LevelObjectsTests
         InputAction.StandInSet("<Keyboard>/a", false);
         Assert.Equal(33.5f, player.position.x, 1);
         Assert.True(At(16, 1).GetComponent<BoxCollider2D>().enabled);
+    }
+
+    [Fact]
+    public void MovingSlidingFollowingSpreadingBlocksAndABoulderMove()
+    {
+        Editor(24, 10, 2);
+        int moving = Type("MovingBlock", p =>
+        {
+            p.layer = 6;
+            p.GetComponent<MovingBlockScript>().animCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 0), new Keyframe(2, 1), new Keyframe(3, 1), new Keyframe(4, 0));
+        }, typeof(BoxCollider2D), typeof(AudioSource), typeof(IOScript), typeof(MovingBlockScript), typeof(ObjSettingsScript), "Cog", typeof(MovingBlockCogScript));
+        int slide = Type("SlideBlock", p => p.layer = 6, typeof(BoxCollider2D), typeof(AudioSource), typeof(SlideBlockScript), typeof(ObjSettingsScript));
+        int spread = Type("SpreadBlock", p => { p.layer = 6; p.GetComponent<SpreadBlockScript>().refObj = p; },
+            "Visuals", "", typeof(BoxCollider2D), typeof(HitScript), typeof(SpreadBlockScript), typeof(ObjSettingsScript));
+        int follow = Type("FollowBlock", p =>
+        {
+            p.layer = 7;
+            var physics = p.GetComponent<FakePhysics>();
+            (physics.invokeEventOnCollision, physics.gravity) = (true, 0);
+            p.GetComponent<AudioSource>().clip = Resources.Load<AudioClip>("FollowBlockLoop");
+        }, "SpikesU", "SpikesR", "SpikesD", "SpikesL", "", typeof(BoxCollider2D), typeof(AudioSource), typeof(AiScript), typeof(HitScript), typeof(FakePhysics),
+            typeof(FollowBlockScript), typeof(ObjSettingsScript));
+        // Two connected tiles, 3 tiles right (50 + 3) after a 0.5 s pause, moving for 1 s.
+        Place(moving, 4, 5, 1, 53, 2, 50, 4, 5, 5, 10, 6, 5, 7, 10);
+        Place(moving, 5, 5, 1, 53, 2, 50, 4, 5, 5, 10, 6, 5, 7, 10);
+        Place(slide, 10, 1);
+        Place(slide, 11, 1);
+        Place(slide, 11, 2);
+        Place(spread, 18, 8);
+        Place(follow, 5, 2);
+        Play();
+        // A boulder as the final boss drops it, above the level's floor.
+        var boulder = new GameObject("Boulder", typeof(BoulderScript)).GetComponent<BoulderScript>();
+        boulder.transform.parent = Builder.lvlHolder.transform;
+        boulder.transform.position = new Vector3(30, 14, 0);
+        boulder.floorYPos = 2;
+        for (int i = 0; i < 3; i++) new GameObject("Piece" + i).transform.SetParent(boulder.transform, false);
+
+        Steps(25);
+        Near(new Vector3(8, 10, 0), At(4, 5).transform.position);   // the start pause
+        Assert.Equal(At(4, 5).transform, At(5, 5).transform.parent);
+        Assert.True(boulder.transform.position.y < 14 && boulder.transform.position.y > 2);
+        Assert.NotEqual(Quaternion.identity, boulder.transform.rotation);
+        BulletScript.FireBullet(new Vector3(14, 2.5f, 0), Vector3.right, 5, 1, 15, 60);
+        Steps(30);
+        Near(new Vector3(22, 2, 0), At(10, 1).transform.position);  // the group moved one tile away from the shot
+        Near(new Vector3(24, 4, 0), At(11, 2).transform.position);
+        Steps(50);
+        Near(new Vector3(14, 10, 0), At(4, 5).transform.position);
+        Near(new Vector3(16, 10, 0), At(5, 5).transform.position);
+        Assert.Equal(240f, At(4, 5).transform.Find("Cog").rotation.eulerAngles.z, 1);   // rolled 40 degrees a unit
+        Assert.False(boulder.gameObject.activeSelf);             // broke on the floor, its pieces fell out of sight
+        Assert.Equal(10f, At(5, 2).transform.position.x);        // the follow block first went down to the player's height
+        Assert.InRange(At(5, 2).transform.position.y, 2f, 3f);
+
+        Steps(30);
+        Assert.True(At(5, 2).transform.position.x < 6);          // then across at the player, who is hurt
+        Assert.Equal(1, RatingScreenScript.hurtNrOfTimes);
+        SpreadBlockScript[] spreads = Builder.lvlHolder.GetComponentsInChildren<SpreadBlockScript>();
+        Assert.True(spreads.Length > 2);
+        Assert.All(spreads, b => Assert.Equal((Vector2)b.transform.position, LvlBuilderScript.GetGridSnappedPosition(b.transform.position)));
     }
 }
