@@ -269,4 +269,46 @@ public class LevelObjectsTests
         Assert.True(spreads.Length > 2);
         Assert.All(spreads, b => Assert.Equal((Vector2)b.transform.position, LvlBuilderScript.GetGridSnappedPosition(b.transform.position)));
     }
+
+    [Fact]
+    public void ThePlayerAndBulletsTravelThroughAPipeNetworkToItsOtherEnd()
+    {
+        Editor(16, 10, 2);
+        Action<GameObject> pipe = p => { p.layer = 6; p.GetComponent<BoxCollider2D>().size = new Vector2(2, 2); };
+        int straight = Type("Pipe", pipe, "ArrowUp", "ArrowDown", "", typeof(BoxCollider2D), typeof(PipeScript), typeof(ObjSettingsScript));
+        int turn = Type("PipeTurn", p => { pipe(p); p.GetComponent<PipeScript>().isTurn = true; },
+            "ArrowUp", "ArrowDown", "", typeof(BoxCollider2D), typeof(PipeScript), typeof(ObjSettingsScript));
+        // Along the floor from x = 16 to 20 (turned a quarter), a turn at 22 (turned half), then up to y = 6.
+        for (int x = 8; x <= 10; x++) Place(straight, x, 1, 0, 1);
+        Place(turn, 11, 1, 0, 2);
+        Place(straight, 11, 2);
+        Place(straight, 11, 3);
+        Play();
+        Transform player = PlayerScript.instance.transform;
+        InputAction.StandInSet("<Keyboard>/d", true);
+        Steps(30);
+        InputAction.StandInSet("<Keyboard>/d", false);
+        Assert.Equal(At(8, 1).GetComponent<PipeScript>(), PipeScript.activePipe);
+        var path = new System.Collections.Generic.List<Vector3>();
+        for (int i = 0; i < 60 && PipeScript.activePipe != null; i++)
+        {
+            Steps(1);
+            path.Add(player.position);
+        }
+        // Along the pipes (y = 2 to the turn, then x = 22), through the turn, and out of the top end.
+        Assert.All(path, p => Assert.True(Mathf.Abs(p.y - 2) < 0.1f || Mathf.Abs(p.x - 22) < 0.01f, p.ToString()));
+        Assert.Contains(path, p => Vector3.Distance(p, new Vector3(22, 2, 0)) < 0.01f);
+        Assert.Null(PipeScript.activePipe);
+        Assert.True(player.position.y > 8);
+        Assert.True(PlayerScript.instance.fakePhysics.speed.y > 0);
+
+        // A shot down into the top end comes out of the end on the floor, going left.
+        var target = new GameObject("Target", typeof(BoxCollider2D), typeof(HitScript)) { layer = 7 };
+        target.transform.position = new Vector3(8, 6, 0);
+        target.GetComponent<BoxCollider2D>().size = new Vector2(1, 10);
+        BulletScript.FireBullet(new Vector3(22, 14, 0), Vector3.down, 5, 1, 15, 60);
+        Steps(6);
+        Assert.True(target.GetComponent<HitScript>().hit);
+        Near(Vector3.left, target.GetComponent<HitScript>().hitDirection);
+    }
 }
