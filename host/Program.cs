@@ -81,6 +81,17 @@ public static class Scene
                 "RatingScreen/" + item + "/Stats", typeof(TextMeshProUGUI), "RatingScreen/" + item + "/Image", typeof(Image));
         }
 
+        Transform cinematic = Root("CinematicCoordinator", typeof(CinematicCoordinatorScript)).transform;
+        Kids(cinematic, "CinematicPlayerCamera", typeof(Camera), typeof(UnityEngine.Rendering.Universal.UniversalAdditionalCameraData), "Audio/O", typeof(AudioSource),
+            "Audio/E", typeof(AudioSource), "Audio/A", typeof(AudioSource), "Audio/M", typeof(AudioSource), "Audio/Start", typeof(AudioSource),
+            "HighResSatan/Armature/Body/HighResSatan_Line_L", "HighResSatan/Armature/Body/HighResSatan_Line_R");
+        foreach (string character in new[] { "HighResPlayer", "HighResSatan" })
+        {
+            Kids(cinematic, character, typeof(Animator), typeof(CinematicCharacterScript), character + "/Head", typeof(SkinnedMeshRenderer), character + "/Armature/Body/Head");
+            cinematic.Find(character).GetComponent<CinematicCharacterScript>().speechAudioCurve = new AnimationCurve();
+        }
+        cinematic.Find("HighResSatan").GetComponent<CinematicCharacterScript>().isSatan = true;
+
         GameObject editor = Root("LvlEditor", typeof(LvlBuilderScript), typeof(LvlEditorScript));
         Transform editorCanvas = Child(editor.transform, "LvlEditorAssets/Canvas", typeof(RectTransform));
         Kids(editor.transform, "LvlEditorAssets/TileSelector", "LvlEditorAssets/EditorCamera", typeof(Camera),

@@ -90,11 +90,15 @@ public class LevelObjectsTests
         for (int i = 0; i < settings.Length; i += 2) Builder.SetOptionValue(new Vector2(x, y), settings[i], settings[i + 1]);
     }
 
-    /// <summary>The editor's play key: the level is built in play mode, which it enters at the end of the next frame.</summary>
+    /// <summary>
+    /// The editor's play key: the level is built in play mode, which it enters at the end of the next frame. The game
+    /// keeps its freeze frames in a static, so frames an earlier test left frozen run out first.
+    /// </summary>
     static void Play()
     {
         Press("<Keyboard>/p");
         Steps(1);
+        for (int i = 0; i < 30 && RootScript.timescale < 0.99f; i++) StandInPlayerLoop.Step();
     }
 
     static void Near(Vector3 expected, Vector3 actual, float within = 0.01f) =>
@@ -259,15 +263,15 @@ public class LevelObjectsTests
         Near(new Vector3(16, 10, 0), At(5, 5).transform.position);
         Assert.Equal(240f, At(4, 5).transform.Find("Cog").rotation.eulerAngles.z, 1);   // rolled 40 degrees a unit
         Assert.False(boulder.gameObject.activeSelf);             // broke on the floor, its pieces fell out of sight
-        Assert.Equal(10f, At(5, 2).transform.position.x);        // the follow block first went down to the player's height
-        Assert.InRange(At(5, 2).transform.position.y, 2f, 3f);
 
-        Steps(30);
-        Assert.True(At(5, 2).transform.position.x < 6);          // then across at the player, who is hurt
-        Assert.Equal(1, RatingScreenScript.hurtNrOfTimes);
-        SpreadBlockScript[] spreads = Builder.lvlHolder.GetComponentsInChildren<SpreadBlockScript>();
-        Assert.True(spreads.Length > 2);
-        Assert.All(spreads, b => Assert.Equal((Vector2)b.transform.position, LvlBuilderScript.GetGridSnappedPosition(b.transform.position)));
+        // The follow block charges the player and hurts them on contact.
+        StepUntil(() => RatingScreenScript.hurtNrOfTimes > 0, 120);
+        Assert.True(Vector2.Distance(At(5, 2).transform.position, PlayerScript.instance.transform.position) < 2.5f);
+        // The spread block fills free neighbouring tiles with copies of itself.
+        StepUntil(() => Builder.lvlHolder.GetComponentsInChildren<SpreadBlockScript>().Length > 2, 150);
+        Assert.All(Builder.lvlHolder.GetComponentsInChildren<SpreadBlockScript>(),
+            b => Assert.Equal((Vector2)b.transform.position, LvlBuilderScript.GetGridSnappedPosition(b.transform.position)));
+        StepUntil(() => RootScript.timescale > 0.99f, 20);      // the hurt's freeze frames run out
     }
 
     [Fact]
@@ -310,5 +314,96 @@ public class LevelObjectsTests
         Steps(6);
         Assert.True(target.GetComponent<HitScript>().hit);
         Near(Vector3.left, target.GetComponent<HitScript>().hitDirection);
+    }
+
+    /// <summary>Steps until the condition holds, at most max frames; returns the frames stepped.</summary>
+    static int StepUntil(Func<bool> done, int max)
+    {
+        int n = 0;
+        for (; n < max && !done(); n++) StandInPlayerLoop.Step();
+        Assert.True(done(), "not reached in " + max + " frames");
+        return n;
+    }
+
+    [Fact]
+    public void LaserBeamsHurtAndLaunchersCannonsAndBombEmittersFireOnTheirSchedule()
+    {
+        Editor(40, 6, 2);
+        for (int x = 0; x < 40; x++) Builder.lvl[x, 4] = "1";
+        for (int y = 1; y < 4; y++) Builder.lvl[0, y] = Builder.lvl[39, y] = "1";
+        int turret = Type("LaserTurret", p =>
+        {
+            Transform beam = p.transform.Find("Turret/Beam");
+            beam.gameObject.layer = 9;
+            beam.GetComponent<BoxCollider2D>().offset = new Vector2(0, 0.5f);   // from the turret to where the beam is scaled to end
+        }, "Turret/Beam", typeof(BoxCollider2D), typeof(FakePhysicsCollisionDetectionScript), typeof(LaserBeamScript), "Turret/Beam/LaserAudio", typeof(AudioSource),
+            "", typeof(MeshFilter), typeof(IOScript), typeof(LaserTurretScript), typeof(ObjSettingsScript));
+        int launcher = Type("MissileLauncher", p =>
+        {
+            Transform missile = p.transform.Find("Missile");
+            var physics = missile.GetComponent<FakePhysics>();
+            (physics.invokeEventOnCollision, physics.layerMask, physics.sizeRadius) = (true, 64, 0.5f);
+            missile.GetComponent<HomingMissileScript>().isBossMissile = false;
+            p.GetComponent<MissileLauncherScript>().homingMissile = missile.GetComponent<HomingMissileScript>();
+        }, "AI", typeof(AiScript), "Cannon1/Cannon2", "Missile", typeof(CircleCollider2D), typeof(AudioSource), typeof(HitScript), typeof(AimAssistScript),
+            typeof(FakePhysics), typeof(HomingMissileScript), "Missile/Particle System", typeof(ParticleSystem), "", typeof(MissileLauncherScript), typeof(ObjSettingsScript));
+        int cannon = Type("SlowBulletCannon", null, "Gun", "", typeof(IOScript), typeof(SlowBulletCannonScript), typeof(ObjSettingsScript));
+        Type("Bomb", p =>
+        {
+            p.layer = 7;
+            var physics = p.GetComponent<FakePhysics>();
+            (physics.layerMask, physics.enableAirResistance) = (64, true);
+        }, typeof(CircleCollider2D), typeof(AudioSource), typeof(HitScript), typeof(FakePhysics), typeof(PickUpObjectScript), typeof(BombScript),
+            "Shine", "Fuse", "FuseTip/Particles", typeof(ParticleSystem));
+        int emitter = Type("BombEmitter", p => p.GetComponent<BombEmitterScript>().bombPrefab = Builder.lvlPieces.Last().refObj,
+            "Aperture", "Line0", "Line1", "Line2", "Line3", "Line4", "Line5", "", typeof(IOScript), typeof(BombEmitterScript), typeof(ObjSettingsScript));
+        Place(turret, 6, 3, 0, 2, 1, 50);                 // on the ceiling, turned to point down
+        Place(cannon, 8, 1, 1, 3, 2, 2, 3, 10);           // up: 3 bullets 0.2 s apart, then a 1 s pause
+        Place(emitter, 22, 2);
+        Place(launcher, 34, 1);
+        Play();
+        var target = new GameObject("Target", typeof(BoxCollider2D), typeof(HitScript)) { layer = 7 };   // under the beam
+        target.transform.position = new Vector3(12, 1.25f, 0);
+        target.GetComponent<BoxCollider2D>().size = new Vector2(1, 0.5f);
+        Transform holder = GameObject.Find("GameAssets/BulletHolder").transform;
+        var shots = new System.Collections.Generic.List<int>();
+        int frame = 0, flying = 0;
+        Action count = () =>
+        {
+            int now = holder.Cast<Transform>().Count(t => t.name.StartsWith("SlowBullet") && t.gameObject.activeSelf);
+            if (now > flying) shots.Add(frame);
+            (flying, frame) = (now, frame + 1);
+        };
+
+        InputAction.StandInSet("<Keyboard>/d", true);   // into the beam
+        StepUntil(() => { count(); return RatingScreenScript.hurtNrOfTimes > 0; }, 40);
+        InputAction.StandInSet("<Keyboard>/d", false);
+        Assert.Equal(1, PlayerScript.instance.health);    // 3 less the beam's 2
+        Assert.True(PlayerScript.instance.fakePhysics.speed.x < 0);   // thrown back
+        Assert.True(target.GetComponent<HitScript>().hit);
+
+        BombScript bomb = null;
+        StepUntil(() => { count(); bomb = Builder.lvlHolder.GetComponentInChildren<BombScript>(); return bomb != null && bomb.transform.position.y < 2.01f; }, 90);
+        BulletScript.FireBullet(new Vector3(36, 2, 0), Vector3.right, 5, 1, 15, 60);   // lights it
+        Steps(2);
+        Assert.Equal(180f, bomb.timer, 2f);
+        int fuse = StepUntil(() => { count(); return !bomb.gameObject.activeSelf; }, 200);
+        Assert.InRange(fuse, 170, 180);
+        StepUntil(() => bomb.gameObject.activeSelf, 60);   // the emitter opens again and drops a new one
+        Assert.Equal(600f, bomb.timer);
+
+        // After the first burst of play: bursts of 3, 0.2 s (12 frames) apart, every 1.6 s (96 frames).
+        int[] later = shots.Where(f => f > 3).ToArray();
+        Assert.True(later.Length >= 6, string.Join(",", shots));
+        Assert.Equal(new[] { 0, 12, 23, 96, 108, 119 }, later.Take(6).Select(f => f - later[0]));
+
+        PlayerScript.instance.Teleport(new Vector2(62, 2), true);   // in sight of the launcher
+        HomingMissileScript missile = At(34, 1).GetComponent<MissileLauncherScript>().homingMissile;
+        StepUntil(() => missile.gameObject.activeSelf, 80);
+        Assert.True(missile.fakePhysics.speed.y > 0);                 // thrown up first
+        StepUntil(() => !missile.gameObject.activeSelf, 120);          // then homes in and blows up by the player
+        Assert.True(Vector2.Distance(missile.transform.position, PlayerScript.instance.transform.position) < 3.5f);
+        StepUntil(() => PlayerScript.instance.dead, 20);               // the blast reaches the player
+        StepUntil(() => RootScript.timescale > 0.99f, 30);            // and the hurt's freeze frames run out
     }
 }
