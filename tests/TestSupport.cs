@@ -8,13 +8,17 @@ using Xunit;
 
 static class TestSupport
 {
-    /// <summary>Drops every object and points GAME_DATA_DIR at a new empty folder.</summary>
+    /// <summary>
+    /// Drops every object and points GAME_DATA_DIR at a new empty folder. The game starts on the main campaign, as a
+    /// new process would; an earlier test may have left a custom one active in CampaignHandler's static.
+    /// </summary>
     public static string NewDataDir()
     {
         string dir = Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
         StandInPlayerLoop.Reset();
+        CampaignHandler.activeCampaign = CampaignHandler.mainCampaign;
         return dir;
     }
 }
