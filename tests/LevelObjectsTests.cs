@@ -406,4 +406,88 @@ public class LevelObjectsTests
         StepUntil(() => PlayerScript.instance.dead, 20);               // the blast reaches the player
         StepUntil(() => RootScript.timescale > 0.99f, 30);            // and the hurt's freeze frames run out
     }
+
+    /// <summary>Puts the player at pos, healed, as a respawn does, and steps until they are hurt (at most max frames).</summary>
+    static void HurtAt(Vector2 pos, int max)
+    {
+        int before = RatingScreenScript.hurtNrOfTimes;
+        PlayerScript.instance.ResetPlayer(pos);
+        StepUntil(() => RatingScreenScript.hurtNrOfTimes > before, max);
+    }
+
+    [Fact]
+    public void SpikesSawsTogglingDangersBallsAndFlamesHurtThePlayerAndBlocksBreak()
+    {
+        Editor(48, 8, 2);
+        for (int y = 1; y < 8; y++) Builder.lvl[0, y] = Builder.lvl[47, y] = "1";
+        int spike = Type("Spike", p => p.layer = 6,
+            typeof(BoxCollider2D), typeof(AudioSource), typeof(FakePhysicsCollisionDetectionScript), typeof(SpikeScript), typeof(ObjSettingsScript));
+        int saw = Type("SawBlade", p => p.layer = 9,
+            typeof(CircleCollider2D), typeof(AudioSource), typeof(FakePhysicsCollisionDetectionScript), typeof(SawBladeScript), typeof(ObjSettingsScript), "Blade");
+        int rotatingSaw = Type("SawBladeRotating", p =>
+        {
+            Transform blade = p.transform.Find("SawHolder/Saw");
+            (blade.localPosition, blade.gameObject.layer) = (new Vector3(0, 3, 0), 9);
+        }, "SawHolder/Saw", typeof(CircleCollider2D), typeof(AudioSource), typeof(FakePhysicsCollisionDetectionScript), typeof(SawBladeScript), "SawHolder/Saw/Blade",
+            "", typeof(IOScript), typeof(SawBladeRotatingScript), typeof(ObjSettingsScript));
+        int toggle = Type("ToggleDanger", p =>
+        {
+            p.layer = 6;
+            p.GetComponent<ToggleDangerScript>().allThorns = new[] { p.transform.Find("Thorn1"), p.transform.Find("Thorn2") };
+        }, "Thorn1", "Thorn2", "", typeof(BoxCollider2D), typeof(HitScript), typeof(FakePhysicsCollisionDetectionScript), typeof(ToggleDangerScript), typeof(ObjSettingsScript));
+        int ball = Type("BallOnWall", p =>
+        {
+            var physics = p.GetComponent<FakePhysics>();
+            (physics.invokeEventOnCollision, physics.layerMask, physics.gravity) = (true, 64, 0);
+        }, "Ball", "", typeof(AudioSource), typeof(FakePhysics), typeof(BallOnWallScript), typeof(ObjSettingsScript));
+        int breakable = Type("BreakableBlock", p => p.layer = 6, "Piece1", "Piece2", "", typeof(BoxCollider2D), typeof(HitScript), typeof(BreakableBlockScript), typeof(ObjSettingsScript));
+        int explosive = Type("ExplosiveBlock", p => p.layer = 6, typeof(BoxCollider2D), typeof(HitScript), typeof(BlockExplosiveScript), typeof(ObjSettingsScript));
+        Place(spike, 4, 1);
+        Place(saw, 10, 1);
+        Place(rotatingSaw, 18, 1, 2, 20, 3, 50);   // 300 degrees a second, the blade 3 units out
+        Place(toggle, 24, 0);                       // a floor tile
+        Place(ball, 30, 1);
+        Place(breakable, 36, 1);
+        Place(breakable, 37, 1);
+        Place(explosive, 38, 1);
+        Place(breakable, 39, 1);
+        Play();
+        PlayerScript player = PlayerScript.instance;
+
+        HurtAt(new Vector2(8, 6), 40);              // dropped onto the spike
+        InputAction.StandInSet("<Keyboard>/d", true);
+        HurtAt(new Vector2(16, 2), 40);             // walking into the saw
+        InputAction.StandInSet("<Keyboard>/d", false);
+        Steps(1);
+        Assert.True(player.fakePhysics.speed.x < 0);                 // knocked back
+        HurtAt(new Vector2(32.5f, 2), 80);          // in the rotating blade's circle
+        player.ResetPlayer(new Vector2(48, 2));     // on the toggling danger, harmless at first
+        int hurts = RatingScreenScript.hurtNrOfTimes;
+        Steps(30);
+        Assert.Equal(hurts, RatingScreenScript.hurtNrOfTimes);
+        BulletScript.FireBullet(new Vector3(48, 6, 0), Vector3.down, 5, 1, 15, 60);   // a shot makes it dangerous
+        StepUntil(() => RatingScreenScript.hurtNrOfTimes > hurts, 20);
+        HurtAt(new Vector2(54, 2), 120);            // the ball crawls along the floor to the player
+        Assert.True(At(30, 1).transform.position.x < 56);
+
+        var flame = new GameObject("Flame", typeof(ParticleSystem), typeof(FlamethrowerParticleScript));
+        flame.transform.position = new Vector3(84, 2, 0);
+        flame.transform.rotation = Quaternion.Euler(0, 90, 0);     // pointing right
+        ParticleSystem.MainModule main = flame.GetComponent<ParticleSystem>().main;
+        main.startSpeed = 20;
+        flame.GetComponent<ParticleSystem>().Play();
+        HurtAt(new Vector2(90, 2), 40);
+        flame.GetComponent<ParticleSystem>().Stop();
+        Steps(20);
+        hurts = RatingScreenScript.hurtNrOfTimes;
+
+        BulletScript.FireBullet(new Vector3(66, 2, 0), Vector3.right, 5, 1, 15, 60);
+        StepUntil(() => !At(36, 1).GetComponent<BoxCollider2D>().enabled, 20);
+        Assert.True(At(37, 1).GetComponent<BoxCollider2D>().enabled);   // the shot stopped at the first block
+        BulletScript.FireBullet(new Vector3(76, 6, 0), Vector3.down, 5, 1, 15, 60);
+        StepUntil(() => !At(38, 1).activeSelf, 20);                      // the explosive one blows up
+        StepUntil(() => !At(37, 1).GetComponent<BoxCollider2D>().enabled && !At(39, 1).GetComponent<BoxCollider2D>().enabled, 20);   // and breaks its neighbours
+        Assert.Equal(hurts, RatingScreenScript.hurtNrOfTimes);           // out of the player's reach
+        StepUntil(() => RootScript.timescale > 0.99f, 20);
+    }
 }

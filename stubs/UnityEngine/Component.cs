@@ -57,27 +57,34 @@ namespace UnityEngine
             Send(on ? "OnEnable" : "OnDisable");
         }
 
-        static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
+        static readonly Dictionary<(Type, string, Type), MethodInfo> messages = new Dictionary<(Type, string, Type), MethodInfo>();
 
-        internal static MethodInfo FindMessage(Type type, string message)
+        /// <summary>The message method a script declares, without parameters or with one of the type given.</summary>
+        internal static MethodInfo FindMessage(Type type, string message, Type parameter = null)
         {
-            if (messages.TryGetValue((type, message), out MethodInfo m)) return m;
+            if (messages.TryGetValue((type, message, parameter), out MethodInfo m)) return m;
+            Type[] parameters = parameter == null ? Type.EmptyTypes : new[] { parameter };
             for (Type t = type; m == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
             {
-                m = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                m = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, parameters, null);
             }
-            return messages[(type, message)] = m;
+            return messages[(type, message, parameter)] = m;
         }
 
         /// <summary>Calls a Unity message (Awake, Update, ...) if this script declares it. Exceptions are not swallowed.</summary>
-        internal object Send(string message)
+        internal object Send(string message) => Send(message, null, null);
+
+        /// <summary>Calls a Unity message that takes one argument (OnParticleCollision(GameObject), ...) if this script declares it.</summary>
+        internal object Send(string message, object argument) => Send(message, argument.GetType(), argument);
+
+        object Send(string message, Type parameter, object argument)
         {
             if (!(this is MonoBehaviour)) return null;
-            MethodInfo m = FindMessage(GetType(), message);
+            MethodInfo m = FindMessage(GetType(), message, parameter);
             if (m == null) return null;
             try
             {
-                return m.Invoke(this, null);
+                return m.Invoke(this, parameter == null ? null : new[] { argument });
             }
             catch (TargetInvocationException e)
             {

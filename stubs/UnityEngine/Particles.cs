@@ -1,5 +1,10 @@
-// Stand-in for Unity's ParticleSystem (with MainModule and MinMaxCurve), ParticleCollisionEvent and ParticlePhysicsExtensions: no particles; Play and Stop flip the playing state.
+// Stand-in for Unity's ParticleSystem (with MainModule and MinMaxCurve), ParticleCollisionEvent and ParticlePhysicsExtensions:
+// Play and Stop flip the playing state. Nothing is drawn, so particles are only kept where they matter: a system whose object
+// has a script taking OnParticleCollision (its collision messages are on) emits particles with Unity's defaults (10 a second,
+// 5 s of life, startSpeed along the shape cone's axis, the system's forward) that collide in 2D with every collider, bounce
+// off it, and send OnParticleCollision to the scripts of both sides once a frame.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -53,6 +58,7 @@ namespace UnityEngine
                 if (p.playing) continue;
                 p.playing = true;
                 p.startedAt = Time.time;
+                if (!colliding.Contains(p) && p.SendsCollisionMessages) colliding.Add(p);
             }
         }
 
@@ -61,8 +67,60 @@ namespace UnityEngine
             foreach (ParticleSystem p in WithChildren()) p.playing = false;
         }
 
-        /// <summary>Removes the particles alive; there are none here.</summary>
-        public void Clear(bool withChildren = true) { }
+        /// <summary>Removes the particles alive.</summary>
+        public void Clear(bool withChildren = true)
+        {
+            foreach (ParticleSystem p in withChildren ? WithChildren() : new[] { this }) p.particles.Clear();
+        }
+
+        const float RateOverTime = 10f, StartLifetime = 5f;
+        static readonly List<ParticleSystem> colliding = new List<ParticleSystem>();
+        readonly List<(Vector3 position, Vector3 velocity, float age)> particles = new List<(Vector3, Vector3, float)>();
+        internal readonly Dictionary<GameObject, List<ParticleCollisionEvent>> collisions = new Dictionary<GameObject, List<ParticleCollisionEvent>>();
+        float toEmit;
+
+        static ParticleSystem() => StandInPlayerLoop.OnReset += () => colliding.Clear();
+
+        bool SendsCollisionMessages => gameObject.GetComponents<MonoBehaviour>().Any(m => Behaviour.FindMessage(m.GetType(), "OnParticleCollision", typeof(GameObject)) != null);
+
+        /// <summary>Moves the particles of the systems that send collision messages by one frame of scaled time.</summary>
+        internal static void SimulateAll(float dt)
+        {
+            colliding.RemoveAll(p => p.destroyed);
+            foreach (ParticleSystem p in colliding.ToArray()) if (p.gameObject.activeInHierarchy) p.Simulate(dt);
+        }
+
+        void Simulate(float dt)
+        {
+            collisions.Clear();
+            if (playing)
+            {
+                for (toEmit += RateOverTime * dt; toEmit >= 1; toEmit--) particles.Add((transform.position, transform.forward * startSpeed.constant, 0));
+            }
+            for (int i = particles.Count - 1; i >= 0; i--)
+            {
+                var (position, velocity, age) = particles[i];
+                if ((age += dt) >= StartLifetime) { particles.RemoveAt(i); continue; }
+                Vector3 next = position + velocity * dt;
+                // A particle born inside a collider passes out of it.
+                RaycastHit2D hit = Physics2D.LinecastAll(position, next).FirstOrDefault(h => h.distance > 0);
+                if (hit)
+                {
+                    GameObject other = hit.collider.gameObject;
+                    if (!collisions.TryGetValue(other, out List<ParticleCollisionEvent> events)) collisions[other] = events = new List<ParticleCollisionEvent>();
+                    events.Add(new ParticleCollisionEvent { intersection = hit.point, normal = hit.normal });
+                    next = hit.point;
+                    Vector2 bounced = Vector2.Reflect(velocity, hit.normal);
+                    velocity = new Vector3(bounced.x, bounced.y, velocity.z);
+                }
+                particles[i] = (next, velocity, age);
+            }
+            foreach (GameObject other in collisions.Keys.ToArray())
+            {
+                foreach (MonoBehaviour m in gameObject.GetComponents<MonoBehaviour>()) m.Send("OnParticleCollision", other);
+                if (!other.destroyed) foreach (MonoBehaviour m in other.GetComponents<MonoBehaviour>()) m.Send("OnParticleCollision", gameObject);
+            }
+        }
     }
 
     public struct ParticleCollisionEvent
@@ -73,11 +131,12 @@ namespace UnityEngine
 
     public static class ParticlePhysicsExtensions
     {
-        /// <summary>No particles collide here: the list is emptied and 0 returned.</summary>
+        /// <summary>The collisions of this frame's particles with go.</summary>
         public static int GetCollisionEvents(this ParticleSystem ps, GameObject go, List<ParticleCollisionEvent> collisionEvents)
         {
             collisionEvents.Clear();
-            return 0;
+            if (ps.collisions.TryGetValue(go, out List<ParticleCollisionEvent> events)) collisionEvents.AddRange(events);
+            return collisionEvents.Count;
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's player loop and Time: one Step() is one 1/60 s frame (Start, FixedUpdate, Update,
-// coroutines, LateUpdate, then the destroys of the frame). Reset() drops every object, for tests.
+// coroutines, particles, LateUpdate, then the destroys of the frame). Reset() drops every object, for tests.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -46,6 +46,7 @@ namespace UnityEngine
                 if (m.destroyed) continue;
                 foreach (Coroutine co in m.coroutines.ToArray()) co.Advance();
             }
+            ParticleSystem.SimulateAll(Time.deltaTime);
             Broadcast("LateUpdate");
             RunDestroys();
             if (!quitRequested) return true;
