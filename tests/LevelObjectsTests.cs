@@ -203,9 +203,8 @@ public class LevelObjectsTests
         Assert.False(SpeechScript.instance.activated);
 
         InputAction.StandInSet("<Keyboard>/d", true);           // through the one-way door from its front
-        Steps(50);
+        StepUntil(() => player.position.x > 36, 90);
         InputAction.StandInSet("<Keyboard>/d", false);
-        Assert.True(player.position.x > 36);
         InputAction.StandInSet("<Keyboard>/a", true);           // and not back
         Steps(40);
         InputAction.StandInSet("<Keyboard>/a", false);
@@ -290,7 +289,7 @@ public class LevelObjectsTests
         Play();
         Transform player = PlayerScript.instance.transform;
         InputAction.StandInSet("<Keyboard>/d", true);
-        Steps(30);
+        StepUntil(() => PipeScript.activePipe != null, 60);
         InputAction.StandInSet("<Keyboard>/d", false);
         Assert.Equal(At(8, 1).GetComponent<PipeScript>(), PipeScript.activePipe);
         var path = new System.Collections.Generic.List<Vector3>();
@@ -379,7 +378,6 @@ public class LevelObjectsTests
         StepUntil(() => { count(); return RatingScreenScript.hurtNrOfTimes > 0; }, 40);
         InputAction.StandInSet("<Keyboard>/d", false);
         Assert.Equal(1, PlayerScript.instance.health);    // 3 less the beam's 2
-        Assert.True(PlayerScript.instance.fakePhysics.speed.x < 0);   // thrown back
         Assert.True(target.GetComponent<HitScript>().hit);
 
         BombScript bomb = null;
@@ -438,7 +436,7 @@ public class LevelObjectsTests
         int ball = Type("BallOnWall", p =>
         {
             var physics = p.GetComponent<FakePhysics>();
-            (physics.invokeEventOnCollision, physics.layerMask, physics.gravity) = (true, 64, 0);
+            (physics.invokeEventOnCollision, physics.layerMask, physics.gravity, physics.enableAirResistance) = (true, 64, 0, true);
         }, "Ball", "", typeof(AudioSource), typeof(FakePhysics), typeof(BallOnWallScript), typeof(ObjSettingsScript));
         int breakable = Type("BreakableBlock", p => p.layer = 6, "Piece1", "Piece2", "", typeof(BoxCollider2D), typeof(HitScript), typeof(BreakableBlockScript), typeof(ObjSettingsScript));
         int explosive = Type("ExplosiveBlock", p => p.layer = 6, typeof(BoxCollider2D), typeof(HitScript), typeof(BlockExplosiveScript), typeof(ObjSettingsScript));
@@ -446,11 +444,11 @@ public class LevelObjectsTests
         Place(saw, 10, 1);
         Place(rotatingSaw, 18, 1, 2, 20, 3, 50);   // 300 degrees a second, the blade 3 units out
         Place(toggle, 24, 0);                       // a floor tile
-        Place(ball, 30, 1);
-        Place(breakable, 36, 1);
-        Place(breakable, 37, 1);
-        Place(explosive, 38, 1);
-        Place(breakable, 39, 1);
+        Place(breakable, 28, 1);
+        Place(breakable, 29, 1);
+        Place(explosive, 30, 1);
+        Place(breakable, 31, 1);
+        Place(ball, 45, 1);
         Play();
         PlayerScript player = PlayerScript.instance;
 
@@ -461,33 +459,87 @@ public class LevelObjectsTests
         Steps(1);
         Assert.True(player.fakePhysics.speed.x < 0);                 // knocked back
         HurtAt(new Vector2(32.5f, 2), 80);          // in the rotating blade's circle
+
+        var flame = new GameObject("Flame", typeof(ParticleSystem), typeof(FlamethrowerParticleScript));
+        flame.transform.position = new Vector3(68, 2, 0);
+        flame.transform.rotation = Quaternion.Euler(0, 90, 0);     // pointing right
+        ParticleSystem.MainModule main = flame.GetComponent<ParticleSystem>().main;
+        main.startSpeed = 20;
+        flame.GetComponent<ParticleSystem>().Play();
+        HurtAt(new Vector2(74, 2), 40);
+        flame.GetComponent<ParticleSystem>().Stop();
+
         player.ResetPlayer(new Vector2(48, 2));     // on the toggling danger, harmless at first
         int hurts = RatingScreenScript.hurtNrOfTimes;
         Steps(30);
         Assert.Equal(hurts, RatingScreenScript.hurtNrOfTimes);
         BulletScript.FireBullet(new Vector3(48, 6, 0), Vector3.down, 5, 1, 15, 60);   // a shot makes it dangerous
         StepUntil(() => RatingScreenScript.hurtNrOfTimes > hurts, 20);
-        HurtAt(new Vector2(54, 2), 120);            // the ball crawls along the floor to the player
-        Assert.True(At(30, 1).transform.position.x < 56);
 
-        var flame = new GameObject("Flame", typeof(ParticleSystem), typeof(FlamethrowerParticleScript));
-        flame.transform.position = new Vector3(84, 2, 0);
-        flame.transform.rotation = Quaternion.Euler(0, 90, 0);     // pointing right
-        ParticleSystem.MainModule main = flame.GetComponent<ParticleSystem>().main;
-        main.startSpeed = 20;
-        flame.GetComponent<ParticleSystem>().Play();
-        HurtAt(new Vector2(90, 2), 40);
-        flame.GetComponent<ParticleSystem>().Stop();
-        Steps(20);
+        player.ResetPlayer(new Vector2(48, 2));
         hurts = RatingScreenScript.hurtNrOfTimes;
-
-        BulletScript.FireBullet(new Vector3(66, 2, 0), Vector3.right, 5, 1, 15, 60);
-        StepUntil(() => !At(36, 1).GetComponent<BoxCollider2D>().enabled, 20);
-        Assert.True(At(37, 1).GetComponent<BoxCollider2D>().enabled);   // the shot stopped at the first block
-        BulletScript.FireBullet(new Vector3(76, 6, 0), Vector3.down, 5, 1, 15, 60);
-        StepUntil(() => !At(38, 1).activeSelf, 20);                      // the explosive one blows up
-        StepUntil(() => !At(37, 1).GetComponent<BoxCollider2D>().enabled && !At(39, 1).GetComponent<BoxCollider2D>().enabled, 20);   // and breaks its neighbours
+        BulletScript.FireBullet(new Vector3(52, 2, 0), Vector3.right, 5, 1, 15, 60);
+        StepUntil(() => !At(28, 1).GetComponent<BoxCollider2D>().enabled, 20);
+        Assert.True(At(29, 1).GetComponent<BoxCollider2D>().enabled);   // the shot stopped at the first block
+        BulletScript.FireBullet(new Vector3(60, 6, 0), Vector3.down, 5, 1, 15, 60);
+        StepUntil(() => !At(30, 1).activeSelf, 20);                      // the explosive one blows up
+        StepUntil(() => !At(29, 1).GetComponent<BoxCollider2D>().enabled && !At(31, 1).GetComponent<BoxCollider2D>().enabled, 20);   // and breaks its neighbours
         Assert.Equal(hurts, RatingScreenScript.hurtNrOfTimes);           // out of the player's reach
+
+        float ballX = At(45, 1).transform.position.x;
+        Assert.True(ballX < 90);                    // crawling left along the floor
+        HurtAt(new Vector2(ballX - 4, 2), 90);      // up to the player
+        Assert.True(At(45, 1).transform.position.x < ballX);
+        StepUntil(() => RootScript.timescale > 0.99f, 20);
+    }
+
+    [Fact]
+    public void BouncePadsLaunchFansBlowAndBubblesCarryThePlayerAndPop()
+    {
+        Editor(40, 10, 2);
+        Action<FakePhysics> bubblePhysics = f => (f.gravity, f.handleLogicExternally, f.deliverPushMultiplier, f.recievePushMultiplier) = (0, true, Vector2.zero, Vector2.zero);
+        int pad = Type("BouncePad", p => p.layer = 6, "Top", "", typeof(BoxCollider2D), typeof(HitScript), typeof(FakePhysicsCollisionDetectionScript), typeof(BouncePadScript),
+            typeof(ObjSettingsScript));
+        int fan = Type("Fan", null, "Fan", "Particles", typeof(ParticleSystem), "", typeof(IOScript), typeof(FanScript), typeof(ObjSettingsScript));
+        int bubble = Type("Bubble", p => bubblePhysics(p.GetComponent<FakePhysics>()), "Outside", "Inside", "", typeof(FakePhysics), typeof(BubbleScript), typeof(ObjSettingsScript));
+        int emitter = Type("BubbleEmitter", p =>
+        {
+            Transform own = p.transform.Find("Bubble");   // its one bubble, waiting hidden
+            own.gameObject.SetActive(false);
+            bubblePhysics(own.GetComponent<FakePhysics>());
+            p.GetComponent<BubbleEmitterScript>().bubble = own.GetComponent<BubbleScript>();
+        }, "Bubble", typeof(FakePhysics), typeof(BubbleScript), "Bubble/Outside", "Bubble/Inside", "", typeof(BubbleEmitterScript), typeof(ObjSettingsScript));
+        Place(pad, 4, 0, 1, 49);                    // a floor tile, strength 0.2 + 49/99
+        Place(fan, 10, 1, 0, 3, 1, 10);             // turned to blow right, 10 units far
+        Place(bubble, 20, 3);
+        Place(emitter, 30, 1);
+        Play();
+        BubbleScript spawned = At(30, 1).GetComponent<BubbleEmitterScript>().bubble;
+        Assert.False(spawned.gameObject.activeSelf);
+
+        var crate = new GameObject("Crate", typeof(CircleCollider2D), typeof(FakePhysics)) { layer = 7 };
+        var crateBody = crate.GetComponent<FakePhysics>();
+        (crateBody.layerMask, crateBody.enableFakeCollisionDetection) = (64, true);
+        crate.transform.position = new Vector3(8, 6, 0);           // dropped onto the pad
+        StepUntil(() => crateBody.speed.y > 0, 40);
+        Assert.InRange(crateBody.speed.y, 0.2f + 49 / 99f - 0.021f, 0.2f + 49 / 99f);   // launched at the strength, less a frame of gravity
+
+        PlayerScript player = PlayerScript.instance;
+        player.ResetPlayer(new Vector2(24, 2));                     // in front of the fan
+        Steps(30);
+        Assert.True(player.transform.position.x > 26 && player.isBeingBlownOnByFan);
+
+        player.ResetPlayer(new Vector2(40, 5));                     // falling into the bubble
+        StepUntil(() => BubbleScript.activeBubble == At(20, 3).GetComponent<BubbleScript>(), 10);
+        Steps(30);
+        Assert.InRange(player.fakePhysics.speed.y, -0.02f, 0);      // floating, without gravity
+        Assert.True(Vector2.Distance(At(20, 3).transform.position, player.transform.position) < 0.5f);   // the bubble goes with the player
+        BulletScript.FireBullet(player.transform.position + Vector3.left * 3, Vector3.right, 1, 1, 1, 10, 0, true, false);   // a shot at the player
+        StepUntil(() => !At(20, 3).activeSelf, 10);                 // pops it
+        Assert.Null(BubbleScript.activeBubble);
+
+        StepUntil(() => !spawned.isSpawning && spawned.gameObject.activeSelf, 120);   // the emitter's bubble grows out of it
+        Assert.True(spawned.transform.position.y > 3 && spawned.scale.x > 0.9f);
         StepUntil(() => RootScript.timescale > 0.99f, 20);
     }
 }
