@@ -542,4 +542,143 @@ public class LevelObjectsTests
         Assert.True(spawned.transform.position.y > 3 && spawned.scale.x > 0.9f);
         StepUntil(() => RootScript.timescale > 0.99f, 20);
     }
+
+    [Fact]
+    public void ASpeechTriggerTypesItsTextOutAndClosesAndASpeechStopperEndsIt()
+    {
+        Editor(24, 8, 2);
+        int zone = Type("TriggerZone", p => Io(p, -1, 3), "Icon", "Zone", typeof(SpriteRenderer), "", typeof(IOScript), typeof(TriggerZoneScript), typeof(ObjSettingsScript));
+        int speech = Type("SpeechTrigger", p =>
+        {
+            Io(p, 1, -1);
+            p.GetComponent<SpeechTriggerScript>().speechText = new[] { "Hi, you.", "Second line here." };
+        }, "Icon", "", typeof(IOScript), typeof(SpeechTriggerScript), typeof(ObjSettingsScript));
+        int stopper = Type("SpeechStopper", p => Io(p, 1, -1), "Icon", "", typeof(IOScript), typeof(SpeechStopperScript), typeof(ObjSettingsScript));
+        for (int channel = 1; channel <= 3; channel++) Place(zone, 2 + channel * 4, 1, 3, channel, 6, 50, 7, 50);   // one tile each, at x = 12, 20, 28
+        Place(speech, 6, 5, 1, 1, 2, 0);            // on channel 1, the first text
+        Place(speech, 10, 5, 1, 2, 2, 1);           // on channel 2, the second
+        Place(stopper, 14, 5, 1, 3);
+        Play();
+        SpeechScript box = SpeechScript.instance;
+        var text = box.transform.Find("Background/Mask/Text").GetComponent<TMPro.TextMeshProUGUI>();
+        Func<string> shown = () => text.text.Split("<color=black>")[0];   // the rest is typed in black, unseen
+
+        PlayerScript.instance.Teleport(new Vector2(12, 2.5f), true);
+        StepUntil(() => box.activated, 3);
+        var typed = new System.Collections.Generic.List<string>();
+        for (int i = 0; i < 16; i++)
+        {
+            Steps(1);
+            typed.Add(shown());
+        }
+        // A letter a frame; 4 frames after a comma, 3 after a space.
+        Assert.Equal(new[] { "H", "Hi", "Hi,", "Hi,", "Hi,", "Hi,", "Hi, ", "Hi, ", "Hi, ", "Hi, y", "Hi, yo", "Hi, you", "Hi, you.", "Hi, you.", "Hi, you.", "Hi, you." }, typed);
+        Assert.True(GameObject.Find("GameAssets/Canvas/Speech/Background") != null);
+        Press("<Keyboard>/e");                      // the interact key closes the finished speech
+        Assert.False(box.activated);
+        Steps(20);
+        Assert.Null(GameObject.Find("GameAssets/Canvas/Speech/Background"));
+
+        PlayerScript.instance.Teleport(new Vector2(20, 2.5f), true);
+        StepUntil(() => shown() == "Second", 10);
+        PlayerScript.instance.Teleport(new Vector2(28, 2.5f), true);   // the stopper's channel
+        Steps(2);
+        Assert.False(box.activated);
+        Assert.StartsWith("Second", shown());
+        PlayerScript.instance.Teleport(new Vector2(12, 2.5f), true);   // a trigger speaks once a play
+        Steps(3);
+        Assert.False(box.activated);
+    }
+
+    [Fact]
+    public void TheCinematicCoordinatorPlaysACloseUpAndTheSocialMediaRigPlaysItsScript()
+    {
+        Editor(24, 8, 2);
+        int speech = Type("SpeechTrigger", p =>
+        {
+            Io(p, -1, -1);
+            p.GetComponent<SpeechTriggerScript>().speechText = new[] { "Look at me." };
+        }, "Icon", "", typeof(IOScript), typeof(SpeechTriggerScript), typeof(ObjSettingsScript));
+        Place(speech, 6, 5, 2, 0, 3, 60);           // always on, zooming in
+        Play();
+        Transform cinematic = CinematicCoordinatorScript.instance.transform;
+        CinematicCharacterScript character = CinematicCharacterScript.instance;
+        Renderer playerMesh = PlayerScript.instance.transform.Find("PlayerVisuals/Player").GetComponent<SkinnedMeshRenderer>();
+        Transform head = character.transform.Find("Armature/Body/Head");
+        StepUntil(() => cinematic.Find("HighResPlayer").gameObject.activeSelf, 10);   // halfway in, the close-up model takes over
+        Assert.True(cinematic.Find("CinematicPlayerCamera").gameObject.activeSelf);
+        Assert.False(playerMesh.enabled);
+        Assert.True(character.theAnimator.GetBool("ReadyGuns"));
+        Quaternion before = head.localRotation;
+        Steps(10);
+        Assert.True(RootScript.rootInstance.paused);                 // play waits while it is shown
+        Assert.NotEqual(before, head.localRotation);                 // the head moves as it talks
+        Assert.True(cinematic.Find("Audio/Start").GetComponent<AudioSource>().volume > 0);
+        var line = SpeechScript.instance.transform.Find("Background/Mask/Text").GetComponent<TMPro.TextMeshProUGUI>();
+        StepUntil(() => line.text == "Look at me.<color=black>", 30);   // typed out
+        Press("<Keyboard>/e");                                       // closing the speech zooms back out
+        StepUntil(() => CinematicCoordinatorScript.instance.zoomTransition == 0, 12);
+        Assert.False(cinematic.Find("HighResPlayer").gameObject.activeSelf);
+        Assert.True(playerMesh.enabled);
+        Assert.False(RootScript.rootInstance.paused);
+
+        // The social-media rig is a scene of its own: the script text, a camera, the presenter and his devil.
+        TestSupport.NewDataDir();
+        string script = System.IO.Path.Combine(Application.dataPath, "speech.txt");
+        System.IO.File.WriteAllText(script, "Hello §there §friend.|Bye §now.");
+        try
+        {
+            var canvas = new GameObject("Canvas");
+            foreach (string name in new[] { "Text", "CheatText" }) new GameObject(name, typeof(TMPro.TextMeshProUGUI)).transform.SetParent(canvas.transform, false);
+            var rig = new GameObject("Rig");
+            rig.SetActive(false);
+            foreach (string name in new[] { "O", "E", "A", "M", "Start" }) Child(rig.transform, "Audio/" + name).gameObject.AddComponent<AudioSource>();
+            Child(rig.transform, "Sirens1");
+            Child(rig.transform, "Sirens2");
+            foreach (string name in new[] { "Presenter", "Devil" })
+            {
+                Transform body = Child(rig.transform, name);
+                body.gameObject.AddComponent<Animator>();
+                var presenter = body.gameObject.AddComponent<CinematicCharacterForSocialMediaScript>();
+                (presenter.isSatan, presenter.speechAudioCurve) = (name == "Devil", new AnimationCurve());
+                Child(body, "Head").gameObject.AddComponent<SkinnedMeshRenderer>();
+                foreach (string path in new[] { "Armature/Body/Head", "Armature/Body/ArmUpper_L/ArmLower_L/Hand_L/Shotgun", "Armature/Body/ArmUpper_R/ArmLower_R/Hand_R/Pistol",
+                    "Armature/Body/HighResSatan_Line_L", "Armature/Body/HighResSatan_Line_R" }) Child(body, path);
+            }
+            rig.transform.Find("Devil").GetComponent<CinematicCharacterForSocialMediaScript>().textColor = Color.red;
+            var camera = new GameObject("Camera", typeof(Camera), typeof(SocialMediaCameraScript));
+            Scene.Fill(rig);                                 // its sound clips
+            rig.SetActive(true);
+            var text = canvas.transform.Find("Text").GetComponent<TMPro.TextMeshProUGUI>();
+            Assert.Equal("Hello there friend.", text.text);
+            Assert.Equal("Hello there friend.\nBye now.", canvas.transform.Find("CheatText").GetComponent<TMPro.TextMeshProUGUI>().text);
+            Steps(1);
+            var shown = new System.Collections.Generic.List<int> { text.maxVisibleCharacters };
+            for (int i = 0; i < 4; i++)
+            {
+                Press("<Keyboard>/leftShift");              // the next word
+                shown.Add(text.maxVisibleCharacters);
+            }
+            Assert.Equal(new[] { 0, 6, 12, 19, 4 }, shown);
+            Assert.Equal("Bye now.", text.text);
+            Press("<Keyboard>/f6");                          // the devil takes over
+            Assert.False(rig.transform.Find("Presenter").gameObject.activeSelf);
+            Assert.True(rig.transform.Find("Devil").gameObject.activeSelf);
+            Assert.Equal(Color.red, text.color);
+
+            InputAction.StandInSet("<Gamepad>/start", true);   // the arms are let go, the gamepad flies the camera
+            Steps(1);
+            InputAction.StandInSet("<Gamepad>/start", false);
+            InputAction.StandInSet("<Gamepad>/leftStick", new Vector2(0, 1));
+            Steps(30);
+            InputAction.StandInSet("<Gamepad>/leftStick", Vector2.zero);
+            Assert.True(camera.transform.position.z > 0.4f);
+            Press("<Gamepad>/buttonEast");                   // and B puts it back
+            Assert.Equal(Vector3.zero, camera.transform.position);
+        }
+        finally
+        {
+            System.IO.File.Delete(script);
+        }
+    }
 }
