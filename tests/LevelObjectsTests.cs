@@ -681,4 +681,84 @@ public class LevelObjectsTests
             System.IO.File.Delete(script);
         }
     }
+
+    [Fact]
+    public void WobbleSlowRotationColourCopyLineCircleAndDigitsShowWhatTheyAreSetTo()
+    {
+        Editor(16, 8, 2);
+        Play();
+        // A kill counter: four one-digit displays of seven segments each. KillCounterScript sets them in its Start, so
+        // the displays must have started (and found their segments) first; they are running here before it is added.
+        var counter = new GameObject("KillCounter");
+        Child(counter.transform, "Flash");
+        foreach (string display in new[] { "KillNrLeft", "KillNrRight", "TotalNrLeft", "TotalNrRight" })
+        {
+            Child(counter.transform, display).gameObject.AddComponent<DigitalNumberScript>();
+            for (int i = 1; i <= 7; i++) Child(counter.transform, display + "/" + i);
+        }
+        Steps(1);
+        counter.AddComponent<KillCounterScript>();
+        Steps(1);
+        // The seven segments of a display, top, top right, bottom right, bottom, bottom left, top left, middle: shown or not.
+        Func<string, string> segments = display => string.Concat(Enumerable.Range(1, 7).Select(i => counter.transform.Find(display + "/" + i).localScale.z > 0 ? "1" : "0"));
+        Assert.Equal("0000000", segments("KillNrLeft"));
+        Assert.Equal("1111110", segments("KillNrRight"));      // 0
+        RootScript.nrOfSpawnedEnemies = 12;
+        RootScript.nrOfSpawnedEnemiesKilled = 7;
+        Steps(1);
+        Assert.Equal("0000000", segments("KillNrLeft"));       // one digit: the left display stays dark
+        Assert.Equal("1110000", segments("KillNrRight"));      // 7
+        Assert.Equal("0110000", segments("TotalNrLeft"));      // 1
+        Assert.Equal("1101101", segments("TotalNrRight"));     // 2
+        Assert.Equal(Vector3.zero, counter.transform.Find("Flash").localPosition);   // a kill flashes
+        Steps(6);
+        Assert.Equal(Vector3.forward, counter.transform.Find("Flash").localPosition);
+
+        var anchor = new GameObject("Anchor");
+        var hat = new GameObject("Hat", typeof(WobbleScript));
+        hat.transform.SetParent(anchor.transform, false);
+        Steps(1);
+        anchor.transform.position = new Vector3(2, 0, 0);        // the anchor jumps right: the hat lags behind, leaning
+        Steps(2);
+        Assert.True(hat.transform.localPosition.x < 0);
+        Assert.NotEqual(Quaternion.identity, hat.transform.localRotation);
+        StepUntil(() => hat.transform.localPosition.magnitude < 0.01f, 120);   // and settles back
+
+        var rock = new GameObject("BackgroundRock", typeof(MeshRenderer), typeof(SlowRotationScript));
+        Steps(2);
+        Quaternion turned = rock.transform.rotation;
+        Steps(10);
+        Assert.NotEqual(turned, rock.transform.rotation);        // turning slowly
+        Assert.True(rock.GetComponent<MeshRenderer>().bounds.min.z >= 5.999f);   // and kept behind the play plane
+
+        var button = new GameObject("Button", typeof(RectTransform), typeof(UnityEngine.UI.Button));
+        UnityEngine.UI.ColorBlock colors = button.GetComponent<UnityEngine.UI.Button>().colors;
+        colors.selectedColor = Color.red;
+        button.GetComponent<UnityEngine.UI.Button>().colors = colors;
+        var label = new GameObject("Label", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI), typeof(CopyColorFromParentScript));
+        label.transform.SetParent(button.transform, false);
+        label.GetComponent<TMPro.TextMeshProUGUI>().color = Color.blue;
+        Steps(1);
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(button);
+        Steps(1);
+        Assert.Equal(Color.red, label.GetComponent<TMPro.TextMeshProUGUI>().color);
+        UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);
+        Steps(1);
+        Assert.Equal(Color.blue, label.GetComponent<TMPro.TextMeshProUGUI>().color);
+
+        var ring = new GameObject("Circle", typeof(ConsistentLineCircleScript));
+        new GameObject("Line").transform.SetParent(ring.transform, false);
+        ring.GetComponent<ConsistentLineCircleScript>().sizeCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 1), new Keyframe(1, 0));
+        ring.GetComponent<ConsistentLineCircleScript>().expand = true;
+        Steps(1);
+        Assert.False(ring.activeSelf);                           // made its 32 pieces and waits hidden
+        ring.GetComponent<ConsistentLineCircleScript>().TriggerCircle(5, 30);   // as a knock-back shows it
+        Steps(9);                                                // 5 + 1.3 a frame: nearly half way
+        Transform[] pieces = ring.GetComponentsInChildren<Transform>().Where(t => t != ring.transform).ToArray();
+        Assert.Equal(32, pieces.Length);
+        Assert.All(pieces, piece => Assert.Equal(5 + 9 * 1.3f, piece.localPosition.magnitude, 2));
+        Assert.All(pieces, piece => Assert.InRange(piece.localScale.x, 0.35f, 0.4f));
+        Steps(12);
+        Assert.False(ring.activeSelf);                           // gone once past 30
+    }
 }
