@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
-using Terrain = LvlBuilderScript.LvlPieceInfo.TerrainDefinition;
 
 /// <summary>
 /// Level objects in play: each test opens the level editor on the host's scene, writes its pieces and their settings
@@ -128,6 +127,23 @@ public class LevelObjectsTests
         (gate.mainIO, gate.secondaryIO, gate.isOrGate) = (io[0], io[1], or);
     }
 
+    /// <summary>Steps until the condition holds, at most max frames; returns the frames stepped.</summary>
+    static int StepUntil(Func<bool> done, int max)
+    {
+        int n = 0;
+        for (; n < max && !done(); n++) StandInPlayerLoop.Step();
+        Assert.True(done(), "not reached in " + max + " frames");
+        return n;
+    }
+
+    /// <summary>Puts the player at pos, healed, as a respawn does, and steps until they are hurt (at most max frames).</summary>
+    static void HurtAt(Vector2 pos, int max)
+    {
+        int before = RatingScreenScript.hurtNrOfTimes;
+        PlayerScript.instance.ResetPlayer(pos);
+        StepUntil(() => RatingScreenScript.hurtNrOfTimes > before, max);
+    }
+
     [Fact]
     public void SwitchesZonesTimersAndGatesDriveTheChannelsThatDoorsLasersSawsAndStoppersFollow()
     {
@@ -181,6 +197,8 @@ public class LevelObjectsTests
         Assert.Equal(angle, Angle(10, 5, "LaserBase"));         // paused with the timer
         Assert.Equal(0, saves);                                 // no checkpoint saved in the zone
 
+        // The button toggles on an interaction. No code of the game's sets InteractScript.isInteracting (the player
+        // reads the interact key but looks up no interactable), so the test sets it as that interaction would.
         At(1, 6).GetComponent<InteractScript>().isInteracting = true;
         SpeechScript.instance.Speak("Hi");
         Steps(3);
@@ -315,15 +333,6 @@ public class LevelObjectsTests
         Near(Vector3.left, target.GetComponent<HitScript>().hitDirection);
     }
 
-    /// <summary>Steps until the condition holds, at most max frames; returns the frames stepped.</summary>
-    static int StepUntil(Func<bool> done, int max)
-    {
-        int n = 0;
-        for (; n < max && !done(); n++) StandInPlayerLoop.Step();
-        Assert.True(done(), "not reached in " + max + " frames");
-        return n;
-    }
-
     [Fact]
     public void LaserBeamsHurtAndLaunchersCannonsAndBombEmittersFireOnTheirSchedule()
     {
@@ -403,14 +412,6 @@ public class LevelObjectsTests
         Assert.True(Vector2.Distance(missile.transform.position, PlayerScript.instance.transform.position) < 3.5f);
         StepUntil(() => PlayerScript.instance.dead, 20);               // the blast reaches the player
         StepUntil(() => RootScript.timescale > 0.99f, 30);            // and the hurt's freeze frames run out
-    }
-
-    /// <summary>Puts the player at pos, healed, as a respawn does, and steps until they are hurt (at most max frames).</summary>
-    static void HurtAt(Vector2 pos, int max)
-    {
-        int before = RatingScreenScript.hurtNrOfTimes;
-        PlayerScript.instance.ResetPlayer(pos);
-        StepUntil(() => RatingScreenScript.hurtNrOfTimes > before, max);
     }
 
     [Fact]
