@@ -363,18 +363,17 @@ public class PlayerScript : MonoBehaviour
         }
         else if (ranWeapon == primaryWeapon)
         {
-            randomWeaponDropNr++;
-            if (randomWeaponDropNr >= allowedDroppedWeaponsInRandomOrder.Count)
-            {
-                RandomizeOrderOfAllowedDroppedWeapons();
-            }
-
             if (allowedDroppedWeaponsInRandomOrder[randomWeaponDropNr] == primaryWeapon)
             {
                 randomWeaponDropNr++;
             }
 
             ranWeapon = allowedDroppedWeaponsInRandomOrder[randomWeaponDropNr];
+            randomWeaponDropNr++;
+            if (randomWeaponDropNr >= allowedDroppedWeaponsInRandomOrder.Count)
+            {
+                RandomizeOrderOfAllowedDroppedWeapons();
+            }
         }
 
         // With only these two weapons allowed, a Burst Pistol is not dropped for a Machine Gun
@@ -3723,7 +3722,7 @@ public class PlayerScript : MonoBehaviour
             horizontal = Physics2D.Raycast(transform.position + Vector3.up * 0.7f, Vector2.right, 1f, layerMaskWithoutJumpThroughPlatform);
             if (horizontal)
             {
-                transform.position = horizontal.point - Vector2.right - Vector2.down * 0.7f;
+                transform.position = horizontal.point - Vector2.right + Vector2.down * 0.7f;
                 isShootJumping = false;
             }
         }
