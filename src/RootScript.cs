@@ -18,7 +18,7 @@ public class RootScript : MonoBehaviour
     /// </summary>
     public static float timescale = 1f, unscaledTimescale = 1f;
     /// <summary>Ticks per second: timescale 1 is one frame of 1/framerate seconds.</summary>
-    public static readonly float framerate = 60f;
+    public const float framerate = 60f;
     public static float referenceTimescale = 1f;
     public static float targetTimescale = 1f;
 
