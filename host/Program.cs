@@ -32,7 +32,11 @@ public static class Scene
             "BloodMist", typeof(ParticleSystem), "BloodMistGrey", typeof(ParticleSystem), "Explosion", typeof(ParticleSystem),
             "ExplosionSmall", typeof(ParticleSystem), "BloodExplosionSmall", typeof(ParticleSystem), "WhiteFlash", typeof(ParticleSystem),
             "WhiteFlashBig", typeof(ParticleSystem));
-        Root("Music", typeof(AudioSource), typeof(MusicHandlerScript), typeof(MusicMixerScript));
+        GameObject music = Root("Music", typeof(AudioSource), typeof(MusicHandlerScript), typeof(MusicMixerScript));
+        // The music library asset: one placeholder clip per layer.
+        var library = Resources.Load<MusicMixerLibrary>("MusicMixerLibrary");
+        foreach (FieldInfo f in typeof(MusicMixerLibrary).GetFields()) f.SetValue(library, new List<AudioClip> { Resources.Load<AudioClip>("Music/" + f.Name) });
+        music.GetComponent<MusicMixerScript>().activeLibrary = library;
         Root("FPSCounter", typeof(Fps));
         GameObject camera = Root("Main Camera", typeof(Camera), typeof(UnityEngine.Rendering.Universal.UniversalAdditionalCameraData), typeof(CameraScript));
         camera.tag = "MainCamera";
@@ -42,7 +46,8 @@ public static class Scene
         Transform canvas = Child(gameAssets.transform, "Canvas", typeof(RectTransform));
         Kids(canvas, "Blackfade", typeof(Image), "SkipPrompt", "DebugText", typeof(TextMeshProUGUI), "HeartInfo", "ThrowPrompt",
             "BlackBars", "HurtScreen", typeof(Image), "DeadScreen", typeof(AudioSource), "DeadScreen/TextBubble/Text", typeof(TextMeshProUGUI),
-            "DeadScreen/RestartPrompt", "DeadScreen/DeadSkipPrompt", "MouseCursor", "JumpGuide", "Ammo", typeof(CanvasGroup), "Ammo/Weapon/Icon", typeof(Image));
+            "DeadScreen/RestartPrompt", "DeadScreen/DeadSkipPrompt", "MouseCursor", "JumpGuide", "Ammo", typeof(CanvasGroup), "Ammo/Weapon", typeof(Image),
+            "Ammo/Weapon/Icon", typeof(Image));
         Kids(gameAssets.transform, "PickupIndicator");
         Kids(canvas, "Ammo/Primary/Bullet", "Ammo/Secondary/Bullet");
         Transform player = Child(gameAssets.transform, "Player", typeof(CircleCollider2D), typeof(HitScript), typeof(FakePhysics), typeof(PlayerScript));
@@ -61,6 +66,21 @@ public static class Scene
         {
             Child(player, "Audio/" + sound, typeof(AudioSource));
         }
+        // The player is on the friendly layer and moves itself; its FakePhysics holds speed and pushes.
+        player.gameObject.layer = 3;
+        player.GetComponent<FakePhysics>().handleLogicExternally = true;
+        var playerScript = player.GetComponent<PlayerScript>();
+        playerScript.weaponIcons = Enum.GetNames(typeof(PlayerScript.PrimaryWeapon)).Select(n => Resources.Load<Sprite>("WeaponIcons/" + n)).ToList();
+        // The weapon pickup prefabs held by the player's <weapon>Ref fields (enemy drops).
+        foreach (string gun in Enum.GetNames(typeof(PlayerScript.PrimaryWeapon)).Skip(1))
+        {
+            GameObject pickup = Prefab("WeaponPickups/" + gun, typeof(SpriteRenderer), typeof(ObjSettingsScript), typeof(IOScript), typeof(WeaponPickupScript),
+                "Particles", typeof(ParticleSystem), "PickupIndicator");
+            pickup.GetComponent<WeaponPickupScript>().weapon = Enum.Parse<PlayerScript.PrimaryWeapon>(gun);
+            typeof(PlayerScript).GetField(char.ToLower(gun[0]) + gun.Substring(1) + "Ref").SetValue(playerScript, pickup);
+        }
+        Transform heart = Child(gameAssets.transform, "Heart", typeof(AudioSource), typeof(FakePhysics), typeof(HeartScript));
+        Kids(heart, "Square", "BallL", "BallR", "SquareOL", "BallLOL", "BallROL", "SquareOL2", "BallLOL2", "BallROL2", "Beam");
         Kids(canvas, "InGameTimer", typeof(InGameTimerScript), "InGameTimer/TotalTimer", typeof(TextMeshProUGUI),
             "InGameTimer/CurrentTimer", typeof(TextMeshProUGUI), "InGameTimer/AccessibilityIndicator",
             "BossHealthBar", typeof(Image), typeof(BossHealthBarScript), "BossHealthBar/Name/Text", typeof(TextMeshProUGUI), "BossHealthBar/HealthBar", typeof(Image),
