@@ -46,10 +46,9 @@ public static class Scene
         Transform canvas = Child(gameAssets.transform, "Canvas", typeof(RectTransform));
         Kids(canvas, "Blackfade", typeof(Image), "SkipPrompt", "DebugText", typeof(TextMeshProUGUI), "HeartInfo", "ThrowPrompt",
             "BlackBars", "HurtScreen", typeof(Image), "DeadScreen", typeof(AudioSource), "DeadScreen/TextBubble/Text", typeof(TextMeshProUGUI),
-            "DeadScreen/RestartPrompt", "DeadScreen/DeadSkipPrompt", "MouseCursor", "JumpGuide", "Ammo", typeof(CanvasGroup), "Ammo/Weapon/Icon", typeof(Image));
+            "DeadScreen/RestartPrompt", "DeadScreen/DeadSkipPrompt", "MouseCursor", "JumpGuide", "Ammo", typeof(CanvasGroup), "Ammo/Weapon", typeof(Image),
+            "Ammo/Weapon/Icon", typeof(Image));
         Kids(gameAssets.transform, "PickupIndicator");
-        Kids(gameAssets.transform, "Heart", typeof(AudioSource), typeof(FakePhysics), typeof(HeartScript), "Heart/Square", "Heart/BallL",
-            "Heart/BallR", "Heart/SquareOL", "Heart/BallLOL", "Heart/BallROL", "Heart/SquareOL2", "Heart/BallLOL2", "Heart/BallROL2", "Heart/Beam");
         Kids(canvas, "Ammo/Primary/Bullet", "Ammo/Secondary/Bullet");
         Transform player = Child(gameAssets.transform, "Player", typeof(CircleCollider2D), typeof(HitScript), typeof(FakePhysics), typeof(PlayerScript));
         Kids(player, "PlayerVisuals", typeof(Animator), "PlayerVisuals/Player", typeof(SkinnedMeshRenderer),
@@ -67,6 +66,22 @@ public static class Scene
         {
             Child(player, "Audio/" + sound, typeof(AudioSource));
         }
+        // The player is on the friendly layer and moves itself; its FakePhysics holds speed and pushes.
+        player.gameObject.layer = 3;
+        player.GetComponent<FakePhysics>().handleLogicExternally = true;
+        var playerScript = player.GetComponent<PlayerScript>();
+        playerScript.weaponIcons = Enum.GetNames(typeof(PlayerScript.PrimaryWeapon)).Select(n => Resources.Load<Sprite>("WeaponIcons/" + n)).ToList();
+        // The weapon pickup prefabs held by the player's <weapon>Ref fields (enemy drops).
+        foreach (string gun in Enum.GetNames(typeof(PlayerScript.PrimaryWeapon)).Skip(1))
+        {
+            GameObject pickup = Prefab("WeaponPickups/" + gun, typeof(SpriteRenderer), typeof(ObjSettingsScript), typeof(IOScript), typeof(WeaponPickupScript),
+                "Particles", typeof(ParticleSystem), "PickupIndicator");
+            pickup.GetComponent<WeaponPickupScript>().weapon = Enum.Parse<PlayerScript.PrimaryWeapon>(gun);
+            typeof(PlayerScript).GetField(char.ToLower(gun[0]) + gun.Substring(1) + "Ref").SetValue(playerScript, pickup);
+        }
+        // After the player: HeartScript.Start reads the player's body parts, which PlayerScript.Start looks up.
+        Kids(gameAssets.transform, "Heart", typeof(AudioSource), typeof(FakePhysics), typeof(HeartScript), "Heart/Square", "Heart/BallL",
+            "Heart/BallR", "Heart/SquareOL", "Heart/BallLOL", "Heart/BallROL", "Heart/SquareOL2", "Heart/BallLOL2", "Heart/BallROL2", "Heart/Beam");
         Kids(canvas, "InGameTimer", typeof(InGameTimerScript), "InGameTimer/TotalTimer", typeof(TextMeshProUGUI),
             "InGameTimer/CurrentTimer", typeof(TextMeshProUGUI), "InGameTimer/AccessibilityIndicator",
             "BossHealthBar", typeof(Image), typeof(BossHealthBarScript), "BossHealthBar/Name/Text", typeof(TextMeshProUGUI), "BossHealthBar/HealthBar", typeof(Image),

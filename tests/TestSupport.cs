@@ -12,9 +12,9 @@ static class TestSupport
     public static string NewDataDir()
     {
         string dir = Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
+        StandInPlayerLoop.Reset();
         Directory.CreateDirectory(dir);
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
-        StandInPlayerLoop.Reset();
         return dir;
     }
 }

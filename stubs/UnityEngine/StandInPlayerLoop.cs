@@ -85,9 +85,18 @@ namespace UnityEngine
             behaviours.RemoveAll(m => m.destroyed);
         }
 
-        /// <summary>Drops every object (they compare equal to null from now on), resets time and the stand-ins' state.</summary>
+        /// <summary>
+        /// Unloads every object as a scene unload does (OnDisable, OnDestroy; errors there are dropped), so
+        /// they compare equal to null from now on, and resets time and the stand-ins' state.
+        /// </summary>
         public static void Reset()
         {
+            foreach (GameObject go in objects.ToArray())
+            {
+                if (go.destroyed || go.transform.parent != null) continue;
+                try { go.DestroyNow(); }
+                catch (Exception) { }
+            }
             foreach (GameObject go in objects) go.destroyed = true;
             foreach (MonoBehaviour m in behaviours) m.destroyed = true;
             objects.Clear();
