@@ -110,14 +110,12 @@ public static class Scene
         Kids(editCampaign, "Upload", typeof(Button), "Upload/Text", typeof(TextMeshProUGUI));
         var editScript = editCampaign.GetComponent<EditCampaignMenuScript>();
         editScript.uploadButton = editCampaign.Find("Upload").GetComponent<Button>();
-        Transform playlist = Child(editCampaign, "LevelPlaylist", typeof(LevelPlaylistMenuScript));
-        Kids(playlist, "LevelItem", typeof(LevelPlaylistMenuItemScript), "LevelItem/Name", typeof(TextMeshProUGUI), typeof(CopyColorFromParentScript),
-            "LevelItem/Highlight");
-        var playlistScript = playlist.GetComponent<LevelPlaylistMenuScript>();
-        editScript.levelPlaylist = playlistScript;
-        playlistScript.refMenuItem = (RectTransform)playlist.Find("LevelItem");
-        Scrollbar(playlist);
+        editScript.levelPlaylist = Playlist(editCampaign);
+        Transform imageEditor = Child(editCampaign, "ImageEditor", typeof(ImageEditorScript));
+        Kids(imageEditor, "Frame", typeof(Button), typeof(Image));
+        imageEditor.GetComponent<ImageEditorScript>().brushShapes = new[] { new Texture2D(4, 4), new Texture2D(8, 8), new Texture2D(16, 16) };
 
+        Kids(menus.transform, "UploadProgress", typeof(UploadProgressScript), "UploadProgress/LoadingIcon");
         Transform credits = Child(menus.transform, "Credits", typeof(CreditsScript));
         Kids(credits, "Canvas/Text/EndOfText");
         Transform rating = Child(menus.transform, "UGCRating", typeof(UGCRatingScreenScript));
@@ -130,6 +128,17 @@ public static class Scene
             "Canvas/NextLevel", "Canvas/PreviousLevel", "Canvas/Play", "Canvas/BlackLower");
         foreach (string text in new[] { "LevelText", "CampaignName", "BestTime" }) Child(worldMap.transform, "Canvas/Black/" + text, typeof(TextMeshProUGUI));
         for (int i = 1; i <= 4; i++) Kids(worldMap.transform, "Canvas/Black/ChallengeIcon" + i, typeof(Image), "Canvas/Black/ChallengeIcon" + i + "/Icon", typeof(Image));
+
+        // Played levels: the heart the gameplay audio asks for. The editor's settings menu (save, save as, load, exit)
+        // with its own playlist. The world map's marker template and its player.
+        Kids(gameAssets.transform, "Heart", typeof(AudioSource), typeof(FakePhysics), typeof(HeartScript), "Heart/Beam");
+        Transform settings = Child(editor.transform, "LvlEditorAssets/Canvas/GlobalSettingsMenu", typeof(GlobalSettingsMenuScript));
+        Kids(settings, "Blackout");
+        var settingsScript = settings.GetComponent<GlobalSettingsMenuScript>();
+        settingsScript.levelPlaylist = Playlist(Child(settings, "Menu", typeof(RectTransform)));
+        settingsScript.levelPlaylist.globalSettingsMenuScript = settingsScript;
+        Kids(worldMap.transform, "LevelMarker", typeof(MeshRenderer), typeof(WorldMapMarkerScript), "LevelMarker/LevelMarker_Inside",
+            "WorldMapPlayer", typeof(AudioSource), typeof(WorldMapPlayerScript), "WorldMapPlayer/Visuals", typeof(Animator));
 
         Prefab("Bullet", typeof(BulletScript));
         Prefab("SlowBullet", typeof(BulletScript));
@@ -144,6 +153,21 @@ public static class Scene
         root.AddComponent<ModeSelectorScript>();
         foreach (GameObject go in roots) Fill(go);
         foreach (GameObject go in roots) go.SetActive(true);
+    }
+
+    /// <summary>A level playlist: its row template in a list holder, its level menu and its scrollbar.</summary>
+    static LevelPlaylistMenuScript Playlist(Transform parent)
+    {
+        Transform playlist = Child(parent, "LevelPlaylist", typeof(LevelPlaylistMenuScript));
+        Kids(playlist, "List/LevelItem", typeof(LevelPlaylistMenuItemScript), "List/LevelItem/Name", typeof(TextMeshProUGUI), typeof(CopyColorFromParentScript),
+            "List/LevelItem/Highlight", "LevelMenu/Play", typeof(Button));
+        var script = playlist.GetComponent<LevelPlaylistMenuScript>();
+        script.listHolder = playlist.Find("List");
+        script.refMenuItem = (RectTransform)playlist.Find("List/LevelItem");
+        script.levelMenu = (RectTransform)playlist.Find("LevelMenu");
+        script.levelMenuDefaultSelect = playlist.Find("LevelMenu/Play").GetComponent<Button>();
+        Scrollbar(playlist);
+        return script;
     }
 
     /// <summary>A ScrollbarScript with the parts it looks up.</summary>

@@ -422,30 +422,19 @@ public static class CampaignHandler
         }
 
         /// <summary>
-        /// A blank (transparent) texture the size of the folder's preview.png, or of a new
-        /// preview when there is none. The pixels are not decoded: PNG decoding is not
-        /// available here, so only the size is read from the file's header.
+        /// The folder's preview.png, or a blank (transparent) texture of a new preview's size when
+        /// there is none or it cannot be read.
         /// </summary>
         Texture2D LoadPreview()
         {
-            int width = previewWidth;
-            int height = previewHeight;
+            Texture2D texture = new Texture2D(previewWidth, previewHeight);
+            texture.SetPixels(new Color[previewWidth * previewHeight]);
 
             if (File.Exists(dataPath + "/preview.png"))
             {
-                byte[] bytes = File.ReadAllBytes(dataPath + "/preview.png");
-
-                // A PNG starts with its 8-byte signature and the IHDR chunk, whose data begins
-                // with the width and the height as big-endian 32-bit numbers (bytes 16 and 20).
-                if (bytes.Length >= 24)
-                {
-                    width = (bytes[16] << 24) | (bytes[17] << 16) | (bytes[18] << 8) | bytes[19];
-                    height = (bytes[20] << 24) | (bytes[21] << 16) | (bytes[22] << 8) | bytes[23];
-                }
+                texture.LoadImage(File.ReadAllBytes(dataPath + "/preview.png"));
             }
 
-            Texture2D texture = new Texture2D(width, height);
-            texture.SetPixels(new Color[width * height]);
             texture.Apply();
             return texture;
         }

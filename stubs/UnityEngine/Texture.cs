@@ -81,6 +81,14 @@ namespace UnityEngine
             for (int i = 0; i < colors.Length; i++) SetPixel(i % texWidth, i / texWidth, colors[i]);
         }
 
+        /// <summary>New size and RGBA32 pixels, bottom row first (ImageConversion.LoadImage).</summary>
+        internal void Replace(int width, int height, byte[] rgba)
+        {
+            texWidth = width;
+            texHeight = height;
+            pixels = rgba;
+        }
+
         /// <summary>Uploads to the GPU in Unity; nothing to do here.</summary>
         public void Apply() { }
 
