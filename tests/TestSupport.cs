@@ -13,6 +13,9 @@ static class TestSupport
     {
         string dir = Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
         StandInPlayerLoop.Reset();
+        // As after a restart: the main campaign is the active one.
+        CampaignHandler.activeCampaign = CampaignHandler.mainCampaign;
+        CampaignHandler.isUGC = CampaignHandler.showBonusLevels = false;
         Directory.CreateDirectory(dir);
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
         return dir;
