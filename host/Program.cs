@@ -44,6 +44,8 @@ public static class Scene
             "BlackBars", "HurtScreen", typeof(Image), "DeadScreen", typeof(AudioSource), "DeadScreen/TextBubble/Text", typeof(TextMeshProUGUI),
             "DeadScreen/RestartPrompt", "DeadScreen/DeadSkipPrompt", "MouseCursor", "JumpGuide", "Ammo", typeof(CanvasGroup), "Ammo/Weapon/Icon", typeof(Image));
         Kids(gameAssets.transform, "PickupIndicator");
+        Kids(Child(gameAssets.transform, "Heart", typeof(AudioSource), typeof(FakePhysics), typeof(HeartScript)), "Square", "BallL", "BallR", "SquareOL",
+            "BallLOL", "BallROL", "SquareOL2", "BallLOL2", "BallROL2", "Beam");
         Kids(canvas, "Ammo/Primary/Bullet", "Ammo/Secondary/Bullet");
         Transform player = Child(gameAssets.transform, "Player", typeof(CircleCollider2D), typeof(HitScript), typeof(FakePhysics), typeof(PlayerScript));
         Kids(player, "PlayerVisuals", typeof(Animator), "PlayerVisuals/Player", typeof(SkinnedMeshRenderer),
@@ -75,9 +77,23 @@ public static class Scene
         }
 
         GameObject editor = Root("LvlEditor", typeof(LvlBuilderScript), typeof(LvlEditorScript));
+        editor.GetComponent<LvlBuilderScript>().lvlStyles = new[] { new LvlBuilderScript.LvlStyle(), new LvlBuilderScript.LvlStyle() };
         Kids(editor.transform, "LvlEditorAssets/TileSelector", "LvlEditorAssets/EditorCamera", typeof(Camera),
             "LvlEditorAssets/EditorCanvasCamera", typeof(Camera), "LvlEditorAssets/Canvas/LoadedLevelText", typeof(TextMeshProUGUI),
             "LvlEditorAssets/Canvas/OnlyOnePieceText", typeof(TextMeshProUGUI));
+        Kids(editor.transform, "LvlEditorAssets/BoxSelector", typeof(BoxSelectorScript), "LvlEditorAssets/BoxSelector/N", "LvlEditorAssets/BoxSelector/E",
+            "LvlEditorAssets/BoxSelector/S", "LvlEditorAssets/BoxSelector/W");
+        Kids(Child(editor.transform, "LvlEditorAssets/Canvas/ControlHints", typeof(RectTransform), typeof(TextMeshProUGUI), typeof(LvlEditorControlHintsScript)), "Line");
+        Transform pieceMenu = Child(editor.transform, "LvlEditorAssets/Canvas/PieceMenu", typeof(RectTransform), typeof(PieceMenuScript));
+        Kids(pieceMenu, "PieceMenu/ItemHighlighter", "PieceMenu/CategoryHeader", typeof(TextMeshProUGUI), "PieceMenu/MousePosMeasurer", "Hint/Text", typeof(TextMeshProUGUI));
+        Scrollbar(pieceMenu);
+        Transform optionsMenu = Child(editor.transform, "LvlEditorAssets/Canvas/Options", typeof(RectTransform), typeof(OptionsMenuScript));
+        Kids(optionsMenu, "OptionsAvailableIndicator", "OptionsMenu/MinRef", "OptionsMenu/Mask/OptionsHolder");
+        optionsMenu.GetComponent<OptionsMenuScript>().scrollbarScript = Scrollbar(optionsMenu);
+        GameObject option = optionsMenu.GetComponent<OptionsMenuScript>().optionPrefab = Asset("Option", typeof(RectTransform), typeof(TextMeshProUGUI), typeof(CanvasGroup),
+            typeof(ObjUISettingScript), "Slider/Indicator", "Slider/Min", "Slider/Max", "Toggle/Tick", "Number", typeof(TextMeshProUGUI),
+            "Preview", typeof(ObjPreviewGeneratorScript), "DisplayImage", typeof(Image), "Icon", typeof(Image));
+        option.SetActive(true);
 
         GameObject menus = Root("Menus", typeof(RectTransform));
         Transform mainMenu = Child(menus.transform, "MainMenu", typeof(MainMenuScript));
@@ -130,6 +146,8 @@ public static class Scene
             "Canvas/NextLevel", "Canvas/PreviousLevel", "Canvas/Play", "Canvas/BlackLower");
         foreach (string text in new[] { "LevelText", "CampaignName", "BestTime" }) Child(worldMap.transform, "Canvas/Black/" + text, typeof(TextMeshProUGUI));
         for (int i = 1; i <= 4; i++) Kids(worldMap.transform, "Canvas/Black/ChallengeIcon" + i, typeof(Image), "Canvas/Black/ChallengeIcon" + i + "/Icon", typeof(Image));
+        Kids(worldMap.transform, "LevelMarker", typeof(MeshRenderer), typeof(WorldMapMarkerScript), "LevelMarker/LevelMarker_Inside",
+            "WorldMapPlayer", typeof(AudioSource), typeof(WorldMapPlayerScript), "WorldMapPlayer/Visuals", typeof(Animator));
 
         Prefab("Bullet", typeof(BulletScript));
         Prefab("SlowBullet", typeof(BulletScript));
@@ -157,13 +175,20 @@ public static class Scene
     /// <summary>A prefab the code loads by name: a blank object with just the components and children given.</summary>
     static GameObject Prefab(string path, params object[] spec)
     {
+        GameObject go = Asset(Path.GetFileName(path), spec);
+        Resources.StandInRegister(path, go);
+        go.SetActive(true);
+        return go;
+    }
+
+    /// <summary>A prefab held in a field, built as Prefab builds one (left inactive until the caller wakes it).</summary>
+    static GameObject Asset(string name, params object[] spec)
+    {
         bool rect = spec.Length > 0 && (spec[0] as Type) == typeof(RectTransform);
-        var go = rect ? new GameObject(Path.GetFileName(path), typeof(RectTransform)) : new GameObject(Path.GetFileName(path));
+        var go = rect ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
         go.SetActive(false);
         Kids(go.transform, spec.Skip(rect ? 1 : 0).Prepend("").ToArray());
         Fill(go);
-        Resources.StandInRegister(path, go);
-        go.SetActive(true);
         return go;
     }
 
