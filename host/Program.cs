@@ -94,6 +94,9 @@ public static class Scene
             typeof(ObjUISettingScript), "Slider/Indicator", "Slider/Min", "Slider/Max", "Toggle/Tick", "Number", typeof(TextMeshProUGUI),
             "Preview", typeof(ObjPreviewGeneratorScript), "DisplayImage", typeof(Image), "Icon", typeof(Image));
         option.SetActive(true);
+        // The editor's assets wake when the editor opens (ModeSelectorScript turns them on): the piece menu then
+        // builds itself from the scene's piece table.
+        editor.transform.Find("LvlEditorAssets").gameObject.SetActive(false);
 
         GameObject menus = Root("Menus", typeof(RectTransform));
         Transform mainMenu = Child(menus.transform, "MainMenu", typeof(MainMenuScript));
