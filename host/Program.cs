@@ -32,7 +32,10 @@ public static class Scene
             "BloodMist", typeof(ParticleSystem), "BloodMistGrey", typeof(ParticleSystem), "Explosion", typeof(ParticleSystem),
             "ExplosionSmall", typeof(ParticleSystem), "BloodExplosionSmall", typeof(ParticleSystem), "WhiteFlash", typeof(ParticleSystem),
             "WhiteFlashBig", typeof(ParticleSystem));
-        Root("Music", typeof(AudioSource), typeof(MusicHandlerScript), typeof(MusicMixerScript));
+        GameObject music = Root("Music", typeof(AudioSource), typeof(MusicHandlerScript), typeof(MusicMixerScript));
+        var library = new MusicMixerLibrary();      // the mixer's loops: one placeholder clip a layer
+        foreach (FieldInfo f in typeof(MusicMixerLibrary).GetFields()) f.SetValue(library, new List<AudioClip> { Resources.Load<AudioClip>(f.Name) });
+        music.GetComponent<MusicMixerScript>().activeLibrary = library;
         Root("FPSCounter", typeof(Fps));
         GameObject camera = Root("Main Camera", typeof(Camera), typeof(UnityEngine.Rendering.Universal.UniversalAdditionalCameraData), typeof(CameraScript));
         camera.tag = "MainCamera";
@@ -63,6 +66,16 @@ public static class Scene
         {
             Child(player, "Audio/" + sound, typeof(AudioSource));
         }
+        player.GetComponent<PlayerScript>().weaponIcons = Enum.GetNames(typeof(PlayerScript.PrimaryWeapon)).Select(w => Resources.Load<Sprite>(w)).ToList();
+        Transform cinematic = Child(gameAssets.transform, "Cinematic", typeof(CinematicCoordinatorScript));
+        Kids(cinematic, "CinematicPlayerCamera", typeof(Camera), typeof(UnityEngine.Rendering.Universal.UniversalAdditionalCameraData),
+            "Audio/O", typeof(AudioSource), "Audio/E", typeof(AudioSource), "Audio/A", typeof(AudioSource), "Audio/M", typeof(AudioSource), "Audio/Start", typeof(AudioSource),
+            "HighResSatan/Armature/Body/HighResSatan_Line_L", "HighResSatan/Armature/Body/HighResSatan_Line_R");
+        foreach (string who in new[] { "HighResPlayer", "HighResSatan" })
+        {
+            Kids(cinematic, who, typeof(Animator), typeof(CinematicCharacterScript), who + "/Head", typeof(SkinnedMeshRenderer), who + "/Armature/Body/Head");
+        }
+        cinematic.Find("HighResSatan").GetComponent<CinematicCharacterScript>().isSatan = true;
         Kids(canvas, "InGameTimer", typeof(InGameTimerScript), "InGameTimer/TotalTimer", typeof(TextMeshProUGUI),
             "InGameTimer/CurrentTimer", typeof(TextMeshProUGUI), "InGameTimer/AccessibilityIndicator",
             "BossHealthBar", typeof(Image), typeof(BossHealthBarScript), "BossHealthBar/Name/Text", typeof(TextMeshProUGUI), "BossHealthBar/HealthBar", typeof(Image),

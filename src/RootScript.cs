@@ -17,8 +17,11 @@ public class RootScript : MonoBehaviour
     /// For example, a 1/30 s frame gives 2.
     /// </summary>
     public static float timescale = 1f, unscaledTimescale = 1f;
-    /// <summary>Ticks per second: timescale 1 is one frame of 1/framerate seconds.</summary>
-    public static readonly float framerate = 60f;
+    /// <summary>
+    /// Ticks per second: timescale 1 is one frame of 1/framerate seconds. A constant, so checkpoint loads
+    /// (which write back every other static field) leave it alone.
+    /// </summary>
+    public const float framerate = 60f;
     public static float referenceTimescale = 1f;
     public static float targetTimescale = 1f;
 

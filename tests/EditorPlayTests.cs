@@ -10,6 +10,7 @@ using Xunit;
 /// <summary>The level editor, test-play, finishing levels, checkpoints, the world map and the in-game HUD.</summary>
 public class EditorPlayTests
 {
+
     static void Steps(int n) { for (int i = 0; i < n; i++) StandInPlayerLoop.Step(); }
 
     /// <summary>Sets a control for one frame, releases it and runs the frames after.</summary>
@@ -278,5 +279,31 @@ public class EditorPlayTests
         Press("<Gamepad>/buttonSouth", 30);                 // back to B and play it
         Assert.Equal(ModeSelectorScript.ActiveMode.Game, ModeSelectorScript.instance.activeMode);
         Assert.Equal("B", LvlBuilderScript.lvlName);
+    }
+
+    [Fact]
+    public void ADeathBringsBackTheCheckpointStateOfTheRegisteredComponents()
+    {
+        Boot();
+        OpenEditor();
+        Press("<Gamepad>/select");                          // test-play: its first frame saves a checkpoint
+        PlayerScript player = PlayerScript.instance;
+        Assert.True(Get<bool>(CheckpointHandlerScript.instance, "allowCheckpointLoad"));
+        Steps(30);                                          // the player falls (the fill is not solid here)
+        Assert.True(player.transform.position.y < -5);
+
+        player.HurtPlayer(3, 0);                            // as a hazard does: all 3 health
+        Assert.True(Get<bool>(player, "dead"));
+        Assert.Equal(0f, Get<float>(player, "health"));
+        GameObject restartPrompt = GameObject.Find("GameAssets/Canvas/DeadScreen").transform.Find("RestartPrompt").gameObject;
+        Steps(1);                                           // the dead screen hides its prompt, then shows it after the death scene
+        Assert.False(restartPrompt.activeSelf);
+        for (int i = 0; i < 600 && !restartPrompt.activeSelf; i++) Steps(1);
+        Press("<Keyboard>/e");                              // restart from the checkpoint
+
+        Assert.False(Get<bool>(player, "dead"));
+        Assert.Equal(3f, Get<float>(player, "health"));
+        Assert.Equal(4f, player.transform.position.x);
+        Assert.InRange(player.transform.position.y, 1f, 2f);
     }
 }
