@@ -11,6 +11,7 @@ using Xunit;
 public class EditorPlayTests
 {
 
+
     static void Steps(int n) { for (int i = 0; i < n; i++) StandInPlayerLoop.Step(); }
 
     /// <summary>Sets a control for one frame, releases it and runs the frames after.</summary>
@@ -305,5 +306,41 @@ public class EditorPlayTests
         Assert.Equal(3f, Get<float>(player, "health"));
         Assert.Equal(4f, player.transform.position.x);
         Assert.InRange(player.transform.position.y, 1f, 2f);
+    }
+
+    /// <summary>A timer's text ("mm:ss.ff" or "hh:mm:ss.ff") in seconds.</summary>
+    static double Shown(string timer)
+    {
+        string text = GameObject.Find("GameAssets/Canvas/InGameTimer/" + timer).GetComponent<TMPro.TextMeshProUGUI>().text;
+        return text.Split(':').Aggregate(0.0, (sum, part) => sum * 60 + double.Parse(part, System.Globalization.CultureInfo.InvariantCulture));
+    }
+
+    static void Near(double expected, double actual) => Assert.InRange(actual, expected - 0.05, expected + 0.05);
+
+    [Fact]
+    public void InGameTimerShowsTheLevelTimeTheRunTimeAndTheBestTimeOnTheRatingScreen()
+    {
+        Boot();
+        GameOption.SetOptionValue("GameShowTimer", 1);     // game settings: show timer, applied
+        GameOptionsHandler.instance.ApplyGameSettings();
+        MainMenuScript.instance.OpenWorldMap();
+        Steps(2);
+        Press("<Keyboard>/enter", 30);
+        double level = Shown("CurrentTimer");
+        Near(level, Shown("TotalTimer"));       // the first level: both count from its build
+        Steps(60);
+        Near(level + 1, Shown("CurrentTimer"));
+        Near(level + 1, Shown("TotalTimer"));
+
+        ReachExit();                                        // the rating screen: the level's recorded time, held
+        double best = SaveHandler.GetFloat("Main/Level1/BestTime");
+        Near(best, Shown("CurrentTimer"));
+        Steps(30);
+        Near(best, Shown("CurrentTimer"));
+        double run = Shown("TotalTimer");
+
+        Press("<Keyboard>/e", 10);                          // the next level: the level time restarts, the run time goes on
+        Assert.InRange(Shown("CurrentTimer"), 0, 0.3);
+        Assert.True(Shown("TotalTimer") > run);
     }
 }
