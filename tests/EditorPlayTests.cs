@@ -343,4 +343,56 @@ public class EditorPlayTests
         Assert.InRange(Shown("CurrentTimer"), 0, 0.3);
         Assert.True(Shown("TotalTimer") > run);
     }
+
+    [Fact]
+    public void EditorRefusesASecondOneOfAKindPieceUndoStopsAtTheOpenedLevelAndANewEditEndsRedo()
+    {
+        Boot();
+        OpenEditor();
+        string[,] opened = (string[,])Lvl.Clone();
+        Alt("<Gamepad>/rightStickPress");                   // pick the level settings piece under the cursor
+        Move(1, 0);
+        Press("<Gamepad>/buttonSouth");                     // a second one is refused, with the warning
+        Assert.Single(Lvl.Cast<string>(), v => v == "12");
+        Assert.NotNull(GameObject.Find("LvlEditor/LvlEditorAssets/Canvas/OnlyOnePieceText"));
+
+        Move(0, -1);
+        Alt("<Gamepad>/rightStickPress");                   // pick the floor's fill
+        Move(0, 1);
+        Press("<Gamepad>/buttonSouth");                     // fill at 3,1 and 4,1
+        Move(1, 0);
+        Press("<Gamepad>/buttonSouth");
+        for (int i = 0; i < 4; i++) Alt("<Gamepad>/leftShoulder");     // 3 steps back, a 4th does nothing
+        Assert.Equal(opened, Lvl);
+
+        Press("<Gamepad>/buttonSouth");                     // a new edit (fill at 4,1) ends the redo branch
+        Alt("<Gamepad>/rightShoulder");
+        Assert.Equal("1", Lvl[4, 1]);
+        Assert.NotEqual("1", Lvl[3, 1]);
+    }
+
+    [Fact]
+    public void FinishingATestPlayRecordsNoProgressAndGoesBackToTheEditor()
+    {
+        Boot();
+        InputAction.StandInSet("<Gamepad>/leftStick", Vector2.zero);
+        CampaignHandler.Campaign campaign = CampaignHandler.activeCampaign = CampaignHandler.CreateNewCampaign("Camp", out _);
+        string level = campaign.GetRawPlaylist().Split('\n')[0];
+        campaign.SaveLevel(level, "{\"visualStyle\":1,\"width\":4,\"height\":2,\"lvlData\":[\"1\",\"1\",\"1\",\"1\",\"0\",\"12\",\"0\",\"13\"]," +
+            "\"cursorPos\":{\"x\":1.0,\"y\":1.0},\"disableChallenges\":false,\"hideOnMap\":false}");
+        ModeSelectorScript.instance.ActivateLevelEditor(level);
+        Steps(2);
+        Press("<Gamepad>/select");
+
+        PlayerScript.instance.transform.position = GameObject.Find("lvlHolder/3x1").transform.position;
+        for (int i = 0; i < 120 && !RatingScreenScript.instance.gameObject.activeSelf; i++) Steps(1);
+        Assert.True(RatingScreenScript.instance.gameObject.activeSelf);
+        Steps(90);
+        Press("<Keyboard>/e", 5);
+
+        Assert.True(LvlEditorScript.editMode);
+        Assert.Equal(ModeSelectorScript.ActiveMode.EditMode, ModeSelectorScript.instance.activeMode);
+        Assert.False(SaveHandler.HasKey("Camp/" + level + "/BestTime"));
+        Assert.False(SaveHandler.HasKey("Camp/GameProgress"));
+    }
 }
