@@ -10,8 +10,6 @@ using Xunit;
 /// <summary>The level editor, test-play, finishing levels, checkpoints, the world map and the in-game HUD.</summary>
 public class EditorPlayTests
 {
-
-
     static void Steps(int n) { for (int i = 0; i < n; i++) StandInPlayerLoop.Step(); }
 
     /// <summary>Sets a control for one frame, releases it and runs the frames after.</summary>
@@ -195,10 +193,10 @@ public class EditorPlayTests
         Assert.Equal(edited, Lvl);
     }
 
-    /// <summary>Puts the player on the level's exit (cell 7,1) and waits for the rating screen.</summary>
-    static void ReachExit()
+    /// <summary>Puts the player on the level's exit (the main levels have it at cell 7,1) and waits for the rating screen.</summary>
+    static void ReachExit(string cell = "7x1")
     {
-        PlayerScript.instance.transform.position = GameObject.Find("lvlHolder/7x1").transform.position;
+        PlayerScript.instance.transform.position = GameObject.Find("lvlHolder/" + cell).transform.position;
         for (int i = 0; i < 120 && !RatingScreenScript.instance.gameObject.activeSelf; i++) Steps(1);
         Assert.True(RatingScreenScript.instance.gameObject.activeSelf);
         Steps(90);                                          // the badges and buttons come in
@@ -238,8 +236,13 @@ public class EditorPlayTests
         Assert.Equal(ModeSelectorScript.ActiveMode.Credits, ModeSelectorScript.instance.activeMode);
     }
 
-    static string Level(int style, bool hide = false) => "{\"visualStyle\":" + style + ",\"width\":3,\"height\":2,\"lvlData\":[\"1\",\"1\",\"1\",\"0\",\"12\",\"0\"]," +
-        "\"cursorPos\":{\"x\":1.0,\"y\":1.0},\"disableChallenges\":false,\"hideOnMap\":" + (hide ? "true" : "false") + "}";
+    /// <summary>A level file two rows high: the cells row by row from the bottom, comma-separated.</summary>
+    static string Level(string cells, int style = 1, bool hide = false)
+    {
+        string[] data = cells.Split(',');
+        return "{\"visualStyle\":" + style + ",\"width\":" + data.Length / 2 + ",\"height\":2,\"lvlData\":[" + string.Join(",", data.Select(c => "\"" + c + "\"")) +
+            "],\"cursorPos\":{\"x\":1.0,\"y\":1.0},\"disableChallenges\":false,\"hideOnMap\":" + (hide ? "true" : "false") + "}";
+    }
 
     [Fact]
     public void WorldMapBuildsIslandsFromThePlaylistKeepsLockedLevelsShutAndEntersAnUnlockedOne()
@@ -249,7 +252,7 @@ public class EditorPlayTests
         campaign.DeleteLevel(campaign.GetRawPlaylist().Split('\n')[0]);
         foreach (var (name, style, hidden) in new[] { ("A", 1, false), ("B", 1, false), ("Hidden", 1, true), ("C", 0, false), ("D", 0, false) })
         {
-            campaign.SaveLevel(name, Level(style, hidden));
+            campaign.SaveLevel(name, Level("1,1,1,0,12,0", style, hidden));
             campaign.AddLevelToPlaylist(name);
         }
         LvlBuilderScript.instance.SetLevelUnlockState("Isles", "B", true);
@@ -321,13 +324,13 @@ public class EditorPlayTests
     public void InGameTimerShowsTheLevelTimeTheRunTimeAndTheBestTimeOnTheRatingScreen()
     {
         Boot();
-        GameOption.SetOptionValue("GameShowTimer", 1);     // game settings: show timer, applied
+        GameOption.SetOptionValue("GameShowTimer", 1);      // game settings: show timer, applied
         GameOptionsHandler.instance.ApplyGameSettings();
         MainMenuScript.instance.OpenWorldMap();
         Steps(2);
         Press("<Keyboard>/enter", 30);
         double level = Shown("CurrentTimer");
-        Near(level, Shown("TotalTimer"));       // the first level: both count from its build
+        Near(level, Shown("TotalTimer"));                   // the first level: both count from its build
         Steps(60);
         Near(level + 1, Shown("CurrentTimer"));
         Near(level + 1, Shown("TotalTimer"));
@@ -378,16 +381,12 @@ public class EditorPlayTests
         InputAction.StandInSet("<Gamepad>/leftStick", Vector2.zero);
         CampaignHandler.Campaign campaign = CampaignHandler.activeCampaign = CampaignHandler.CreateNewCampaign("Camp", out _);
         string level = campaign.GetRawPlaylist().Split('\n')[0];
-        campaign.SaveLevel(level, "{\"visualStyle\":1,\"width\":4,\"height\":2,\"lvlData\":[\"1\",\"1\",\"1\",\"1\",\"0\",\"12\",\"0\",\"13\"]," +
-            "\"cursorPos\":{\"x\":1.0,\"y\":1.0},\"disableChallenges\":false,\"hideOnMap\":false}");
+        campaign.SaveLevel(level, Level("1,1,1,1,0,12,0,13"));
         ModeSelectorScript.instance.ActivateLevelEditor(level);
         Steps(2);
         Press("<Gamepad>/select");
 
-        PlayerScript.instance.transform.position = GameObject.Find("lvlHolder/3x1").transform.position;
-        for (int i = 0; i < 120 && !RatingScreenScript.instance.gameObject.activeSelf; i++) Steps(1);
-        Assert.True(RatingScreenScript.instance.gameObject.activeSelf);
-        Steps(90);
+        ReachExit("3x1");
         Press("<Keyboard>/e", 5);
 
         Assert.True(LvlEditorScript.editMode);
