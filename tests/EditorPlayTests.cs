@@ -245,6 +245,22 @@ public class EditorPlayTests
     }
 
     [Fact]
+    public void FinishingTheLastLevelOfACustomCampaignGoesBackToItsWorldMap()
+    {
+        Boot();
+        var campaign = CampaignHandler.CreateNewCampaign("Solo", out _);
+        string level = campaign.GetRawPlaylist().Split('\n')[0];
+        campaign.SaveLevel(level, Level("1,1,1,1,0,12,0,13"));
+        campaign.PlayCampaign();
+        Steps(2);
+        Press("<Keyboard>/enter", 30);
+        ReachExit("3x1");
+        Press("<Keyboard>/e", 5);
+        Assert.Equal(ModeSelectorScript.ActiveMode.WorldMap, ModeSelectorScript.instance.activeMode);
+        Assert.Equal(1, SaveHandler.GetInt("Solo/" + level + "/AllInOne"));
+    }
+
+    [Fact]
     public void WorldMapBuildsIslandsFromThePlaylistKeepsLockedLevelsShutAndEntersAnUnlockedOne()
     {
         Boot();
