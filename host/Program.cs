@@ -82,6 +82,15 @@ public static class Scene
         // After the player: HeartScript.Start reads the player's body parts, which PlayerScript.Start looks up.
         Kids(gameAssets.transform, "Heart", typeof(AudioSource), typeof(FakePhysics), typeof(HeartScript), "Heart/Square", "Heart/BallL",
             "Heart/BallR", "Heart/SquareOL", "Heart/BallLOL", "Heart/BallROL", "Heart/SquareOL2", "Heart/BallLOL2", "Heart/BallROL2", "Heart/Beam");
+        Transform cinematic = Child(gameAssets.transform, "Cinematic", typeof(CinematicCoordinatorScript));
+        Kids(cinematic, "CinematicPlayerCamera", typeof(Camera), typeof(UnityEngine.Rendering.Universal.UniversalAdditionalCameraData),
+            "Audio/O", typeof(AudioSource), "Audio/E", typeof(AudioSource), "Audio/A", typeof(AudioSource), "Audio/M", typeof(AudioSource), "Audio/Start", typeof(AudioSource),
+            "HighResSatan/Armature/Body/HighResSatan_Line_L", "HighResSatan/Armature/Body/HighResSatan_Line_R");
+        foreach (string who in new[] { "HighResPlayer", "HighResSatan" })
+        {
+            Kids(cinematic, who, typeof(Animator), typeof(CinematicCharacterScript), who + "/Head", typeof(SkinnedMeshRenderer), who + "/Armature/Body/Head");
+        }
+        cinematic.Find("HighResSatan").GetComponent<CinematicCharacterScript>().isSatan = true;
         Kids(canvas, "InGameTimer", typeof(InGameTimerScript), "InGameTimer/TotalTimer", typeof(TextMeshProUGUI),
             "InGameTimer/CurrentTimer", typeof(TextMeshProUGUI), "InGameTimer/AccessibilityIndicator",
             "BossHealthBar", typeof(Image), typeof(BossHealthBarScript), "BossHealthBar/Name/Text", typeof(TextMeshProUGUI), "BossHealthBar/HealthBar", typeof(Image),
@@ -96,20 +105,30 @@ public static class Scene
         }
 
         GameObject editor = Root("LvlEditor", typeof(LvlBuilderScript), typeof(LvlEditorScript));
-        Transform editorCanvas = Child(editor.transform, "LvlEditorAssets/Canvas", typeof(RectTransform));
-        Kids(editor.transform, "LvlEditorAssets/TileSelector", "LvlEditorAssets/EditorCamera", typeof(Camera),
-            "LvlEditorAssets/EditorCanvasCamera", typeof(Camera), "LvlEditorAssets/Canvas/LoadedLevelText", typeof(TextMeshProUGUI),
-            "LvlEditorAssets/Canvas/OnlyOnePieceText", typeof(TextMeshProUGUI));
-        Kids(editor.transform, "LvlEditorAssets/BoxSelector", typeof(BoxSelectorScript));
-        Kids(editorCanvas, "ControlHints", typeof(TextMeshProUGUI), typeof(LvlEditorControlHintsScript), "ControlHints/Line",
-            "PieceMenu", typeof(PieceMenuScript), "PieceMenu/PieceMenu/ItemHighlighter", "PieceMenu/PieceMenu/CategoryHeader", typeof(TextMeshProUGUI),
-            "PieceMenu/PieceMenu/MousePosMeasurer", "PieceMenu/Hint/Text", typeof(TextMeshProUGUI));
-        Scrollbar(editorCanvas.Find("PieceMenu"));
         editor.GetComponent<LvlBuilderScript>().lvlStyles = new[] { new LvlBuilderScript.LvlStyle(), new LvlBuilderScript.LvlStyle() };
         editor.GetComponent<LvlBuilderScript>().lvlPieces = new[] {
             Piece(1, "Fill", LvlBuilderScript.LvlPieceInfo.TerrainDefinition.Full),
             Piece(12, "StartPoint", LvlBuilderScript.LvlPieceInfo.TerrainDefinition.Empty, typeof(AudioSource), typeof(ObjSettingsScript), typeof(StartPointScript),
                 "Icon", "StartEndPointVisuals") };
+        Child(editor.transform, "LvlEditorAssets/Canvas", typeof(RectTransform));
+        Kids(editor.transform, "LvlEditorAssets/TileSelector", "LvlEditorAssets/EditorCamera", typeof(Camera),
+            "LvlEditorAssets/EditorCanvasCamera", typeof(Camera), "LvlEditorAssets/Canvas/LoadedLevelText", typeof(TextMeshProUGUI),
+            "LvlEditorAssets/Canvas/OnlyOnePieceText", typeof(TextMeshProUGUI));
+        Kids(editor.transform, "LvlEditorAssets/BoxSelector", typeof(BoxSelectorScript), "LvlEditorAssets/BoxSelector/N", "LvlEditorAssets/BoxSelector/E",
+            "LvlEditorAssets/BoxSelector/S", "LvlEditorAssets/BoxSelector/W");
+        Kids(Child(editor.transform, "LvlEditorAssets/Canvas/ControlHints", typeof(RectTransform), typeof(TextMeshProUGUI), typeof(LvlEditorControlHintsScript)), "Line");
+        Transform pieceMenu = Child(editor.transform, "LvlEditorAssets/Canvas/PieceMenu", typeof(RectTransform), typeof(PieceMenuScript));
+        Kids(pieceMenu, "PieceMenu/ItemHighlighter", "PieceMenu/CategoryHeader", typeof(TextMeshProUGUI), "PieceMenu/MousePosMeasurer", "Hint/Text", typeof(TextMeshProUGUI));
+        Scrollbar(pieceMenu);
+        Transform optionsMenu = Child(editor.transform, "LvlEditorAssets/Canvas/Options", typeof(RectTransform), typeof(OptionsMenuScript));
+        Kids(optionsMenu, "OptionsAvailableIndicator", "OptionsMenu/MinRef", "OptionsMenu/Mask/OptionsHolder");
+        optionsMenu.GetComponent<OptionsMenuScript>().scrollbarScript = Scrollbar(optionsMenu);
+        optionsMenu.GetComponent<OptionsMenuScript>().optionPrefab = Prefab("lvlEditor/Option", typeof(RectTransform), typeof(TextMeshProUGUI), typeof(CanvasGroup),
+            typeof(ObjUISettingScript), "Slider/Indicator", "Slider/Min", "Slider/Max", "Toggle/Tick", "Number", typeof(TextMeshProUGUI),
+            "Preview", typeof(ObjPreviewGeneratorScript), "DisplayImage", typeof(Image), "Icon", typeof(Image));
+        // The editor's assets wake when the editor opens (ModeSelectorScript turns them on): the piece menu then
+        // builds itself from the scene's piece table.
+        editor.transform.Find("LvlEditorAssets").gameObject.SetActive(false);
 
         GameObject menus = Root("Menus", typeof(RectTransform));
         Transform mainMenu = Child(menus.transform, "MainMenu", typeof(MainMenuScript));
@@ -232,13 +251,20 @@ public static class Scene
     /// <summary>A prefab the code loads by name: a blank object with just the components and children given.</summary>
     static GameObject Prefab(string path, params object[] spec)
     {
+        GameObject go = Asset(Path.GetFileName(path), spec);
+        Resources.StandInRegister(path, go);
+        go.SetActive(true);
+        return go;
+    }
+
+    /// <summary>A prefab held in a field, built as Prefab builds one (left inactive until the caller wakes it).</summary>
+    static GameObject Asset(string name, params object[] spec)
+    {
         bool rect = spec.Length > 0 && (spec[0] as Type) == typeof(RectTransform);
-        var go = rect ? new GameObject(Path.GetFileName(path), typeof(RectTransform)) : new GameObject(Path.GetFileName(path));
+        var go = rect ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
         go.SetActive(false);
         Kids(go.transform, spec.Skip(rect ? 1 : 0).Prepend("").ToArray());
         Fill(go);
-        Resources.StandInRegister(path, go);
-        go.SetActive(true);
         return go;
     }
 

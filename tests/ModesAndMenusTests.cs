@@ -31,14 +31,10 @@ public class ModesAndMenusTests
         Assert.Equal(new[] { screen }, screens.Where(s => GameObject.Find(s) != null));
     }
 
-    /// <summary>
-    /// Boots to the main menu with a new data folder. The game registers its start points in a static list;
-    /// those of an earlier test's scene are dropped, as a new process would start without them.
-    /// </summary>
+    /// <summary>Boots to the main menu with a new data folder.</summary>
     static void Boot()
     {
         TestSupport.NewDataDir();
-        StartPointScript.allStartPoints.Clear();
         Scene.Build();
         Steps(2);
     }

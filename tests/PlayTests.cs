@@ -18,8 +18,7 @@ public class PlayTests
         setUp?.Invoke(PlayerScript.instance);
         StandInPlayerLoop.Step();
         ModeSelectorScript.instance.ActivateGame("Level1");
-        // Freeze frames are static and may be left over from an earlier test; play starts once they ran out.
-        for (int i = 0; i < 200 && (i == 0 || RootScript.timescale == 0); i++) StandInPlayerLoop.Step();
+        StandInPlayerLoop.Step();
         PlayerScript.instance.Teleport(pos, true);
         return PlayerScript.instance;
     }

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Reflection.Emit;
 using UnityEngine;
 using Xunit;
 
@@ -8,16 +10,35 @@ using Xunit;
 
 static class TestSupport
 {
-    /// <summary>Drops every object and points GAME_DATA_DIR at a new empty folder.</summary>
+    /// <summary>
+    /// As a restart of the game: drops every object, sets the game's static fields back to their initial
+    /// values, and points GAME_DATA_DIR at a new empty folder.
+    /// </summary>
     public static string NewDataDir()
     {
-        string dir = Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
         StandInPlayerLoop.Reset();
-        // As after a restart: the main campaign is the active one.
-        CampaignHandler.activeCampaign = CampaignHandler.mainCampaign;
-        CampaignHandler.isUGC = CampaignHandler.showBonusLevels = false;
+        foreach (Type t in typeof(RootScript).Assembly.GetTypes())
+        {
+            if (t.IsGenericTypeDefinition) continue;
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+            }
+            if (t.TypeInitializer != null) RunInitializer(t.TypeInitializer);
+        }
+        string dir = Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
         return dir;
+    }
+
+    /// <summary>Runs a type's static field initializers again (the runtime runs a type initializer only once).</summary>
+    static void RunInitializer(ConstructorInfo typeInitializer)
+    {
+        var method = new DynamicMethod("Restart", null, Type.EmptyTypes, typeof(TestSupport).Module, true);
+        ILGenerator il = method.GetILGenerator();
+        il.Emit(OpCodes.Call, typeInitializer);
+        il.Emit(OpCodes.Ret);
+        method.Invoke(null, null);
     }
 }
