@@ -46,14 +46,11 @@ public static class Scene
         Transform canvas = Child(gameAssets.transform, "Canvas", typeof(RectTransform));
         Kids(canvas, "Blackfade", typeof(Image), "SkipPrompt", "DebugText", typeof(TextMeshProUGUI), "HeartInfo", "ThrowPrompt",
             "BlackBars", "HurtScreen", typeof(Image), "DeadScreen", typeof(AudioSource), "DeadScreen/TextBubble/Text", typeof(TextMeshProUGUI),
-            "DeadScreen/RestartPrompt", "DeadScreen/DeadSkipPrompt", "MouseCursor", "JumpGuide", "Ammo", typeof(CanvasGroup), "Ammo/Weapon/Icon", typeof(Image));
+            "DeadScreen/RestartPrompt", "DeadScreen/DeadSkipPrompt", "MouseCursor", "JumpGuide", "Ammo", typeof(CanvasGroup), "Ammo/Weapon", typeof(Image),
+            "Ammo/Weapon/Icon", typeof(Image));
         Kids(gameAssets.transform, "PickupIndicator");
-        Kids(gameAssets.transform, "Heart", typeof(AudioSource), typeof(FakePhysics), typeof(HeartScript), "Heart/Square", "Heart/BallL",
-            "Heart/BallR", "Heart/SquareOL", "Heart/BallLOL", "Heart/BallROL", "Heart/SquareOL2", "Heart/BallLOL2", "Heart/BallROL2", "Heart/Beam");
         Kids(canvas, "Ammo/Primary/Bullet", "Ammo/Secondary/Bullet");
         Transform player = Child(gameAssets.transform, "Player", typeof(CircleCollider2D), typeof(HitScript), typeof(FakePhysics), typeof(PlayerScript));
-        player.gameObject.layer = 3;
-        player.GetComponent<FakePhysics>().handleLogicExternally = true;   // PlayerScript moves the player itself
         Kids(player, "PlayerVisuals", typeof(Animator), "PlayerVisuals/Player", typeof(SkinnedMeshRenderer),
             "PlayerVisuals/PlayerInside", typeof(SkinnedMeshRenderer), "LaserSight", "LaserSight2", "LaserSight3", "Flame", typeof(ParticleSystem),
             "PlayerVisuals/Armature/Center/Head/Hat", "PlayerVisuals/Armature/Center/CarryPos",
@@ -69,6 +66,31 @@ public static class Scene
         {
             Child(player, "Audio/" + sound, typeof(AudioSource));
         }
+        // The player is on the friendly layer and moves itself; its FakePhysics holds speed and pushes.
+        player.gameObject.layer = 3;
+        player.GetComponent<FakePhysics>().handleLogicExternally = true;
+        var playerScript = player.GetComponent<PlayerScript>();
+        playerScript.weaponIcons = Enum.GetNames(typeof(PlayerScript.PrimaryWeapon)).Select(n => Resources.Load<Sprite>("WeaponIcons/" + n)).ToList();
+        // The weapon pickup prefabs held by the player's <weapon>Ref fields (enemy drops).
+        foreach (string gun in Enum.GetNames(typeof(PlayerScript.PrimaryWeapon)).Skip(1))
+        {
+            GameObject pickup = Prefab("WeaponPickups/" + gun, typeof(SpriteRenderer), typeof(ObjSettingsScript), typeof(IOScript), typeof(WeaponPickupScript),
+                "Particles", typeof(ParticleSystem), "PickupIndicator");
+            pickup.GetComponent<WeaponPickupScript>().weapon = Enum.Parse<PlayerScript.PrimaryWeapon>(gun);
+            typeof(PlayerScript).GetField(char.ToLower(gun[0]) + gun.Substring(1) + "Ref").SetValue(playerScript, pickup);
+        }
+        // After the player: HeartScript.Start reads the player's body parts, which PlayerScript.Start looks up.
+        Kids(gameAssets.transform, "Heart", typeof(AudioSource), typeof(FakePhysics), typeof(HeartScript), "Heart/Square", "Heart/BallL",
+            "Heart/BallR", "Heart/SquareOL", "Heart/BallLOL", "Heart/BallROL", "Heart/SquareOL2", "Heart/BallLOL2", "Heart/BallROL2", "Heart/Beam");
+        Transform cinematic = Child(gameAssets.transform, "Cinematic", typeof(CinematicCoordinatorScript));
+        Kids(cinematic, "CinematicPlayerCamera", typeof(Camera), typeof(UnityEngine.Rendering.Universal.UniversalAdditionalCameraData),
+            "Audio/O", typeof(AudioSource), "Audio/E", typeof(AudioSource), "Audio/A", typeof(AudioSource), "Audio/M", typeof(AudioSource), "Audio/Start", typeof(AudioSource),
+            "HighResSatan/Armature/Body/HighResSatan_Line_L", "HighResSatan/Armature/Body/HighResSatan_Line_R");
+        foreach (string who in new[] { "HighResPlayer", "HighResSatan" })
+        {
+            Kids(cinematic, who, typeof(Animator), typeof(CinematicCharacterScript), who + "/Head", typeof(SkinnedMeshRenderer), who + "/Armature/Body/Head");
+        }
+        cinematic.Find("HighResSatan").GetComponent<CinematicCharacterScript>().isSatan = true;
         Kids(canvas, "InGameTimer", typeof(InGameTimerScript), "InGameTimer/TotalTimer", typeof(TextMeshProUGUI),
             "InGameTimer/CurrentTimer", typeof(TextMeshProUGUI), "InGameTimer/AccessibilityIndicator",
             "BossHealthBar", typeof(Image), typeof(BossHealthBarScript), "BossHealthBar/Name/Text", typeof(TextMeshProUGUI), "BossHealthBar/HealthBar", typeof(Image),
@@ -82,32 +104,31 @@ public static class Scene
                 "RatingScreen/" + item + "/Stats", typeof(TextMeshProUGUI), "RatingScreen/" + item + "/Image", typeof(Image));
         }
 
-        Transform cinematic = Root("CinematicCoordinator", typeof(CinematicCoordinatorScript)).transform;
-        Kids(cinematic, "CinematicPlayerCamera", typeof(Camera), typeof(UnityEngine.Rendering.Universal.UniversalAdditionalCameraData), "Audio/O", typeof(AudioSource),
-            "Audio/E", typeof(AudioSource), "Audio/A", typeof(AudioSource), "Audio/M", typeof(AudioSource), "Audio/Start", typeof(AudioSource),
-            "HighResSatan/Armature/Body/HighResSatan_Line_L", "HighResSatan/Armature/Body/HighResSatan_Line_R");
-        foreach (string character in new[] { "HighResPlayer", "HighResSatan" })
-        {
-            Kids(cinematic, character, typeof(Animator), typeof(CinematicCharacterScript), character + "/Head", typeof(SkinnedMeshRenderer), character + "/Armature/Body/Head");
-            cinematic.Find(character).GetComponent<CinematicCharacterScript>().speechAudioCurve = new AnimationCurve();
-        }
-        cinematic.Find("HighResSatan").GetComponent<CinematicCharacterScript>().isSatan = true;
-
         GameObject editor = Root("LvlEditor", typeof(LvlBuilderScript), typeof(LvlEditorScript));
-        Transform editorCanvas = Child(editor.transform, "LvlEditorAssets/Canvas", typeof(RectTransform));
-        Kids(editor.transform, "LvlEditorAssets/TileSelector", "LvlEditorAssets/EditorCamera", typeof(Camera),
-            "LvlEditorAssets/EditorCanvasCamera", typeof(Camera), "LvlEditorAssets/Canvas/LoadedLevelText", typeof(TextMeshProUGUI),
-            "LvlEditorAssets/Canvas/OnlyOnePieceText", typeof(TextMeshProUGUI));
-        Kids(editor.transform, "LvlEditorAssets/BoxSelector", typeof(BoxSelectorScript));
-        Kids(editorCanvas, "ControlHints", typeof(TextMeshProUGUI), typeof(LvlEditorControlHintsScript), "ControlHints/Line",
-            "PieceMenu", typeof(PieceMenuScript), "PieceMenu/PieceMenu/ItemHighlighter", "PieceMenu/PieceMenu/CategoryHeader", typeof(TextMeshProUGUI),
-            "PieceMenu/PieceMenu/MousePosMeasurer", "PieceMenu/Hint/Text", typeof(TextMeshProUGUI));
-        Scrollbar(editorCanvas.Find("PieceMenu"));
         editor.GetComponent<LvlBuilderScript>().lvlStyles = new[] { new LvlBuilderScript.LvlStyle(), new LvlBuilderScript.LvlStyle() };
         editor.GetComponent<LvlBuilderScript>().lvlPieces = new[] {
             Piece(1, "Fill", LvlBuilderScript.LvlPieceInfo.TerrainDefinition.Full),
             Piece(12, "StartPoint", LvlBuilderScript.LvlPieceInfo.TerrainDefinition.Empty, typeof(AudioSource), typeof(ObjSettingsScript), typeof(StartPointScript),
                 "Icon", "StartEndPointVisuals") };
+        Child(editor.transform, "LvlEditorAssets/Canvas", typeof(RectTransform));
+        Kids(editor.transform, "LvlEditorAssets/TileSelector", "LvlEditorAssets/EditorCamera", typeof(Camera),
+            "LvlEditorAssets/EditorCanvasCamera", typeof(Camera), "LvlEditorAssets/Canvas/LoadedLevelText", typeof(TextMeshProUGUI),
+            "LvlEditorAssets/Canvas/OnlyOnePieceText", typeof(TextMeshProUGUI));
+        Kids(editor.transform, "LvlEditorAssets/BoxSelector", typeof(BoxSelectorScript), "LvlEditorAssets/BoxSelector/N", "LvlEditorAssets/BoxSelector/E",
+            "LvlEditorAssets/BoxSelector/S", "LvlEditorAssets/BoxSelector/W");
+        Kids(Child(editor.transform, "LvlEditorAssets/Canvas/ControlHints", typeof(RectTransform), typeof(TextMeshProUGUI), typeof(LvlEditorControlHintsScript)), "Line");
+        Transform pieceMenu = Child(editor.transform, "LvlEditorAssets/Canvas/PieceMenu", typeof(RectTransform), typeof(PieceMenuScript));
+        Kids(pieceMenu, "PieceMenu/ItemHighlighter", "PieceMenu/CategoryHeader", typeof(TextMeshProUGUI), "PieceMenu/MousePosMeasurer", "Hint/Text", typeof(TextMeshProUGUI));
+        Scrollbar(pieceMenu);
+        Transform optionsMenu = Child(editor.transform, "LvlEditorAssets/Canvas/Options", typeof(RectTransform), typeof(OptionsMenuScript));
+        Kids(optionsMenu, "OptionsAvailableIndicator", "OptionsMenu/MinRef", "OptionsMenu/Mask/OptionsHolder");
+        optionsMenu.GetComponent<OptionsMenuScript>().scrollbarScript = Scrollbar(optionsMenu);
+        optionsMenu.GetComponent<OptionsMenuScript>().optionPrefab = Prefab("lvlEditor/Option", typeof(RectTransform), typeof(TextMeshProUGUI), typeof(CanvasGroup),
+            typeof(ObjUISettingScript), "Slider/Indicator", "Slider/Min", "Slider/Max", "Toggle/Tick", "Number", typeof(TextMeshProUGUI),
+            "Preview", typeof(ObjPreviewGeneratorScript), "DisplayImage", typeof(Image), "Icon", typeof(Image));
+        // The editor's assets wake when the editor opens (ModeSelectorScript turns them on): the piece menu then
+        // builds itself from the scene's piece table.
+        editor.transform.Find("LvlEditorAssets").gameObject.SetActive(false);
 
         GameObject menus = Root("Menus", typeof(RectTransform));
         Transform mainMenu = Child(menus.transform, "MainMenu", typeof(MainMenuScript));
@@ -154,16 +175,12 @@ public static class Scene
         Kids(editCampaign, "Upload", typeof(Button), "Upload/Text", typeof(TextMeshProUGUI));
         var editScript = editCampaign.GetComponent<EditCampaignMenuScript>();
         editScript.uploadButton = editCampaign.Find("Upload").GetComponent<Button>();
-        Transform playlist = Child(editCampaign, "LevelPlaylist", typeof(LevelPlaylistMenuScript));
-        Kids(playlist, "LevelItem", typeof(LevelPlaylistMenuItemScript), "LevelItem/Name", typeof(TextMeshProUGUI), typeof(CopyColorFromParentScript),
-            "LevelItem/Highlight");
-        var playlistScript = playlist.GetComponent<LevelPlaylistMenuScript>();
-        editScript.levelPlaylist = playlistScript;
-        playlistScript.refMenuItem = (RectTransform)playlist.Find("LevelItem");
-        Scrollbar(playlist);
+        editScript.levelPlaylist = Playlist(editCampaign);
+        Transform imageEditor = Child(editCampaign, "ImageEditor", typeof(ImageEditorScript));
+        Kids(imageEditor, "Frame", typeof(Button), typeof(Image));
+        imageEditor.GetComponent<ImageEditorScript>().brushShapes = new[] { new Texture2D(4, 4), new Texture2D(8, 8), new Texture2D(16, 16) };
 
-        Kids(menus.transform, "ImageEditor", typeof(ImageEditorScript), "ImageEditor/Frame", typeof(Image), typeof(Button));
-        menus.transform.Find("ImageEditor").GetComponent<ImageEditorScript>().brushShapes = new[] { new Texture2D(4, 4), new Texture2D(4, 4), new Texture2D(4, 4) };
+        Kids(menus.transform, "UploadProgress", typeof(UploadProgressScript), "UploadProgress/LoadingIcon");
         Transform credits = Child(menus.transform, "Credits", typeof(CreditsScript));
         Kids(credits, "Canvas/Text/EndOfText");
         Transform rating = Child(menus.transform, "UGCRating", typeof(UGCRatingScreenScript));
@@ -179,6 +196,13 @@ public static class Scene
             "Canvas/NextLevel", "Canvas/PreviousLevel", "Canvas/Play", "Canvas/BlackLower");
         foreach (string text in new[] { "LevelText", "CampaignName", "BestTime" }) Child(worldMap.transform, "Canvas/Black/" + text, typeof(TextMeshProUGUI));
         for (int i = 1; i <= 4; i++) Kids(worldMap.transform, "Canvas/Black/ChallengeIcon" + i, typeof(Image), "Canvas/Black/ChallengeIcon" + i + "/Icon", typeof(Image));
+
+        // The editor's settings menu (save, save as, load, exit) with its own playlist.
+        Transform settings = Child(editor.transform, "LvlEditorAssets/Canvas/GlobalSettingsMenu", typeof(GlobalSettingsMenuScript));
+        Kids(settings, "Blackout");
+        var settingsScript = settings.GetComponent<GlobalSettingsMenuScript>();
+        settingsScript.levelPlaylist = Playlist(Child(settings, "Menu", typeof(RectTransform)));
+        settingsScript.levelPlaylist.globalSettingsMenuScript = settingsScript;
 
         Prefab("Bullet", typeof(BulletScript));
         Prefab("SlowBullet", typeof(BulletScript));
@@ -201,6 +225,20 @@ public static class Scene
     static LvlBuilderScript.LvlPieceInfo Piece(int id, string name, LvlBuilderScript.LvlPieceInfo.TerrainDefinition terrain, params object[] spec) =>
         new LvlBuilderScript.LvlPieceInfo { id = id, name = name, terrainDefinition = terrain, category = LvlBuilderScript.LvlPieceInfo.Category.LevelPiece,
             refObj = Prefab("LvlPieces/" + name, spec) };
+    /// <summary>A level playlist: its row template in a list holder, its level menu and its scrollbar.</summary>
+    static LevelPlaylistMenuScript Playlist(Transform parent)
+    {
+        Transform playlist = Child(parent, "LevelPlaylist", typeof(LevelPlaylistMenuScript));
+        Kids(playlist, "List/LevelItem", typeof(LevelPlaylistMenuItemScript), "List/LevelItem/Name", typeof(TextMeshProUGUI), typeof(CopyColorFromParentScript),
+            "List/LevelItem/Highlight", "LevelMenu/Play", typeof(Button));
+        var script = playlist.GetComponent<LevelPlaylistMenuScript>();
+        script.listHolder = playlist.Find("List");
+        script.refMenuItem = (RectTransform)playlist.Find("List/LevelItem");
+        script.levelMenu = (RectTransform)playlist.Find("LevelMenu");
+        script.levelMenuDefaultSelect = playlist.Find("LevelMenu/Play").GetComponent<Button>();
+        Scrollbar(playlist);
+        return script;
+    }
 
     /// <summary>A ScrollbarScript with the parts it looks up.</summary>
     static ScrollbarScript Scrollbar(Transform parent)
@@ -213,13 +251,20 @@ public static class Scene
     /// <summary>A prefab the code loads by name: a blank object with just the components and children given.</summary>
     static GameObject Prefab(string path, params object[] spec)
     {
+        GameObject go = Asset(Path.GetFileName(path), spec);
+        Resources.StandInRegister(path, go);
+        go.SetActive(true);
+        return go;
+    }
+
+    /// <summary>A prefab held in a field, built as Prefab builds one (left inactive until the caller wakes it).</summary>
+    static GameObject Asset(string name, params object[] spec)
+    {
         bool rect = spec.Length > 0 && (spec[0] as Type) == typeof(RectTransform);
-        var go = rect ? new GameObject(Path.GetFileName(path), typeof(RectTransform)) : new GameObject(Path.GetFileName(path));
+        var go = rect ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
         go.SetActive(false);
         Kids(go.transform, spec.Skip(rect ? 1 : 0).Prepend("").ToArray());
         Fill(go);
-        Resources.StandInRegister(path, go);
-        go.SetActive(true);
         return go;
     }
 

@@ -641,7 +641,7 @@ public class LevelObjectsTests
                 Transform body = Child(rig.transform, name);
                 body.gameObject.AddComponent<Animator>();
                 var presenter = body.gameObject.AddComponent<CinematicCharacterForSocialMediaScript>();
-                (presenter.isSatan, presenter.speechAudioCurve) = (name == "Devil", new AnimationCurve());
+                presenter.isSatan = name == "Devil";
                 Child(body, "Head").gameObject.AddComponent<SkinnedMeshRenderer>();
                 foreach (string path in new[] { "Armature/Body/Head", "Armature/Body/ArmUpper_L/ArmLower_L/Hand_L/Shotgun", "Armature/Body/ArmUpper_R/ArmLower_R/Hand_R/Pistol",
                     "Armature/Body/HighResSatan_Line_L", "Armature/Body/HighResSatan_Line_R" }) Child(body, path);
