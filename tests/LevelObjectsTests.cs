@@ -31,7 +31,6 @@ public class LevelObjectsTests
     static void Editor(int w, int h, int sx)
     {
         TestSupport.NewDataDir();
-        StartPointScript.allStartPoints.Clear();
         Scene.Build();
         Steps(2);
         ModeSelectorScript.instance.ActivateLevelEditor("Level1");
@@ -89,15 +88,11 @@ public class LevelObjectsTests
         for (int i = 0; i < settings.Length; i += 2) Builder.SetOptionValue(new Vector2(x, y), settings[i], settings[i + 1]);
     }
 
-    /// <summary>
-    /// The editor's play key: the level is built in play mode, which it enters at the end of the next frame. The game
-    /// keeps its freeze frames in a static, so frames an earlier test left frozen run out first.
-    /// </summary>
+    /// <summary>The editor's play key: the level is built in play mode, which it enters at the end of the next frame.</summary>
     static void Play()
     {
         Press("<Keyboard>/p");
         Steps(1);
-        for (int i = 0; i < 30 && RootScript.timescale < 0.99f; i++) StandInPlayerLoop.Step();
     }
 
     static void Near(Vector3 expected, Vector3 actual, float within = 0.01f) =>
@@ -288,7 +283,6 @@ public class LevelObjectsTests
         StepUntil(() => Builder.lvlHolder.GetComponentsInChildren<SpreadBlockScript>().Length > 2, 150);
         Assert.All(Builder.lvlHolder.GetComponentsInChildren<SpreadBlockScript>(),
             b => Assert.Equal((Vector2)b.transform.position, LvlBuilderScript.GetGridSnappedPosition(b.transform.position)));
-        StepUntil(() => RootScript.timescale > 0.99f, 20);      // the hurt's freeze frames run out
     }
 
     [Fact]
@@ -411,7 +405,6 @@ public class LevelObjectsTests
         StepUntil(() => !missile.gameObject.activeSelf, 120);          // then homes in and blows up by the player
         Assert.True(Vector2.Distance(missile.transform.position, PlayerScript.instance.transform.position) < 3.5f);
         StepUntil(() => PlayerScript.instance.dead, 20);               // the blast reaches the player
-        StepUntil(() => RootScript.timescale > 0.99f, 30);            // and the hurt's freeze frames run out
     }
 
     [Fact]
@@ -491,7 +484,6 @@ public class LevelObjectsTests
         Assert.True(ballX < 90);                    // crawling left along the floor
         HurtAt(new Vector2(ballX - 4, 2), 90);      // up to the player
         Assert.True(At(45, 1).transform.position.x < ballX);
-        StepUntil(() => RootScript.timescale > 0.99f, 20);
     }
 
     [Fact]
@@ -541,7 +533,6 @@ public class LevelObjectsTests
 
         StepUntil(() => !spawned.isSpawning && spawned.gameObject.activeSelf, 120);   // the emitter's bubble grows out of it
         Assert.True(spawned.transform.position.y > 3 && spawned.scale.x > 0.9f);
-        StepUntil(() => RootScript.timescale > 0.99f, 20);
     }
 
     [Fact]
@@ -761,5 +752,31 @@ public class LevelObjectsTests
         Assert.All(pieces, piece => Assert.InRange(piece.localScale.x, 0.35f, 0.4f));
         Steps(12);
         Assert.False(ring.activeSelf);                           // gone once past 30
+    }
+
+    [Fact]
+    public void InvertedInputsConnectedDoorTilesAndTurnedPiecesFollowTheBuildersRules()
+    {
+        Editor(16, 8, 2);
+        int zone = Type("TriggerZone", p => Io(p, -1, 3), "Icon", "Zone", typeof(SpriteRenderer), "", typeof(IOScript), typeof(TriggerZoneScript), typeof(ObjSettingsScript));
+        int door = Type("Door", p => Io(p, 1, -1).invertInputOptionId = 2,
+            typeof(MeshFilter), typeof(BoxCollider2D), typeof(IOScript), typeof(DoorScript), typeof(ObjSettingsScript));
+        int wide = Type("Wide", p => p.GetComponent<ObjSettingsScript>().occupyExtraTiles = new[] { new Vector2(1, 0) }, typeof(ObjSettingsScript));
+        Place(zone, 6, 1, 3, 1, 6, 50, 7, 50);
+        foreach ((int x, int y) in new[] { (10, 1), (10, 2), (11, 2) }) Place(door, x, y, 1, 1, 2, 60);   // an L of three tiles, inverted
+        Place(wide, 4, 4, 0, 6);                    // flipped and turned a quarter: its extra tile (1, 0) lands at (0, -1)
+        Play();
+        Assert.Equal(At(10, 1).transform, At(11, 2).transform.parent);   // the first tile built leads the group
+        Assert.False(At(11, 2).GetComponent<IOScript>().enabled);
+        Steps(10);
+        Assert.All(new[] { At(10, 1), At(10, 2), At(11, 2) }, tile => Assert.False(tile.GetComponent<BoxCollider2D>().enabled));   // open while channel 1 is off
+        PlayerScript.instance.Teleport(new Vector2(12, 2.5f), true);
+        Steps(10);
+        Assert.All(new[] { At(10, 1), At(10, 2), At(11, 2) }, tile => Assert.True(tile.GetComponent<BoxCollider2D>().enabled));    // and shut while it is on
+
+        Assert.Equal(-1f, At(4, 4).transform.localScale.x);
+        Assert.Equal(90f, At(4, 4).transform.rotation.eulerAngles.z, 2);
+        Assert.Equal("4x4", Builder.lvl[4, 3]);
+        Assert.Equal(wide, Builder.GetTileTypeAsInt(4, 3));
     }
 }
