@@ -47,6 +47,7 @@ public static class Scene
         Kids(gameAssets.transform, "PickupIndicator");
         Kids(canvas, "Ammo/Primary/Bullet", "Ammo/Secondary/Bullet");
         Transform player = Child(gameAssets.transform, "Player", typeof(CircleCollider2D), typeof(HitScript), typeof(FakePhysics), typeof(PlayerScript));
+        player.gameObject.layer = 3;
         Kids(player, "PlayerVisuals", typeof(Animator), "PlayerVisuals/Player", typeof(SkinnedMeshRenderer),
             "PlayerVisuals/PlayerInside", typeof(SkinnedMeshRenderer), "LaserSight", "LaserSight2", "LaserSight3", "Flame", typeof(ParticleSystem),
             "PlayerVisuals/Armature/Center/Head/Hat", "PlayerVisuals/Armature/Center/CarryPos",
@@ -62,6 +63,8 @@ public static class Scene
         {
             Child(player, "Audio/" + sound, typeof(AudioSource));
         }
+        Kids(gameAssets.transform, "Heart", typeof(AudioSource), typeof(FakePhysics), typeof(HeartScript), "Heart/Square", "Heart/BallL", "Heart/BallR",
+            "Heart/SquareOL", "Heart/BallLOL", "Heart/BallROL", "Heart/SquareOL2", "Heart/BallLOL2", "Heart/BallROL2", "Heart/Beam");
         Kids(canvas, "InGameTimer", typeof(InGameTimerScript), "InGameTimer/TotalTimer", typeof(TextMeshProUGUI),
             "InGameTimer/CurrentTimer", typeof(TextMeshProUGUI), "InGameTimer/AccessibilityIndicator",
             "BossHealthBar", typeof(Image), typeof(BossHealthBarScript), "BossHealthBar/Name/Text", typeof(TextMeshProUGUI), "BossHealthBar/HealthBar", typeof(Image),
@@ -79,6 +82,7 @@ public static class Scene
         Kids(editor.transform, "LvlEditorAssets/TileSelector", "LvlEditorAssets/EditorCamera", typeof(Camera),
             "LvlEditorAssets/EditorCanvasCamera", typeof(Camera), "LvlEditorAssets/Canvas/LoadedLevelText", typeof(TextMeshProUGUI),
             "LvlEditorAssets/Canvas/OnlyOnePieceText", typeof(TextMeshProUGUI));
+        foreach (Camera c in editor.GetComponentsInChildren<Camera>(true)) c.orthographic = true;
 
         GameObject menus = Root("Menus", typeof(RectTransform));
         Transform mainMenu = Child(menus.transform, "MainMenu", typeof(MainMenuScript));
@@ -133,9 +137,20 @@ public static class Scene
         Kids(worldMap.transform, "WorldMapCamera", typeof(Camera), "WorldMapBase", "LevelMarker", "WayLine", "ArchPoint", "LevelMarkerHighlight",
             "Explosion", typeof(ParticleSystem), "Canvas/Fade", typeof(Image), "Canvas/BlackBars", "Canvas/Next", "Canvas/Previous",
             "Canvas/NextLevel", "Canvas/PreviousLevel", "Canvas/Play", "Canvas/BlackLower");
+        worldMap.transform.Find("WorldMapCamera").GetComponent<Camera>().orthographic = true;
         foreach (string text in new[] { "LevelText", "CampaignName", "BestTime" }) Child(worldMap.transform, "Canvas/Black/" + text, typeof(TextMeshProUGUI));
         for (int i = 1; i <= 4; i++) Kids(worldMap.transform, "Canvas/Black/ChallengeIcon" + i, typeof(Image), "Canvas/Black/ChallengeIcon" + i + "/Icon", typeof(Image));
 
+        // The weapons an enemy drops, one pickup prefab for each of the player's weapon fields (burstPistolRef -> BurstPistol).
+        foreach (FieldInfo f in typeof(PlayerScript).GetFields().Where(f => f.FieldType == typeof(GameObject) && f.Name.EndsWith("Ref")))
+        {
+            GameObject pickup = Prefab("WeaponPickups/" + f.Name, typeof(SpriteRenderer), typeof(IOScript), typeof(WeaponPickupScript), typeof(ObjSettingsScript),
+                "Particles", typeof(ParticleSystem), "PickupIndicator");
+            string weapon = char.ToUpper(f.Name[0]) + f.Name.Substring(1, f.Name.Length - 4);
+            pickup.GetComponent<WeaponPickupScript>().weapon = Enum.Parse<PlayerScript.PrimaryWeapon>(weapon);
+            f.SetValue(player.GetComponent<PlayerScript>(), pickup);
+        }
+        root.GetComponent<EffectsScript>().bloodSplatterRef = Prefab("BloodSplatter", typeof(UnityEngine.Rendering.Universal.DecalProjector));
         Prefab("Bullet", typeof(BulletScript));
         Prefab("SlowBullet", typeof(BulletScript));
         Prefab("InputKey", typeof(SpriteRenderer), "Text", typeof(TextMeshPro));
@@ -222,7 +237,7 @@ public static class Scene
     /// child named after the field (with the component when it is one), an asset field a placeholder asset.
     /// Fields of the game's own scripts are wired by hand.
     /// </summary>
-    static void Fill(GameObject go)
+    public static void Fill(GameObject go)
     {
         foreach (MonoBehaviour m in go.GetComponentsInChildren<MonoBehaviour>(true))
         {

@@ -1,4 +1,5 @@
-// Stand-in for Unity's Camera (an orthographic camera at its transform looking down +z, over the whole screen) and RectTransformUtility.
+// Stand-in for Unity's Camera (at its transform looking down +z, over the whole screen; perspective with a vertical
+// field of view, or orthographic) and RectTransformUtility.
 namespace UnityEngine
 {
     public class Camera : Behaviour
@@ -20,8 +21,13 @@ namespace UnityEngine
             }
         }
 
-        float HalfHeight => orthographicSize;
-        float HalfWidth => orthographicSize * Screen.width / Screen.height;
+        /// <summary>As in Unity, a camera is perspective unless set orthographic.</summary>
+        public bool orthographic { get; set; }
+        public float fieldOfView { get; set; } = 60;
+
+        /// <summary>Half the view's height and width at distance z in front of the camera.</summary>
+        float HalfHeight(float z) => orthographic ? orthographicSize : z * (float)System.Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+        float HalfWidth(float z) => HalfHeight(z) * Screen.width / Screen.height;
 
         /// <summary>Camera space: x right, y up, z the distance in front of the camera.</summary>
         Vector3 ToCamera(Vector3 world)
@@ -35,11 +41,12 @@ namespace UnityEngine
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
             Vector3 l = ToCamera(position);
-            return new Vector3(l.x / (2 * HalfWidth) + 0.5f, l.y / (2 * HalfHeight) + 0.5f, l.z);
+            return new Vector3(l.x / (2 * HalfWidth(l.z)) + 0.5f, l.y / (2 * HalfHeight(l.z)) + 0.5f, l.z);
         }
 
+        /// <summary>z is the distance in front of the camera.</summary>
         public Vector3 ViewportToWorldPoint(Vector3 position)
-            => FromCamera(new Vector3((position.x - 0.5f) * 2 * HalfWidth, (position.y - 0.5f) * 2 * HalfHeight, position.z));
+            => FromCamera(new Vector3((position.x - 0.5f) * 2 * HalfWidth(position.z), (position.y - 0.5f) * 2 * HalfHeight(position.z), position.z));
 
         public Vector3 WorldToScreenPoint(Vector3 position)
         {

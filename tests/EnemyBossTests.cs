@@ -1,0 +1,322 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Enemies, spawns, the boss arena and the boss fights, in play on the host's scene: each test builds the enemy or
+/// boss as its level piece would be (its components, the children and fields its code looks up, its settings in
+/// the level data), a floor, and steps the loop with the player in it.
+/// </summary>
+public class EnemyBossTests
+{
+    static void Steps(int n)
+    {
+        for (int i = 0; i < n; i++) StandInPlayerLoop.Step();
+    }
+
+    /// <summary>Steps until the condition holds (at most max frames); false if it never did.</summary>
+    static bool StepUntil(Func<bool> done, int max)
+    {
+        for (int i = 0; i < max; i++)
+        {
+            if (done()) return true;
+            StandInPlayerLoop.Step();
+        }
+        return done();
+    }
+
+    /// <summary>
+    /// Boots to the main menu, starts a level as the campaign does, and stands the player on a floor at pos. The level
+    /// enters play mode at the end of the next frame: pieces built before that frame hear it, as the level's own do.
+    /// </summary>
+    static PlayerScript StartPlay(Vector2 pos)
+    {
+        TestSupport.NewDataDir();
+        Scene.Build();
+        Steps(3);
+        ModeSelectorScript.instance.ActivateGame("Level1");
+        Floor(pos.x, pos.y - 2, 120, 2);
+        PlayerScript player = PlayerScript.instance;
+        player.ResetPlayer(pos);
+        // What the level's start point allows the enemies to drop.
+        player.allowedDroppedWeapons = new List<PlayerScript.PrimaryWeapon> { PlayerScript.PrimaryWeapon.MachineGun };
+        player.RandomizeOrderOfAllowedDroppedWeapons();
+        return player;
+    }
+
+    /// <summary>Solid terrain (layer 6): a box whose top edge is at top.</summary>
+    static GameObject Floor(float x, float top, float width, float height)
+    {
+        var go = new GameObject("Floor", typeof(BoxCollider2D)) { layer = 6, isStatic = true };
+        go.transform.position = new Vector3(x, top - height / 2, 0);
+        go.GetComponent<BoxCollider2D>().size = new Vector2(width, height);
+        return go;
+    }
+
+    /// <summary>
+    /// A level piece: paths ("" is the piece itself) each followed by its components, built inactive, its empty
+    /// serialized fields filled and its audio sources given clips as the host's scene does, then woken at pos.
+    /// Scripts update in the order they are listed: a piece's own script comes before the FakePhysics that moves
+    /// it by the speed the script set (a jump set after the move is undone by the landing), and ObjSettingsScript
+    /// last, as it clears its first-frame "settings changed" flag that the others read.
+    /// </summary>
+    static GameObject Piece(string name, Vector2 pos, int layer, Action<GameObject> setup, params object[] spec)
+    {
+        GameObject root = Build(name, pos, layer, setup, spec);
+        root.SetActive(true);
+        return root;
+    }
+
+    /// <summary>The piece as a prefab: built the same way, registered as an asset that the level builder instantiates.</summary>
+    static GameObject Prefab(string name, Action<GameObject> setup, params object[] spec)
+    {
+        GameObject root = Build(name, Vector2.zero, 7, setup, spec);
+        Resources.StandInRegister("Test/" + name, root);
+        root.SetActive(true);
+        return root;
+    }
+
+    static GameObject Build(string name, Vector2 pos, int layer, Action<GameObject> setup, object[] spec)
+    {
+        var root = new GameObject(name) { layer = layer };
+        root.SetActive(false);
+        root.transform.position = pos;
+        Transform last = root.transform;
+        foreach (object o in spec)
+        {
+            if (o is string path) last = path == "" ? root.transform : Child(root.transform, path);
+            else if (last.GetComponent((Type)o) == null) last.gameObject.AddComponent((Type)o);
+        }
+        foreach (AudioSource source in root.GetComponentsInChildren<AudioSource>(true)) source.clip = Resources.Load<AudioClip>(source.name);
+        setup?.Invoke(root);
+        Scene.Fill(root);
+        return root;
+    }
+
+    static Transform Child(Transform parent, string path)
+    {
+        foreach (string part in path.Split('/'))
+        {
+            Transform next = parent.Find(part);
+            if (next == null)
+            {
+                next = new GameObject(part) { layer = parent.gameObject.layer }.transform;
+                next.SetParent(parent, false);
+            }
+            parent = next;
+        }
+        return parent;
+    }
+
+    /// <summary>
+    /// The piece's settings as the level stores them: "type.RRV1V2..." at a tile of the loaded level, two digits a
+    /// setting by id (slot 0 is the rotation); ObjSettingsScript reads them from there.
+    /// </summary>
+    static void Settings(GameObject piece, int tileX, params (int id, int value)[] values)
+    {
+        int slots = values.Length == 0 ? 1 : values.Max(v => v.id) + 1;
+        var digits = new char[slots * 2];
+        for (int i = 0; i < digits.Length; i++) digits[i] = '0';
+        foreach (var (id, value) in values)
+        {
+            digits[id * 2] = (char)('0' + value / 10);
+            digits[id * 2 + 1] = (char)('0' + value % 10);
+        }
+        LvlBuilderScript.instance.lvl[tileX, 0] = "99." + new string(digits);
+        piece.GetComponent<ObjSettingsScript>().pos = new Vector2(tileX, 0);
+    }
+
+    /// <summary>A bullet of the player's pistol (unfriendly: it hits enemies) from the player toward a point, flown until it is spent.</summary>
+    static void Shoot(Vector3 at, float strength = 1)
+    {
+        Vector3 from = PlayerScript.instance.transform.position;
+        BulletScript bullet = BulletScript.FireBullet(from, at - from, 5, strength, 15, 60, 0, false, true);
+        StepUntil(() => !bullet.gameObject.activeSelf, 60);
+    }
+
+    /// <summary>A hit as a player's bullet gives it (unfriendly, from the player's side), then the frames of the hit's cooldown.</summary>
+    static void Hit(HitScript target, float strength = 1)
+    {
+        Vector3 dir = (target.transform.position - PlayerScript.instance.transform.position).normalized;
+        target.DoHit(false, true, strength, dir, -dir, target.transform.position);
+        Steps(6);
+    }
+
+    /// <summary>The ground enemy as its prefab has it: AI, hits, physics, aim assist, pick-up, rig with pistol, gibs.</summary>
+    static EnemyScript Enemy(Vector2 pos, EnemyScript.EnemyType type, EnemyScript.Weapon weapon = EnemyScript.Weapon.Pistol, bool prefab = false)
+    {
+        const string arm = "EnemyVisuals/Armature/Center/";
+        Action<GameObject> setup = g =>
+            {
+                var e = g.GetComponent<EnemyScript>();
+                e.enemyType = type;
+                e.weapon = weapon;
+                var fp = g.GetComponent<FakePhysics>();
+                fp.layerMask = (int)LayerMasks.solid;
+                fp.doRaycastTerrainChecks = true;
+                g.GetComponent<CircleCollider2D>().radius = 1;
+                foreach (FakePhysics gib in g.transform.Find("Gibs").GetComponentsInChildren<FakePhysics>(true)) gib.layerMask = (int)LayerMasks.solid;
+            };
+        object[] spec = {
+            "", typeof(CircleCollider2D), typeof(HitScript), typeof(AimAssistScript), typeof(PickUpObjectScript), typeof(EnemyScript), typeof(FakePhysics),
+            "EnemyVisuals", typeof(Animator), typeof(AudioSource), "EnemyVisuals/Enemy", typeof(SkinnedMeshRenderer), "EnemyVisuals/Buzzing", typeof(AudioSource),
+            arm + "ArmUpper.L/ArmLower.L/Pistol/FirePos", arm + "ArmUpper.R/ArmLower.R", arm + "LegUpper.L/LegLower.L/Foot", arm + "LegUpper.R/LegLower.R/Foot",
+            arm + "Head", arm + "Wing_L", arm + "Wing_R", arm + "Enemy_BodyPiece_0", arm + "Enemy_BodyPiece_1", arm + "Enemy_BodyPiece_2", arm + "Enemy_BodyPiece_3",
+            "Gibs/Gib1", typeof(FakePhysics), "Gibs/Gib2", typeof(FakePhysics) };
+        GameObject go = prefab ? Prefab("Enemy", setup, spec) : Piece("Enemy", pos, 7, setup, spec);
+        go.transform.Find("Gibs").gameObject.SetActive(false);
+        return go.GetComponent<EnemyScript>();
+    }
+
+    static WeaponPickupScript[] Drops() => LvlBuilderScript.instance.lvlHolder.GetComponentsInChildren<WeaponPickupScript>().Where(w => w.droppedByEnemy).ToArray();
+
+    [Fact]
+    public void AGroundEnemySeesThePlayerChasesShootsAndDiesToTwoHitsCountingTowardTheWeaponDrop()
+    {
+        PlayerScript player = StartPlay(new Vector2(0, 1));
+        EnemyScript enemy = Enemy(new Vector2(18, 1), EnemyScript.EnemyType.Regular);
+        Steps(1);
+        Assert.Equal(1, RootScript.nrOfEnemies);
+
+        // On screen it activates, sees the player, walks in to keep 8 units away and opens fire.
+        Assert.True(StepUntil(() => enemy.ai.canSeePlayer, 60));
+        Assert.True(StepUntil(() => enemy.transform.position.x < 10, 200));
+        Assert.True(StepUntil(() => player.health < 3, 300));
+        Assert.True(enemy.transform.position.x > 7);
+
+        // Two pistol hits kill it: it falls out of the level, counts as killed and, as more than a third of the
+        // level's enemies are dead (1 > 1 / 3), a weapon drops where it fell and the counter starts over.
+        player.ResetPlayer(new Vector2(0, 1));
+        Shoot(enemy.transform.position);
+        Assert.False(enemy.dead);
+        Assert.Equal(1f, enemy.health);
+        Steps(40);
+        Shoot(enemy.transform.position);
+        Assert.True(enemy.dead);
+        Assert.Equal(1, RootScript.nrOfEnemiesKilled);
+        Assert.Equal(0, player.weaponSpawnEnemiesKilled);
+        WeaponPickupScript drop = Drops().Single();
+        Assert.Equal(PlayerScript.PrimaryWeapon.MachineGun, drop.weapon);
+        Steps(60);
+        Assert.True(enemy.transform.position.y < -5);
+    }
+
+    [Fact]
+    public void FlyingSplitJumpShootingAndSwarmingEnemiesAttackInTheirOwnWayAndDie()
+    {
+        PlayerScript player = StartPlay(new Vector2(0, 1));
+        EnemyScript flyer = Enemy(new Vector2(24, 10), EnemyScript.EnemyType.Flying);
+        EnemyScript split = Enemy(new Vector2(-12, 1), EnemyScript.EnemyType.Split);
+        JumpShooterScript jumper = Piece("JumpShooter", new Vector2(6, 1), 7, g => g.GetComponent<FakePhysics>().layerMask = (int)LayerMasks.solid,
+            "", typeof(CircleCollider2D), typeof(HitScript), typeof(AimAssistScript), typeof(JumpShooterScript), typeof(FakePhysics),
+            "Visuals", typeof(Animator), "Visuals/Armature/Body/CannonL", "Visuals/Armature/Body/CannonR").GetComponent<JumpShooterScript>();
+        SwarmScript swarm = Piece("Swarm", new Vector2(-20, 8), 7, g => g.GetComponent<FakePhysics>().layerMask = (int)LayerMasks.solid,
+            "", typeof(CircleCollider2D), typeof(HitScript), typeof(AudioSource), typeof(AiScript), typeof(SwarmScript), typeof(FakePhysics),
+            "Swarmer", typeof(CircleCollider2D), typeof(HitScript), typeof(SwarmerScript)).GetComponent<SwarmScript>();
+        swarm.GetComponent<FakePhysics>().gravity = 0;
+        Collider2D splitCollider = split.GetComponent<Collider2D>();
+        Vector3 splitStart = split.transform.position;
+
+        // The flyer comes down to hover short of the player; the split enemy scatters (it cannot be hit) and gathers
+        // again elsewhere; the jump shooter hops and fires both ways; the swarm closes in and its knives cut.
+        bool scattered = false, gathered = false, jumped = false;
+        float lowestHealth = 3;
+        for (int i = 0; i < 400; i++)
+        {
+            Steps(1);
+            scattered |= !splitCollider.enabled;
+            gathered |= scattered && splitCollider.enabled;
+            jumped |= jumper.transform.position.y > 5;
+            lowestHealth = Mathf.Min(lowestHealth, player.health);
+            player.health = 3;
+        }
+        Assert.InRange(Vector2.Distance(flyer.transform.position, player.transform.position), 6, 14);
+        Assert.True(flyer.transform.position.y > player.transform.position.y + 2);
+        Assert.True(gathered);
+        Assert.NotEqual(splitStart, split.transform.position);
+        Assert.True(jumped);
+        Assert.True(lowestHealth < 3);
+        Assert.True(swarm.playerInRange);
+
+        // Hits: two down the flyer, a strong one the split enemy once gathered, three the jump shooter, and each hit
+        // on the swarm's body cuts down one of its 51 swarmers; with none left the swarm dies. The enemies count
+        // as killed, the jump shooter is not counted.
+        player.hitScript.allowHit = false;
+        Hit(flyer.hitScript);
+        Hit(flyer.hitScript);
+        Assert.True(flyer.dead);
+        Assert.True(StepUntil(() => splitCollider.enabled, 200));
+        Hit(split.hitScript, 2);
+        Assert.True(split.dead);
+        for (int i = 0; i < 3; i++) Hit(jumper.GetComponent<HitScript>());
+        Assert.False(jumper.GetComponent<Collider2D>().enabled);
+        for (int i = 0; i < 51; i++) Hit(swarm.hitScript);
+        Assert.True(swarm.dead);
+        Assert.Equal(3, RootScript.nrOfEnemiesKilled);
+        Assert.True(StepUntil(() => !swarm.gameObject.activeSelf, 100));
+    }
+
+    /// <summary>A logic piece listening on a channel: its input is on while something outputs on that channel.</summary>
+    static IOScript Listener(int tileX, int channel)
+    {
+        GameObject go = Piece("Listener", Vector2.zero, 0, g => g.GetComponent<IOScript>().inputChannelOptionId = 1, "", typeof(IOScript), typeof(ObjSettingsScript));
+        Settings(go, tileX, (1, channel));
+        return go.GetComponent<IOScript>();
+    }
+
+    /// <summary>A trigger zone over the tiles around it, output on channel (its IO reads the channel from setting 2).</summary>
+    static GameObject TriggerZone(Vector2 pos, int tileX, int channel, int widthTiles, int heightTiles)
+    {
+        GameObject go = Piece("TriggerZone", pos, 0, g => g.GetComponent<IOScript>().outputChannelOptionId = 2,
+            "", typeof(IOScript), typeof(TriggerZoneScript), typeof(ObjSettingsScript), "Zone", typeof(SpriteRenderer), "Icon");
+        Settings(go, tileX, (1, 0), (2, channel), (4, widthTiles - 1), (5, heightTiles - 1), (6, 50), (7, 50));
+        return go;
+    }
+
+    [Fact]
+    public void ASpawnerReleasesItsWaveAtItsPointsWhenTheTriggerFiresAndReportsWhenAllAreDead()
+    {
+        PlayerScript player = StartPlay(new Vector2(0, 1));
+        LvlBuilderScript.instance.lvlPieces = new[] { new LvlBuilderScript.LvlPieceInfo { name = "Enemy", id = 40, category = LvlBuilderScript.LvlPieceInfo.Category.Enemy,
+            refObj = Enemy(Vector2.zero, EnemyScript.EnemyType.Regular, prefab: true).gameObject } };
+
+        // Wave: enemy kind 0, group 1, 3 enemies, no delay, at most 2 at once; in on channel 5, out on channel 6.
+        GameObject spawner = Piece("EnemySpawner", new Vector2(0, 6), 0, g => { var io = g.GetComponent<IOScript>(); io.inputChannelOptionId = 3; io.outputChannelOptionId = 7; },
+            "", typeof(MeshRenderer), typeof(IOScript), typeof(EnemySpawnHandlerScript), typeof(ObjSettingsScript));
+        Settings(spawner, 1, (1, 0), (2, 1), (3, 5), (4, 3), (5, 0), (6, 2), (7, 6));
+        var points = new List<GameObject>();
+        foreach (float x in new[] { 24f, -14f, 30f })
+        {
+            GameObject point = Piece("EnemySpawnPoint", new Vector2(x, 1), 0, null, "", typeof(MeshRenderer), typeof(EnemySpawnPointScript), typeof(ObjSettingsScript),
+                "SpawnParticles", typeof(ParticleSystem));
+            Settings(point, 2 + points.Count, (1, x == 30 ? 2 : 1));
+            points.Add(point);
+        }
+        IOScript allDead = Listener(5, 6);
+        TriggerZone(new Vector2(10, 1), 6, 5, 3, 3);
+
+        // Nothing spawns until the player walks into the zone (channel 5); then two of the three come, from the
+        // group's points only.
+        Steps(60);
+        Assert.Empty(EnemyScript.allEnemyScripts);
+        Assert.Equal(3, RootScript.nrOfSpawnedEnemies);
+        player.ResetPlayer(new Vector2(12, 1));
+        Assert.True(StepUntil(() => EnemyScript.allEnemyScripts.Count == 2, 60));
+        Assert.All(EnemyScript.allEnemyScripts, e => Assert.True(e.spawnedFromEnemySpawnPoint && Math.Min(Math.Abs(e.transform.position.x - 24), Math.Abs(e.transform.position.x + 14)) < 2));
+        Steps(100);
+        Assert.Equal(2, EnemyScript.allEnemyScripts.Count);
+
+        // Killing them lets the third come; once it is dead too the spawner outputs on channel 6.
+        player.hitScript.allowHit = false;
+        foreach (EnemyScript e in EnemyScript.allEnemyScripts.ToArray()) Hit(e.hitScript, 2);
+        Assert.False(allDead.IsInputActive());
+        Assert.True(StepUntil(() => EnemyScript.allEnemyScripts.Count(e => !e.dead) == 1, 200));
+        Steps(2);
+        Assert.False(allDead.IsInputActive());
+        Hit(EnemyScript.allEnemyScripts.Single(e => !e.dead).hitScript, 2);
+        Assert.True(StepUntil(() => allDead.IsInputActive(), 5));
+        Assert.Equal(3, RootScript.nrOfSpawnedEnemiesKilled);
+    }
+}
