@@ -170,7 +170,8 @@ public class EnemyBossTests
         return go.GetComponent<EnemyScript>();
     }
 
-    static WeaponPickupScript[] Drops() => LvlBuilderScript.instance.lvlHolder.GetComponentsInChildren<WeaponPickupScript>().Where(w => w.droppedByEnemy).ToArray();
+    /// <summary>The weapons dropped so far (they hide after 10 s), from where the game puts them: the level holder.</summary>
+    static WeaponPickupScript[] Drops() => LvlBuilderScript.instance.lvlHolder.GetComponentsInChildren<WeaponPickupScript>(true).Where(w => w.droppedByEnemy).ToArray();
 
     [Fact]
     public void AGroundEnemySeesThePlayerChasesShootsAndDiesToTwoHitsCountingTowardTheWeaponDrop()
@@ -318,5 +319,128 @@ public class EnemyBossTests
         Hit(EnemyScript.allEnemyScripts.Single(e => !e.dead).hitScript, 2);
         Assert.True(StepUntil(() => allDead.IsInputActive(), 5));
         Assert.Equal(3, RootScript.nrOfSpawnedEnemiesKilled);
+    }
+
+    /// <summary>
+    /// A boss piece: its own parts plus what every boss has, the logic IO (input channel in setting 1, output in
+    /// setting 2) and the arena (setting 3-6: tiles left, right, up and down of the piece).
+    /// </summary>
+    static GameObject Boss(string name, Vector2 pos, int tileX, int inChannel, int outChannel, (int left, int right, int up, int down) arena,
+        Action<GameObject> setup, params object[] spec)
+    {
+        object[] all = new object[] { "", typeof(IOScript), typeof(BossAreaScript) }.Concat(spec)
+            .Concat(new object[] { "", typeof(ObjSettingsScript), "AreaMarker", typeof(SpriteRenderer) }).ToArray();
+        GameObject go = Piece(name, pos, 0, g =>
+        {
+            var io = g.GetComponent<IOScript>();
+            io.inputChannelOptionId = 1;
+            io.outputChannelOptionId = 2;
+            setup?.Invoke(g);
+        }, all);
+        Settings(go, tileX, (1, inChannel), (2, outChannel), (3, arena.left), (4, arena.right), (5, arena.up), (6, arena.down));
+        return go;
+    }
+
+    static GameObject BoxBoss(Vector2 pos)
+    {
+        var parts = new List<object> { "", typeof(AudioSource), typeof(BoxBossScript), "Eye", typeof(CircleCollider2D), typeof(HitScript), "Eye/Iris" };
+        foreach (string part in new[] { "BTR", "BBR", "BBL", "BTL", "FVTR", "FHTR", "FHBR", "FVBR", "FVBL", "FHBL", "FHTL", "FVTL", "CVR", "CVL", "CHT", "CHB" }) parts.Add(part);
+        return Boss("BoxBoss", pos, 8, 3, 4, (10, 10, 8, 0), null, parts.ToArray());
+    }
+
+    /// <summary>An arena: walls (solid) at the sides of the boss's area, on the test floor.</summary>
+    static void Walls(float left, float right, float floorTop, float height)
+    {
+        Floor(left - 1, floorTop + height, 2, height);
+        Floor(right + 1, floorTop + height, 2, height);
+    }
+
+    /// <summary>A boss's current move (its private state: -2 dormant, -1 intro, then its moves).</summary>
+    static int Move(MonoBehaviour boss) => (int)boss.GetType().GetField("curMove", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(boss);
+
+    /// <summary>
+    /// Steps the fight: every `every` frames the target takes a hit of the given strength, as a player's bullet gives
+    /// it. Returns the moves the boss went through, in order, once done holds (or after max frames).
+    /// </summary>
+    static List<int> Fight(MonoBehaviour boss, Func<HitScript> target, float strength, int every, Func<bool> done, int max)
+    {
+        var moves = new List<int> { Move(boss) };
+        for (int i = 1; i <= max && !done(); i++)
+        {
+            if (i % every == 0 && target() != null) target().DoHit(false, true, strength, Vector3.right, Vector3.left, target().transform.position);
+            Steps(1);
+            if (Move(boss) != moves[moves.Count - 1]) moves.Add(Move(boss));
+        }
+        return moves;
+    }
+
+    /// <summary>The box boss's arena: 21 units each side of the piece at (0, 1), walled, its trigger zone at x -10.</summary>
+    static BoxBossScript BoxBossArena(out PlayerScript player, out IOScript output)
+    {
+        player = StartPlay(new Vector2(-16, 1));
+        Walls(-21, 21, -1, 20);
+        GameObject boss = BoxBoss(new Vector2(0, 1));
+        output = Listener(5, 4);
+        TriggerZone(new Vector2(-10, 1), 6, 3, 2, 3);
+        return boss.GetComponent<BoxBossScript>();
+    }
+
+    [Fact]
+    public void EnteringTheBossArenaStartsTheFightAndTheHealthBarShowsTheBossAndEmptiesWithEachHit()
+    {
+        BoxBossScript boss = BoxBossArena(out PlayerScript player, out _);
+        HitScript eye = boss.transform.Find("Eye").GetComponent<HitScript>();
+        BossHealthBarScript bar = BossHealthBarScript.instance;
+        Transform healthBar = bar.transform.Find("HealthBar");
+
+        // Outside the zone the boss lies dormant: no bar, and a hit is used up without damage.
+        Steps(60);
+        Hit(eye, 4);
+        Assert.Equal(-2, Move(boss));
+        Assert.False(bar.gameObject.activeSelf);
+        float cameraX = CameraScript.instance.transform.position.x;
+        Assert.InRange(cameraX, -17, -15);
+
+        // Walking in wakes it: the bar opens to full width with its name, and the camera looks toward the arena.
+        player.ResetPlayer(new Vector2(-10, 1));
+        Steps(70);
+        Assert.Equal(-1, Move(boss));
+        Assert.True(bar.gameObject.activeSelf && bar.activated);
+        Assert.Equal("gBoss8", bar.transform.Find("Name/Text").GetComponent<TMPro.TextMeshProUGUI>().text);
+        Assert.Equal(400, ((RectTransform)bar.transform).sizeDelta.x);
+        Assert.Equal(1, healthBar.localScale.x);
+        Assert.InRange(CameraScript.instance.transform.position.x, -6, -4);
+
+        // Each hit takes its strength off the boss's 260 and the bar follows.
+        Hit(eye, 4);
+        Assert.Equal(256f / 260, healthBar.localScale.x, 5);
+        Hit(eye, 2);
+        Assert.Equal(254f / 260, healthBar.localScale.x, 5);
+    }
+
+    [Fact]
+    public void TheBoxBossStretchesToTheWallsChasesSwoopsDropsWeaponsAndDiesFiringItsOutput()
+    {
+        BoxBossScript boss = BoxBossArena(out PlayerScript player, out IOScript output);
+        HitScript eye = boss.transform.Find("Eye").GetComponent<HitScript>();
+        Transform bottomBar = boss.transform.Find("CHB");
+        player.ResetPlayer(new Vector2(-10, 1));
+        Assert.True(StepUntil(() => Move(boss) == 0, 200));
+        // Its bars reach across the arena (42 wide) and touching them hurts.
+        Assert.True(StepUntil(() => player.health < 3, 600));
+        player.hitScript.allowHit = false;
+        Steps(60);
+        Assert.Equal(42, bottomBar.localScale.y, 1);
+
+        // 65 hits of 4 (one every half second) take its 260: it drops a weapon at each third, swoops after its
+        // attempts at the player, and dies. After its death throes it fires its output and is gone.
+        List<int> moves = Fight(boss, () => eye, 4, 30, () => !boss.gameObject.activeSelf, 2500);
+        Assert.Equal(new[] { 0, 1, 0 }, moves);
+        Assert.False(boss.gameObject.activeSelf);
+        Assert.True(output.IsInputActive());
+        Assert.Equal(3, Drops().Length);
+        Assert.Equal(1, RootScript.nrOfEnemiesKilled);
+        Assert.Contains(13, RootScript.rootInstance.triggerAchivementsOnLevelComplete);
+        Assert.False(BossHealthBarScript.instance.activated);
     }
 }
