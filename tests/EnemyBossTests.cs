@@ -348,11 +348,12 @@ public class EnemyBossTests
         return Boss("BoxBoss", pos, 8, 3, 4, (10, 10, 8, 0), null, parts.ToArray());
     }
 
-    /// <summary>An arena: walls (solid) at the sides of the boss's area, on the test floor.</summary>
+    /// <summary>An arena: walls and a ceiling (solid) around the boss's area, on the test floor.</summary>
     static void Walls(float left, float right, float floorTop, float height)
     {
         Floor(left - 1, floorTop + height, 2, height);
         Floor(right + 1, floorTop + height, 2, height);
+        Floor((left + right) / 2, floorTop + height + 2, right - left + 4, 2);
     }
 
     /// <summary>A boss's current move (its private state: -2 dormant, -1 intro, then its moves).</summary>
@@ -442,5 +443,115 @@ public class EnemyBossTests
         Assert.Equal(1, RootScript.nrOfEnemiesKilled);
         Assert.Contains(13, RootScript.rootInstance.triggerAchivementsOnLevelComplete);
         Assert.False(BossHealthBarScript.instance.activated);
+    }
+
+    static void Watch(MonoBehaviour boss, Func<HitScript> target, float strength, int every, int max, Func<string> info)
+    {
+        var sw = System.Diagnostics.Stopwatch.StartNew();
+        int last = -9;
+        for (int i = 0; i < max && boss.gameObject.activeSelf; i++)
+        {
+            if (i % every == 0 && target() != null) target().DoHit(false, true, strength, Vector3.right, Vector3.left, target().transform.position);
+            Steps(1);
+            if (Move(boss) != last || i % 100 == 0) { last = Move(boss); Console.WriteLine($"{i} move {Move(boss)} player {PlayerScript.instance.transform.position} h {PlayerScript.instance.health} drops {Drops().Length} {info()}"); }
+        }
+        Console.WriteLine($"end {Time.frameCount} killed {RootScript.nrOfEnemiesKilled} {sw.ElapsedMilliseconds} ms");
+    }
+
+    /// <summary>The boss went through these moves first (when it dies after them depends on where the hits fall).</summary>
+    static void AssertMoves(int[] first, List<int> moves) => Assert.Equal(first, moves.Take(first.Length));
+
+    /// <summary>The boss fought to its end: gone, its output fired, counted as killed, its three weapons dropped.</summary>
+    static void AssertDefeated(MonoBehaviour boss, IOScript output, int drops = 3)
+    {
+        Assert.False(boss.gameObject.activeSelf);
+        Assert.True(output.IsInputActive());
+        Assert.Equal(1, RootScript.nrOfEnemiesKilled);
+        Assert.Equal(drops, Drops().Length);
+        Assert.False(BossHealthBarScript.instance.activated);
+    }
+
+    /// <summary>Boots into a walled arena around (0, 0) with the player at x -16; the boss is woken on channel 3 and reports on channel 4.</summary>
+    static PlayerScript Arena(out IOScript output, float half = 25, float height = 26)
+    {
+        PlayerScript player = StartPlay(new Vector2(-16, 1));
+        Walls(-half, half, -1, height);
+        output = Listener(5, 4);
+        return player;
+    }
+
+    /// <summary>Wakes the boss after a while dormant: a trigger zone on channel 3 where the player stands.</summary>
+    static void WakeBoss(MonoBehaviour boss)
+    {
+        Steps(30);
+        Assert.Equal(-2, Move(boss));
+        TriggerZone(PlayerScript.instance.transform.position, 6, 3, 3, 3);
+        Assert.True(StepUntil(() => Move(boss) == -1, 5));
+    }
+
+    [Fact]
+    public void TheInflateBossInhalesBurstsIntoBulletRingsLeapsBlowsAndDiesFiringItsOutput()
+    {
+        PlayerScript player = Arena(out IOScript output);
+        GameObject go = Boss("InflateBoss", new Vector2(0, 1), 8, 3, 4, (12, 12, 12, 0),
+            g => g.GetComponent<InflateBossScript>().mainCollider = g.transform.Find("Body").GetComponent<CircleCollider2D>(),
+            "", typeof(AudioSource), typeof(InflateBossScript), "Body", typeof(AudioSource), typeof(HitScript), typeof(CircleCollider2D),
+            "Body/CheekR/ArmFollowPos", "Body/CheekR/LegFollowPos", "Body/CheekR_outline1", "Body/CheekR_outline2", "Body/CheekL", "Body/CheekL_outline1",
+            "Body/CheekL_outline2", "Body/ArmR", "Body/ArmL", "Body/LegR", "Body/LegL", "Body/Eye", "Body/Mouth/MouthVisual", "Body/Mouth/AirLine");
+        var boss = go.GetComponent<InflateBossScript>();
+        Transform body = go.transform.Find("Body");
+        WakeBoss(boss);
+
+        // Inhaling, it pulls the player in and hurts on touch; it swells (its collider grows with it).
+        Assert.True(StepUntil(() => player.health < 3, 300));
+        Assert.True(player.transform.position.x > -10);
+        player.hitScript.allowHit = false;
+        Assert.True(StepUntil(() => boss.mainCollider.radius > 4, 400));
+
+        // Hits of 2 every 25 frames: it bursts up into the air firing rings of slow bullets and leaps to a wall,
+        // inhales again, blows the player away, and inhales again, dropping three weapons before it dies.
+        float highest = 0;
+        List<int> moves = Fight(boss, () => body.GetComponent<HitScript>(), 2, 25, () =>
+        {
+            highest = Mathf.Max(highest, body.position.y);
+            return !go.activeSelf;
+        }, 2500);
+        AssertMoves(new[] { 0, 2, 0, 1, 0 }, moves);
+        Assert.True(highest > 12);
+        AssertDefeated(boss, output);
+        Assert.Contains(17, RootScript.rootInstance.triggerAchivementsOnLevelComplete);
+    }
+
+    [Fact]
+    public void TheOrbBossThrowsItsOrbSinksReappearsSweepsLasersAndDiesFiringItsOutput()
+    {
+        PlayerScript player = Arena(out IOScript output);
+        var parts = new List<object> { "", typeof(AudioSource), typeof(OrbBossScript), "Body/Bottom", "Body/Middle", "Body/Top", typeof(HitScript), typeof(BoxCollider2D),
+            "Body/Top/Eye", "Body/Top/TopParticles", typeof(ParticleSystem), "RobeParticlesBack", typeof(ParticleSystem), "RobeParticlesFront", typeof(ParticleSystem),
+            "Orb", typeof(HitScript), typeof(CircleCollider2D), typeof(FakePhysics), "Orb/Lasers/LaserBeam1", "Orb/Lasers/LaserBeam2", "Orb/Lasers/LaserBeam3", "Orb/Lasers/LaserBeam4" };
+        foreach (string side in new[] { "R", "L" })
+            for (int i = 1; i <= 5; i++) parts.Add("Body/Top/Sleeve" + side + "/Hand/Finger" + i + "/Tip");
+        GameObject go = Boss("OrbBoss", new Vector2(0, 0), 8, 3, 4, (12, 12, 12, 0), g => g.transform.Find("Orb").GetComponent<FakePhysics>().layerMask = (int)LayerMasks.solid,
+            parts.ToArray());
+        var boss = go.GetComponent<OrbBossScript>();
+        Transform top = go.transform.Find("Body/Top"), orb = go.transform.Find("Orb"), lasers = orb.Find("Lasers");
+        WakeBoss(boss);
+        player.hitScript.allowHit = false;
+
+        // Hits of 3 every 25 frames, which only count while its body is up: it throws the orb at the player (it
+        // bounces off the walls), sinks and comes up elsewhere, then sinks in the middle while the orb sweeps the
+        // arena with lasers, and throws again until it dies.
+        bool orbThrown = false, laserSweep = false, movedAway = false;
+        List<int> moves = Fight(boss, () => top.GetComponent<HitScript>(), 3, 25, () =>
+        {
+            orbThrown |= orb.position.x < -12;
+            laserSweep |= lasers.gameObject.activeSelf && !top.gameObject.activeSelf;
+            movedAway |= Math.Abs(go.transform.position.x) > 6;
+            return !go.activeSelf;
+        }, 3500);
+        AssertMoves(new[] { -1, 0, 1, 0, 2, 0 }, moves);
+        Assert.True(orbThrown && laserSweep && movedAway);
+        AssertDefeated(boss, output);
+        Assert.Contains(14, RootScript.rootInstance.triggerAchivementsOnLevelComplete);
     }
 }

@@ -316,11 +316,18 @@ namespace UnityEngine
     /// <summary>
     /// Queries against the active, enabled BoxCollider2D and CircleCollider2D of the scene, at their current
     /// transforms. Boxes turn with their transform's rotation about z. Touching is not overlapping; a cast
-    /// that starts inside a collider hits it at distance 0 with the normal opposite to the direction.
+    /// that starts inside a collider hits it at distance 0 with the normal opposite to the direction; a shape
+    /// cast stops ContactOffset short of touching.
     /// </summary>
     public static class Physics2D
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
+
+        /// <summary>
+        /// Shape casts (circles, boxes, bodies) stop this far short of touching, as Unity's 2D physics keeps shapes
+        /// its contact offset apart: a body moved to a cast's centroid is then never left overlapping what it hit.
+        /// </summary>
+        const float ContactOffset = 0.01f;
 
         static Physics2D() => StandInPlayerLoop.OnReset += () => simulationMode = SimulationMode2D.FixedUpdate;
 
@@ -393,6 +400,7 @@ namespace UnityEngine
                 if (!col.BoxTouches(min, max) || !accept(col)) continue;
                 Shape2D target = col.SyncedShape;
                 if (!Sweep(caster, d, target, out float t, out Vector2 n, out bool inside) || t > distance) continue;
+                if (!inside && !(caster.circle && caster.r == 0)) t = Math.Max(t - ContactOffset, 0);
                 Vector2 centroid = caster.c + d * t;
                 hits.Add(new RaycastHit2D(col, inside ? caster.c : ContactPoint(caster, centroid, n, target), n, t, centroid));
             }
