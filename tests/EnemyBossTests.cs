@@ -27,16 +27,23 @@ public class EnemyBossTests
         return done();
     }
 
-    /// <summary>
-    /// Boots to the main menu, starts a level as the campaign does, and stands the player on a floor at pos. The level
-    /// enters play mode at the end of the next frame: pieces built before that frame hear it, as the level's own do.
-    /// </summary>
-    static PlayerScript StartPlay(Vector2 pos)
+    /// <summary>Boots to the main menu; the pieces built next are there when the level starts, as a level's own are.</summary>
+    static void Boot()
     {
         TestSupport.NewDataDir();
+        settings.Clear();
         Scene.Build();
         Steps(3);
+    }
+
+    /// <summary>
+    /// Starts a level as the campaign does (the pieces hear it enter play mode) and stands the player on a floor at
+    /// pos. The level's data is loaded afresh, so the pieces' settings are written into it again.
+    /// </summary>
+    static PlayerScript Play(Vector2 pos)
+    {
         ModeSelectorScript.instance.ActivateGame("Level1");
+        foreach (var (x, value) in settings) LvlBuilderScript.instance.lvl[x, 0] = value;
         Floor(pos.x, pos.y - 2, 120, 2);
         PlayerScript player = PlayerScript.instance;
         player.ResetPlayer(pos);
@@ -45,6 +52,8 @@ public class EnemyBossTests
         player.RandomizeOrderOfAllowedDroppedWeapons();
         return player;
     }
+
+    static readonly List<(int x, string value)> settings = new List<(int, string)>();
 
     /// <summary>Solid terrain (layer 6): a box whose top edge is at top.</summary>
     static GameObject Floor(float x, float top, float width, float height)
@@ -124,7 +133,9 @@ public class EnemyBossTests
             digits[id * 2] = (char)('0' + value / 10);
             digits[id * 2 + 1] = (char)('0' + value % 10);
         }
-        LvlBuilderScript.instance.lvl[tileX, 0] = "99." + new string(digits);
+        settings.Add((tileX, "99." + new string(digits)));
+        // Before the level is loaded Play writes it.
+        if (tileX < LvlBuilderScript.instance.lvl.GetLength(0)) LvlBuilderScript.instance.lvl[tileX, 0] = settings[settings.Count - 1].value;
         piece.GetComponent<ObjSettingsScript>().pos = new Vector2(tileX, 0);
     }
 
@@ -170,14 +181,18 @@ public class EnemyBossTests
         return go.GetComponent<EnemyScript>();
     }
 
+    /// <summary>The enemies of this test in the game's list of enabled enemies (those of earlier tests were dropped, not disabled).</summary>
+    static EnemyScript[] Alive() => EnemyScript.allEnemyScripts.Where(e => e != null).ToArray();
+
     /// <summary>The weapons dropped so far (they hide after 10 s), from where the game puts them: the level holder.</summary>
     static WeaponPickupScript[] Drops() => LvlBuilderScript.instance.lvlHolder.GetComponentsInChildren<WeaponPickupScript>(true).Where(w => w.droppedByEnemy).ToArray();
 
     [Fact]
     public void AGroundEnemySeesThePlayerChasesShootsAndDiesToTwoHitsCountingTowardTheWeaponDrop()
     {
-        PlayerScript player = StartPlay(new Vector2(0, 1));
+        Boot();
         EnemyScript enemy = Enemy(new Vector2(18, 1), EnemyScript.EnemyType.Regular);
+        PlayerScript player = Play(new Vector2(0, 1));
         Steps(1);
         Assert.Equal(1, RootScript.nrOfEnemies);
 
@@ -207,7 +222,7 @@ public class EnemyBossTests
     [Fact]
     public void FlyingSplitJumpShootingAndSwarmingEnemiesAttackInTheirOwnWayAndDie()
     {
-        PlayerScript player = StartPlay(new Vector2(0, 1));
+        Boot();
         EnemyScript flyer = Enemy(new Vector2(24, 10), EnemyScript.EnemyType.Flying);
         EnemyScript split = Enemy(new Vector2(-12, 1), EnemyScript.EnemyType.Split);
         JumpShooterScript jumper = Piece("JumpShooter", new Vector2(6, 1), 7, g => g.GetComponent<FakePhysics>().layerMask = (int)LayerMasks.solid,
@@ -217,6 +232,7 @@ public class EnemyBossTests
             "", typeof(CircleCollider2D), typeof(HitScript), typeof(AudioSource), typeof(AiScript), typeof(SwarmScript), typeof(FakePhysics),
             "Swarmer", typeof(CircleCollider2D), typeof(HitScript), typeof(SwarmerScript)).GetComponent<SwarmScript>();
         swarm.GetComponent<FakePhysics>().gravity = 0;
+        PlayerScript player = Play(new Vector2(0, 1));
         Collider2D splitCollider = split.GetComponent<Collider2D>();
         Vector3 splitStart = split.transform.position;
 
@@ -279,7 +295,7 @@ public class EnemyBossTests
     [Fact]
     public void ASpawnerReleasesItsWaveAtItsPointsWhenTheTriggerFiresAndReportsWhenAllAreDead()
     {
-        PlayerScript player = StartPlay(new Vector2(0, 1));
+        Boot();
         LvlBuilderScript.instance.lvlPieces = new[] { new LvlBuilderScript.LvlPieceInfo { name = "Enemy", id = 40, category = LvlBuilderScript.LvlPieceInfo.Category.Enemy,
             refObj = Enemy(Vector2.zero, EnemyScript.EnemyType.Regular, prefab: true).gameObject } };
 
@@ -297,26 +313,27 @@ public class EnemyBossTests
         }
         IOScript allDead = Listener(5, 6);
         TriggerZone(new Vector2(10, 1), 6, 5, 3, 3);
+        PlayerScript player = Play(new Vector2(0, 1));
 
         // Nothing spawns until the player walks into the zone (channel 5); then two of the three come, from the
         // group's points only.
         Steps(60);
-        Assert.Empty(EnemyScript.allEnemyScripts);
+        Assert.Empty(Alive());
         Assert.Equal(3, RootScript.nrOfSpawnedEnemies);
         player.ResetPlayer(new Vector2(12, 1));
-        Assert.True(StepUntil(() => EnemyScript.allEnemyScripts.Count == 2, 60));
-        Assert.All(EnemyScript.allEnemyScripts, e => Assert.True(e.spawnedFromEnemySpawnPoint && Math.Min(Math.Abs(e.transform.position.x - 24), Math.Abs(e.transform.position.x + 14)) < 2));
+        Assert.True(StepUntil(() => Alive().Length == 2, 60));
+        Assert.All(Alive(), e => Assert.True(e.spawnedFromEnemySpawnPoint && Math.Min(Math.Abs(e.transform.position.x - 24), Math.Abs(e.transform.position.x + 14)) < 2));
         Steps(100);
-        Assert.Equal(2, EnemyScript.allEnemyScripts.Count);
+        Assert.Equal(2, Alive().Length);
 
         // Killing them lets the third come; once it is dead too the spawner outputs on channel 6.
         player.hitScript.allowHit = false;
-        foreach (EnemyScript e in EnemyScript.allEnemyScripts.ToArray()) Hit(e.hitScript, 2);
+        foreach (EnemyScript e in Alive()) Hit(e.hitScript, 2);
         Assert.False(allDead.IsInputActive());
-        Assert.True(StepUntil(() => EnemyScript.allEnemyScripts.Count(e => !e.dead) == 1, 200));
+        Assert.True(StepUntil(() => Alive().Count(e => !e.dead) == 1, 200));
         Steps(2);
         Assert.False(allDead.IsInputActive());
-        Hit(EnemyScript.allEnemyScripts.Single(e => !e.dead).hitScript, 2);
+        Hit(Alive().Single(e => !e.dead).hitScript, 2);
         Assert.True(StepUntil(() => allDead.IsInputActive(), 5));
         Assert.Equal(3, RootScript.nrOfSpawnedEnemiesKilled);
     }
@@ -327,8 +344,13 @@ public class EnemyBossTests
     /// </summary>
     static GameObject Boss(string name, Vector2 pos, int tileX, int inChannel, int outChannel, (int left, int right, int up, int down) arena,
         Action<GameObject> setup, params object[] spec)
+        => Boss(name, pos, tileX, inChannel, outChannel, arena, true, setup, spec);
+
+    /// <summary>A boss piece that marks out its own arena from the same settings instead of a BossAreaScript (withArea false).</summary>
+    static GameObject Boss(string name, Vector2 pos, int tileX, int inChannel, int outChannel, (int left, int right, int up, int down) arena, bool withArea,
+        Action<GameObject> setup, params object[] spec)
     {
-        object[] all = new object[] { "", typeof(IOScript), typeof(BossAreaScript) }.Concat(spec)
+        object[] all = new object[] { "", typeof(IOScript) }.Concat(withArea ? new object[] { typeof(BossAreaScript) } : new object[0]).Concat(spec)
             .Concat(new object[] { "", typeof(ObjSettingsScript), "AreaMarker", typeof(SpriteRenderer) }).ToArray();
         GameObject go = Piece(name, pos, 0, g =>
         {
@@ -361,28 +383,39 @@ public class EnemyBossTests
 
     /// <summary>
     /// Steps the fight: every `every` frames the target takes a hit of the given strength, as a player's bullet gives
-    /// it. Returns the moves the boss went through, in order, once done holds (or after max frames).
+    /// it. Returns the moves the boss went through, in order, once done holds (or after max frames). The first time
+    /// the boss hurts the player, playerHurt is set and the player takes no more hits, so the fight goes on.
     /// </summary>
     static List<int> Fight(MonoBehaviour boss, Func<HitScript> target, float strength, int every, Func<bool> done, int max)
     {
+        PlayerScript player = PlayerScript.instance;
+        playerHurt = false;
         var moves = new List<int> { Move(boss) };
         for (int i = 1; i <= max && !done(); i++)
         {
             if (i % every == 0 && target() != null) target().DoHit(false, true, strength, Vector3.right, Vector3.left, target().transform.position);
             Steps(1);
             if (Move(boss) != moves[moves.Count - 1]) moves.Add(Move(boss));
+            if (!playerHurt && player.health < player.healthMax)
+            {
+                playerHurt = true;
+                player.hitScript.allowHit = false;
+            }
         }
         return moves;
     }
 
+    static bool playerHurt;
+
     /// <summary>The box boss's arena: 21 units each side of the piece at (0, 1), walled, its trigger zone at x -10.</summary>
     static BoxBossScript BoxBossArena(out PlayerScript player, out IOScript output)
     {
-        player = StartPlay(new Vector2(-16, 1));
+        Boot();
         Walls(-21, 21, -1, 20);
         GameObject boss = BoxBoss(new Vector2(0, 1));
         output = Listener(5, 4);
         TriggerZone(new Vector2(-10, 1), 6, 3, 2, 3);
+        player = Play(new Vector2(-16, 1));
         return boss.GetComponent<BoxBossScript>();
     }
 
@@ -445,18 +478,6 @@ public class EnemyBossTests
         Assert.False(BossHealthBarScript.instance.activated);
     }
 
-    static void Watch(MonoBehaviour boss, Func<HitScript> target, float strength, int every, int max, Func<string> info)
-    {
-        var sw = System.Diagnostics.Stopwatch.StartNew();
-        int last = -9;
-        for (int i = 0; i < max && boss.gameObject.activeSelf; i++)
-        {
-            if (i % every == 0 && target() != null) target().DoHit(false, true, strength, Vector3.right, Vector3.left, target().transform.position);
-            Steps(1);
-            if (Move(boss) != last || i % 100 == 0) { last = Move(boss); Console.WriteLine($"{i} move {Move(boss)} player {PlayerScript.instance.transform.position} h {PlayerScript.instance.health} drops {Drops().Length} {info()}"); }
-        }
-        Console.WriteLine($"end {Time.frameCount} killed {RootScript.nrOfEnemiesKilled} {sw.ElapsedMilliseconds} ms");
-    }
 
     /// <summary>The boss went through these moves first (when it dies after them depends on where the hits fall).</summary>
     static void AssertMoves(int[] first, List<int> moves) => Assert.Equal(first, moves.Take(first.Length));
@@ -471,13 +492,12 @@ public class EnemyBossTests
         Assert.False(BossHealthBarScript.instance.activated);
     }
 
-    /// <summary>Boots into a walled arena around (0, 0) with the player at x -16; the boss is woken on channel 3 and reports on channel 4.</summary>
-    static PlayerScript Arena(out IOScript output, float half = 25, float height = 26)
+    /// <summary>Boots with a walled arena around (0, 0) (floor top at -1); the boss is woken on channel 3 and reports on channel 4.</summary>
+    static IOScript Arena(float half = 25, float height = 26)
     {
-        PlayerScript player = StartPlay(new Vector2(-16, 1));
+        Boot();
         Walls(-half, half, -1, height);
-        output = Listener(5, 4);
-        return player;
+        return Listener(5, 4);
     }
 
     /// <summary>Wakes the boss after a while dormant: a trigger zone on channel 3 where the player stands.</summary>
@@ -492,7 +512,7 @@ public class EnemyBossTests
     [Fact]
     public void TheInflateBossInhalesBurstsIntoBulletRingsLeapsBlowsAndDiesFiringItsOutput()
     {
-        PlayerScript player = Arena(out IOScript output);
+        IOScript output = Arena();
         GameObject go = Boss("InflateBoss", new Vector2(0, 1), 8, 3, 4, (12, 12, 12, 0),
             g => g.GetComponent<InflateBossScript>().mainCollider = g.transform.Find("Body").GetComponent<CircleCollider2D>(),
             "", typeof(AudioSource), typeof(InflateBossScript), "Body", typeof(AudioSource), typeof(HitScript), typeof(CircleCollider2D),
@@ -500,6 +520,7 @@ public class EnemyBossTests
             "Body/CheekL_outline2", "Body/ArmR", "Body/ArmL", "Body/LegR", "Body/LegL", "Body/Eye", "Body/Mouth/MouthVisual", "Body/Mouth/AirLine");
         var boss = go.GetComponent<InflateBossScript>();
         Transform body = go.transform.Find("Body");
+        PlayerScript player = Play(new Vector2(-16, 1));
         WakeBoss(boss);
 
         // Inhaling, it pulls the player in and hurts on touch; it swells (its collider grows with it).
@@ -525,7 +546,7 @@ public class EnemyBossTests
     [Fact]
     public void TheOrbBossThrowsItsOrbSinksReappearsSweepsLasersAndDiesFiringItsOutput()
     {
-        PlayerScript player = Arena(out IOScript output);
+        IOScript output = Arena();
         var parts = new List<object> { "", typeof(AudioSource), typeof(OrbBossScript), "Body/Bottom", "Body/Middle", "Body/Top", typeof(HitScript), typeof(BoxCollider2D),
             "Body/Top/Eye", "Body/Top/TopParticles", typeof(ParticleSystem), "RobeParticlesBack", typeof(ParticleSystem), "RobeParticlesFront", typeof(ParticleSystem),
             "Orb", typeof(HitScript), typeof(CircleCollider2D), typeof(FakePhysics), "Orb/Lasers/LaserBeam1", "Orb/Lasers/LaserBeam2", "Orb/Lasers/LaserBeam3", "Orb/Lasers/LaserBeam4" };
@@ -535,6 +556,7 @@ public class EnemyBossTests
             parts.ToArray());
         var boss = go.GetComponent<OrbBossScript>();
         Transform top = go.transform.Find("Body/Top"), orb = go.transform.Find("Orb"), lasers = orb.Find("Lasers");
+        PlayerScript player = Play(new Vector2(-16, 1));
         WakeBoss(boss);
         player.hitScript.allowHit = false;
 
@@ -553,5 +575,113 @@ public class EnemyBossTests
         Assert.True(orbThrown && laserSweep && movedAway);
         AssertDefeated(boss, output);
         Assert.Contains(14, RootScript.rootInstance.triggerAchivementsOnLevelComplete);
+    }
+
+    [Fact]
+    public void TheSawBossChasesSweepsItsBladesStompsOutWallHuggersAndDiesFiringItsOutput()
+    {
+        IOScript output = Arena();
+        GameObject go = Boss("SawBoss", new Vector2(0, 8), 8, 3, 4, (12, 12, 6, 4), null,
+            "", typeof(AudioSource), typeof(HitScript), typeof(CircleCollider2D), typeof(SawBossScript), "Blade", "SmallBlade", "SmallerBlade", "SmallestBlade",
+            "Eye", typeof(SawBossEyeScript), "Eye/Iris", "WallHugger", typeof(SawBossWallHuggerScript));
+        var boss = go.GetComponent<SawBossScript>();
+        Transform hugger = go.transform.Find("WallHugger"), outerBlade = go.transform.Find("SmallestBlade"), iris = go.transform.Find("Eye/Iris");
+        PlayerScript player = Play(new Vector2(-16, 1));
+        WakeBoss(boss);
+
+        // Hits of 2 every 20 frames: it circles, goes for the player and cuts, sweeps the arena with its blades out
+        // on an arm 12 long, stomps down a wall hugger that runs along the walls and ceiling, and dies; the
+        // huggers go with it. Its eye looks about all along.
+        bool bladesOut = false, huggerOnCeiling = false, eyeMoved = false;
+        List<int> moves = Fight(boss, () => boss.GetComponent<HitScript>(), 2, 20, () =>
+        {
+            bladesOut |= outerBlade.gameObject.activeSelf && outerBlade.localPosition.magnitude > 12;
+            huggerOnCeiling |= hugger.gameObject.activeSelf && hugger.position.y > 20;
+            eyeMoved |= iris.localPosition != Vector3.zero;
+            return !go.activeSelf;
+        }, 3000);
+        AssertMoves(new[] { -1, 0, 1, 0, 3, 0, 2 }, moves);
+        Assert.True(playerHurt && bladesOut && huggerOnCeiling && eyeMoved);
+        Assert.False(hugger.gameObject.activeSelf);
+        AssertDefeated(boss, output);
+    }
+
+    [Fact]
+    public void TheSkeletonBossTauntsJumpsThrowsItsSwordsSendsItsSwarmingHeadAndDiesFiringItsOutput()
+    {
+        IOScript output = Arena();
+        GameObject go = Boss("SkeletonBoss", new Vector2(0, 1), 8, 3, 4, (12, 12, 8, 0), false, g =>
+            {
+                var b = g.GetComponent<SkeletonBossScript>();
+                b.swordR = g.transform.Find("SkullBoss/SwordR");
+                b.swordL = g.transform.Find("SkullBoss/SwordL");
+                b.bossHead = g.transform.Find("SkullBoss/Neck/Head").GetComponent<SwarmScript>();
+                b.bossHead.isBoss = true;
+                b.bossHead.GetComponent<FakePhysics>().layerMask = (int)LayerMasks.solid;
+            },
+            "", typeof(SkeletonBossScript), "SkullBoss", typeof(Animator), "SkullBoss/SwordR", "SkullBoss/SwordL",
+            "SkullBoss/Neck/Head", typeof(AudioSource), typeof(CircleCollider2D), typeof(HitScript), typeof(AiScript), typeof(SwarmScript), typeof(FakePhysics),
+            "SkullBoss/Neck/Head/Swarmer", typeof(CircleCollider2D), typeof(HitScript), typeof(SwarmerScript));
+        var boss = go.GetComponent<SkeletonBossScript>();
+        SwarmScript head = boss.bossHead;
+        head.GetComponent<FakePhysics>().gravity = 0;
+        PlayerScript player = Play(new Vector2(-8, 1));
+        WakeBoss(boss);
+
+        // Its moves follow its animations' progress. Hits of 2 on its head every 20 frames: it jumps onto the
+        // player, throws its swords to the arena's ends, and once under 65% its head flies off with its swarm and
+        // comes back; it dies with the head.
+        bool jumped = false, swordsOut = false, headOff = false;
+        List<int> moves = Fight(boss, () => head.hitScript, 2, 20, () =>
+        {
+            jumped |= boss.transform.position.y > 10;
+            swordsOut |= boss.swordR.position.x > 20 && boss.swordL.position.x < -20;
+            headOff |= head.transform.parent == go.transform && Vector2.Distance(head.transform.position, boss.transform.position) > 5;
+            return !go.activeSelf;
+        }, 3000);
+        AssertMoves(new[] { -1, 0, 1, 0, 2, 0, 3, 0 }, moves);
+        Assert.True(playerHurt && jumped && swordsOut && headOff);
+        Assert.True(head.dead);
+        AssertDefeated(boss, output);
+    }
+
+    static void Watch(MonoBehaviour boss, Func<HitScript> target, float strength, int every, int max, Func<string> info)
+    {
+        var sw = System.Diagnostics.Stopwatch.StartNew();
+        int last = -9;
+        for (int i = 0; i < max && boss.gameObject.activeSelf; i++)
+        {
+            if (i % every == 0 && target() != null) target().DoHit(false, true, strength, Vector3.right, Vector3.left, target().transform.position);
+            Steps(1);
+            if (PlayerScript.instance.health < 3 && PlayerScript.instance.hitScript.allowHit) { Console.WriteLine($"{i} HURT"); PlayerScript.instance.hitScript.allowHit = false; }
+            if (Move(boss) != last || i % 100 == 0) { last = Move(boss); Console.WriteLine($"{i} move {Move(boss)} player {PlayerScript.instance.transform.position} h {PlayerScript.instance.health} drops {Drops().Length} {info()}"); }
+        }
+        Console.WriteLine($"end {Time.frameCount} killed {RootScript.nrOfEnemiesKilled} out {output?.IsInputActive()} {sw.ElapsedMilliseconds} ms");
+    }
+    static IOScript output;
+
+    [Fact]
+    public void Explore()
+    {
+        output = Arena();
+        GameObject go = Boss("SkeletonBoss", new Vector2(0, 1), 8, 3, 4, (12, 12, 8, 0), false, g =>
+            {
+                var b = g.GetComponent<SkeletonBossScript>();
+                b.swordR = g.transform.Find("SkullBoss/SwordR");
+                b.swordL = g.transform.Find("SkullBoss/SwordL");
+                b.bossHead = g.transform.Find("SkullBoss/Neck/Head").GetComponent<SwarmScript>();
+                b.bossHead.isBoss = true;
+                var fp = b.bossHead.GetComponent<FakePhysics>();
+                fp.layerMask = (int)LayerMasks.solid;
+                fp.gravity = 0;
+            },
+            "", typeof(SkeletonBossScript), "SkullBoss", typeof(Animator), "SkullBoss/SwordR", "SkullBoss/SwordL",
+            "SkullBoss/Neck/Head", typeof(AudioSource), typeof(CircleCollider2D), typeof(HitScript), typeof(AiScript), typeof(SwarmScript), typeof(FakePhysics),
+            "SkullBoss/Neck/Head/Swarmer", typeof(CircleCollider2D), typeof(HitScript), typeof(SwarmerScript));
+        var boss = go.GetComponent<SkeletonBossScript>();
+        Transform head = go.transform.Find("SkullBoss/Neck/Head");
+        PlayerScript player = Play(new Vector2(-8, 1));
+        WakeBoss(boss);
+        Watch(boss, () => boss.bossHead.hitScript, 2, 20, 4000, () => $"boss {boss.transform.position} head {boss.bossHead.transform.position} {boss.bossHead.transform.parent?.name}");
     }
 }
