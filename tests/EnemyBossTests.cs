@@ -176,7 +176,7 @@ public class EnemyBossTests
             arm + "ArmUpper.L/ArmLower.L/Pistol/FirePos", arm + "ArmUpper.R/ArmLower.R", arm + "LegUpper.L/LegLower.L/Foot", arm + "LegUpper.R/LegLower.R/Foot",
             arm + "Head", arm + "Wing_L", arm + "Wing_R", arm + "Enemy_BodyPiece_0", arm + "Enemy_BodyPiece_1", arm + "Enemy_BodyPiece_2", arm + "Enemy_BodyPiece_3",
             "Gibs/Gib1", typeof(FakePhysics), "Gibs/Gib2", typeof(FakePhysics) };
-        GameObject go = prefab ? Prefab("Enemy", setup, spec) : Piece("Enemy", pos, 7, setup, spec);
+        GameObject go = prefab ? Prefab("Enemy" + type, setup, spec) : Piece("Enemy", pos, 7, setup, spec);
         go.transform.Find("Gibs").gameObject.SetActive(false);
         return go.GetComponent<EnemyScript>();
     }
@@ -645,6 +645,54 @@ public class EnemyBossTests
         AssertDefeated(boss, output);
     }
 
+    [Fact]
+    public void TheSpawnBossSpawnsMinionsGathersABodyDashesAndDiesFiringItsOutput()
+    {
+        IOScript output = Arena();
+        var parts = new List<object> { "", typeof(AudioSource), typeof(SpawnBossScript), "Face", typeof(HitScript), typeof(CircleCollider2D),
+            "Face/FaceL", "Face/FaceR", "Face/FaceB", "Face/HornL", "Face/HornR", "Torso", typeof(Animator), "Torso/FaceTarget", "BodyParticles", typeof(ParticleSystem) };
+        foreach (string limb in new[] { "", "ArmUpperR/", "ArmUpperR/ArmLowerL/", "LegR/", "LegR/LegLowerL/", "ArmUpperL/", "ArmUpperL/ArmLowerL/", "LegL/", "LegL/LegLowerL/" })
+            parts.AddRange(new object[] { "Torso/" + limb + "Pieces", "Torso/" + limb + "Pieces/Piece1", typeof(HitScript), typeof(BoxCollider2D), "Torso/" + limb + "Pieces/Piece2" });
+        GameObject normal = Enemy(Vector2.zero, EnemyScript.EnemyType.Regular, prefab: true).gameObject;
+        GameObject flying = Enemy(Vector2.zero, EnemyScript.EnemyType.Flying, prefab: true).gameObject;
+        GameObject go = Boss("SpawnBoss", new Vector2(0, 1), 8, 3, 4, (12, 12, 10, 0), g =>
+            {
+                var b = g.GetComponent<SpawnBossScript>();
+                b.enemyNormal = normal;
+                b.enemyFlying = flying;
+                b.faceColliders = new Collider2D[] { g.transform.Find("Face").GetComponent<Collider2D>() };
+                g.transform.Find("Face").localPosition = new Vector3(0, 8, 0);
+                g.transform.Find("Torso/FaceTarget").localPosition = new Vector3(0, 6, 0);
+            }, parts.ToArray());
+        var boss = go.GetComponent<SpawnBossScript>();
+        Transform face = go.transform.Find("Face");
+        BoxCollider2D bodyCollider = go.transform.Find("Torso/Pieces/Piece1").GetComponent<BoxCollider2D>();
+        PlayerScript player = Play(new Vector2(-16, 1));
+        WakeBoss(boss);
+
+        // Hits of 2 on its face every 20 frames, and its minions shot down as they come: its face flies about, then
+        // spreads (it cannot be hit) while it spawns a wave; once the wave is dead it gathers a body that can be
+        // hit, and dashes across the arena, twice under half health, into the player.
+        int frame = 0, minions = 0;
+        bool bodyUp = false;
+        List<int> moves = Fight(boss, () => face.GetComponent<HitScript>(), 2, 20, () =>
+        {
+            if (++frame % 10 == 0)
+                foreach (EnemyScript e in Alive().Where(e => !e.dead && e.hitScript != null))
+                    e.hitScript.DoHit(false, true, 2, Vector3.right, Vector3.left, e.transform.position);
+            minions = Math.Max(minions, Alive().Length);
+            bodyUp |= bodyCollider.enabled;
+            return !go.activeSelf;
+        }, 3000);
+        AssertMoves(new[] { -1, 0, 1, 0, 2, 3 }, moves);
+        Assert.True(minions >= 4 && bodyUp && playerHurt);
+        Assert.True(Alive().All(e => e.dead));
+        Assert.False(go.activeSelf);
+        Assert.True(output.IsInputActive());
+        Assert.Equal(minions + 1, RootScript.nrOfEnemiesKilled);
+        Assert.Equal(3, Drops().Length);
+    }
+
     static void Watch(MonoBehaviour boss, Func<HitScript> target, float strength, int every, int max, Func<string> info)
     {
         var sw = System.Diagnostics.Stopwatch.StartNew();
@@ -660,28 +708,4 @@ public class EnemyBossTests
     }
     static IOScript output;
 
-    [Fact]
-    public void Explore()
-    {
-        output = Arena();
-        GameObject go = Boss("SkeletonBoss", new Vector2(0, 1), 8, 3, 4, (12, 12, 8, 0), false, g =>
-            {
-                var b = g.GetComponent<SkeletonBossScript>();
-                b.swordR = g.transform.Find("SkullBoss/SwordR");
-                b.swordL = g.transform.Find("SkullBoss/SwordL");
-                b.bossHead = g.transform.Find("SkullBoss/Neck/Head").GetComponent<SwarmScript>();
-                b.bossHead.isBoss = true;
-                var fp = b.bossHead.GetComponent<FakePhysics>();
-                fp.layerMask = (int)LayerMasks.solid;
-                fp.gravity = 0;
-            },
-            "", typeof(SkeletonBossScript), "SkullBoss", typeof(Animator), "SkullBoss/SwordR", "SkullBoss/SwordL",
-            "SkullBoss/Neck/Head", typeof(AudioSource), typeof(CircleCollider2D), typeof(HitScript), typeof(AiScript), typeof(SwarmScript), typeof(FakePhysics),
-            "SkullBoss/Neck/Head/Swarmer", typeof(CircleCollider2D), typeof(HitScript), typeof(SwarmerScript));
-        var boss = go.GetComponent<SkeletonBossScript>();
-        Transform head = go.transform.Find("SkullBoss/Neck/Head");
-        PlayerScript player = Play(new Vector2(-8, 1));
-        WakeBoss(boss);
-        Watch(boss, () => boss.bossHead.hitScript, 2, 20, 4000, () => $"boss {boss.transform.position} head {boss.bossHead.transform.position} {boss.bossHead.transform.parent?.name}");
-    }
 }
