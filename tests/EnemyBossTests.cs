@@ -693,6 +693,41 @@ public class EnemyBossTests
         Assert.Equal(3, Drops().Length);
     }
 
+    [Fact]
+    public void TheStompBossStompsAfterThePlayerFiresItsLaserLaunchesHomingMissilesAndDiesFiringItsOutput()
+    {
+        IOScript output = Arena();
+        GameObject missile = Prefab("HomingMissile", g =>
+            {
+                var fp = g.GetComponent<FakePhysics>();
+                fp.layerMask = (int)LayerMasks.solid;
+                fp.invokeEventOnCollision = true;
+            }, "", typeof(AudioSource), typeof(HitScript), typeof(AimAssistScript), typeof(HomingMissileScript), typeof(FakePhysics), "Particle System", typeof(ParticleSystem));
+        GameObject go = Boss("StompBoss", new Vector2(0, 1), 8, 3, 4, (12, 12, 10, 0), g => g.GetComponent<StompBossScript>().homingMissileRef = missile,
+            "", typeof(AudioSource), typeof(StompBossScript), "Body", typeof(HitScript), typeof(CircleCollider2D), "Body/LegR/Lower/Foot", "Body/LegL/Lower/Foot",
+            "Body/ArmR/Lower", "Body/ArmL/Lower", "Body/BootyR", "Body/BootyL", "Body/Nipples", "Body/LaserBeam", "HeadHolder/Head/Eye");
+        var boss = go.GetComponent<StompBossScript>();
+        Transform body = go.transform.Find("Body"), laser = body.Find("LaserBeam");
+        PlayerScript player = Play(new Vector2(-16, 1));
+        WakeBoss(boss);
+        HomingMissileScript[] missiles = LvlBuilderScript.instance.lvlHolder.GetComponentsInChildren<HomingMissileScript>(true);
+        Assert.Equal(4, missiles.Length);
+
+        // Hits of 2 every 20 frames: it jumps after the player and lands on it, hovers firing its laser, coughs
+        // up its four missiles that home in on the player and blow up there, and dies; its output fires.
+        bool laserFired = false, missilesOut = false;
+        List<int> moves = Fight(boss, () => body.GetComponent<HitScript>(), 2, 20, () =>
+        {
+            laserFired |= laser.gameObject.activeSelf;
+            missilesOut |= missiles.Count(m => m.gameObject.activeSelf) >= 2;
+            return !go.activeSelf;
+        }, 3000);
+        AssertMoves(new[] { -1, 0, 1, 0, 2, 0, 3, 0 }, moves);
+        Assert.True(playerHurt && laserFired && missilesOut);
+        Assert.True(missiles.All(m => !m.gameObject.activeSelf));
+        AssertDefeated(boss, output);
+    }
+
     static void Watch(MonoBehaviour boss, Func<HitScript> target, float strength, int every, int max, Func<string> info)
     {
         var sw = System.Diagnostics.Stopwatch.StartNew();
