@@ -154,7 +154,7 @@ public static class Scene
         }
         root.GetComponent<EffectsScript>().bloodSplatterRef = Prefab("BloodSplatter", typeof(UnityEngine.Rendering.Universal.DecalProjector));
         Prefab("Bullet", typeof(BulletScript));
-        Prefab("SlowBullet", typeof(BulletScript));
+        Prefab("SlowBullet", typeof(BulletScript)).GetComponent<BulletScript>().isSlowBullet = true;
         Prefab("InputKey", typeof(SpriteRenderer), "Text", typeof(TextMeshPro));
         Prefab("InputKeyUI", typeof(RectTransform), "Text", typeof(TextMeshProUGUI));
         Prefab("SpecialLvlPieces/BlackFill", "Outline");

@@ -728,6 +728,37 @@ public class EnemyBossTests
         AssertDefeated(boss, output);
     }
 
+    [Fact]
+    public void TheWallClimbBossRollsAlongTheWallsShootsSweepsItsLasersAndDiesFiringItsOutput()
+    {
+        IOScript output = Arena();
+        GameObject go = Boss("WallClimbBoss", new Vector2(0, 1), 8, 3, 4, (12, 12, 12, 0), null,
+            "", typeof(WallClimbBossScript), "Body", typeof(AudioSource), typeof(HitScript), typeof(BoxCollider2D), "Body/ConnectorR", "Body/ConnectorL",
+            "Body/GunR/Tip", "Body/GunL/Tip", "Body/LaserBallR", "Body/BeamR", "Body/LaserBallL", "Body/BeamL", "WheelR", "WheelL");
+        var boss = go.GetComponent<WallClimbBossScript>();
+        Transform body = go.transform.Find("Body"), wheelR = go.transform.Find("WheelR"), beam = body.Find("BeamR");
+        PlayerScript player = Play(new Vector2(-16, 1));
+        WakeBoss(boss);
+
+        // Hits of 2 every 25 frames: its wheels hold to the walls and ceiling (2 off them); it shoots slow bullets
+        // from the right wall, rolls over the ceiling shooting down, sweeps its lasers, and dies; its body and
+        // wheels go with it.
+        bool onRightWall = false, onCeiling = false, lasers = false, shots = false;
+        Transform bullets = GameObject.Find("GameAssets/BulletHolder").transform;
+        List<int> moves = Fight(boss, () => body.GetComponent<HitScript>(), 2, 25, () =>
+        {
+            onRightWall |= Math.Abs(wheelR.position.x - 23) < 0.1f;
+            onCeiling |= Math.Abs(wheelR.position.y - 23) < 0.1f && Math.Abs(wheelR.position.x) < 10;
+            lasers |= beam.gameObject.activeSelf;
+            shots |= bullets.GetComponentsInChildren<BulletScript>().Any(b => b.isSlowBullet);
+            return !go.activeSelf;
+        }, 3000);
+        AssertMoves(new[] { -1, 2, 0, 3, 0, 1 }, moves);
+        Assert.True(shots && onRightWall && onCeiling && lasers);
+        Assert.False(body.gameObject.activeSelf || wheelR.gameObject.activeSelf);
+        AssertDefeated(boss, output);
+    }
+
     static void Watch(MonoBehaviour boss, Func<HitScript> target, float strength, int every, int max, Func<string> info)
     {
         var sw = System.Diagnostics.Stopwatch.StartNew();
