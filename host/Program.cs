@@ -67,6 +67,14 @@ public static class Scene
         }
         Kids(gameAssets.transform, "Heart", typeof(AudioSource), typeof(FakePhysics), typeof(HeartScript), "Heart/Square", "Heart/BallL", "Heart/BallR",
             "Heart/SquareOL", "Heart/BallLOL", "Heart/BallROL", "Heart/SquareOL2", "Heart/BallLOL2", "Heart/BallROL2", "Heart/Beam");
+        // The close-up of the player or the devil while someone speaks.
+        Transform cinematic = Child(gameAssets.transform, "Cinematic", typeof(CinematicCoordinatorScript));
+        Kids(cinematic, "HighResPlayer", typeof(Animator), typeof(CinematicCharacterScript), "HighResPlayer/Head", typeof(SkinnedMeshRenderer),
+            "HighResPlayer/Armature/Body/Head", "HighResSatan", typeof(Animator), typeof(CinematicCharacterScript), "HighResSatan/Head", typeof(SkinnedMeshRenderer),
+            "HighResSatan/Armature/Body/Head", "HighResSatan/Armature/Body/HighResSatan_Line_L", "HighResSatan/Armature/Body/HighResSatan_Line_R",
+            "Audio/O", typeof(AudioSource), "Audio/E", typeof(AudioSource), "Audio/A", typeof(AudioSource), "Audio/M", typeof(AudioSource), "Audio/Start", typeof(AudioSource),
+            "CinematicPlayerCamera", typeof(Camera), typeof(UnityEngine.Rendering.Universal.UniversalAdditionalCameraData));
+        cinematic.Find("HighResSatan").GetComponent<CinematicCharacterScript>().isSatan = true;
         Kids(canvas, "InGameTimer", typeof(InGameTimerScript), "InGameTimer/TotalTimer", typeof(TextMeshProUGUI),
             "InGameTimer/CurrentTimer", typeof(TextMeshProUGUI), "InGameTimer/AccessibilityIndicator",
             "BossHealthBar", typeof(Image), typeof(BossHealthBarScript), "BossHealthBar/Name/Text", typeof(TextMeshProUGUI), "BossHealthBar/HealthBar", typeof(Image),

@@ -312,7 +312,7 @@ public class EnemyBossTests
             points.Add(point);
         }
         IOScript allDead = Listener(5, 6);
-        TriggerZone(new Vector2(10, 1), 6, 5, 3, 3);
+        TriggerZone(new Vector2(10, 0), 6, 5, 3, 3);
         PlayerScript player = Play(new Vector2(0, 1));
 
         // Nothing spawns until the player walks into the zone (channel 5); then two of the three come, from the
@@ -414,7 +414,7 @@ public class EnemyBossTests
         Walls(-21, 21, -1, 20);
         GameObject boss = BoxBoss(new Vector2(0, 1));
         output = Listener(5, 4);
-        TriggerZone(new Vector2(-10, 1), 6, 3, 2, 3);
+        TriggerZone(new Vector2(-10, 0), 6, 3, 2, 3);
         player = Play(new Vector2(-16, 1));
         return boss.GetComponent<BoxBossScript>();
     }
@@ -757,6 +757,73 @@ public class EnemyBossTests
         Assert.True(shots && onRightWall && onCeiling && lasers);
         Assert.False(body.gameObject.activeSelf || wheelR.gameObject.activeSelf);
         AssertDefeated(boss, output);
+    }
+
+    static void Press(string control)
+    {
+        UnityEngine.InputSystem.InputAction.StandInSet(control, true);
+        Steps(1);
+        UnityEngine.InputSystem.InputAction.StandInSet(control, false);
+        Steps(1);
+    }
+
+    [Fact]
+    public void SatanIsCarriedInByHisFlyersSpeaksAfterThePlayerAndIsCarriedOff()
+    {
+        Boot();
+        var spec = new List<object> { "", typeof(IOScript), typeof(SatanScript), typeof(ObjSettingsScript), "Satan", typeof(Animator),
+            "Satan/Armature/Center/LegUpper.L/LegLower.L", "Satan/Armature/Center/LegUpper.R/LegLower.R", "Satan/Armature/Center/ArmUpper.L/ArmLower.L/SatanFinger" };
+        foreach (string f in new[] { "SatanFlyer1", "SatanFlyer2" })
+            spec.AddRange(new object[] { f, typeof(AudioSource), typeof(FakeFlyingEnemyForSatanScript), typeof(FakePhysics), f + "/Line",
+                f + "/Armature/Center/ArmUpper.L/ArmLower.L", f + "/Armature/Center/ArmUpper.R/ArmLower.R", f + "/Armature/Center/LegUpper.L/LegLower.L",
+                f + "/Armature/Center/LegUpper.R/LegLower.R", f + "/Armature/Center/Wing_L", f + "/Armature/Center/Wing_R" });
+        GameObject go = Piece("Satan", new Vector2(0, 1), 0, g =>
+            {
+                g.GetComponent<IOScript>().inputChannelOptionId = 1;
+                g.transform.Find("SatanFlyer1").localPosition = new Vector3(-3, 6, 0);
+                g.transform.Find("SatanFlyer2").localPosition = new Vector3(3, 6.5f, 0);
+                foreach (FakeFlyingEnemyForSatanScript f in g.GetComponentsInChildren<FakeFlyingEnemyForSatanScript>(true))
+                {
+                    f.lineTarget = g.transform.Find("Satan");
+                    f.buzzingSoundSource = f.GetComponent<AudioSource>();
+                    f.GetComponent<FakePhysics>().gravity = 0;
+                }
+            }, spec.ToArray());
+        // In on channel 3; neither the final boss's nor the ending's variant.
+        Settings(go, 8, (1, 3), (2, 0), (4, 0));
+        TriggerZone(new Vector2(-8, 0), 6, 3, 2, 3);
+        PlayerScript player = Play(new Vector2(-16, 1));
+        Transform satan = go.transform.Find("Satan"), flyer = go.transform.Find("SatanFlyer1");
+        var speech = SpeechScript.instance.transform.Find("Background/Mask/Text").GetComponent<TMPro.TextMeshProUGUI>();
+
+        // Hidden until the player walks into the zone; then the flyers carry him in from beyond the right edge of
+        // the screen while the player stands frozen.
+        Steps(30);
+        Assert.False(satan.gameObject.activeSelf || flyer.gameObject.activeSelf);
+        player.ResetPlayer(new Vector2(-8, 1));
+        Steps(2);
+        Assert.True(satan.gameObject.activeSelf && flyer.gameObject.activeSelf);
+        Assert.True(satan.position.x > CameraScript.mainCamera.ViewportToWorldPoint(new Vector3(1, 1, 30)).x);
+        Assert.True(StepUntil(() => SpeechScript.instance.activated, 400));
+        Assert.True(player.disableAllInput);
+        Assert.InRange(satan.localPosition.x, -1, 1);
+
+        // The player speaks first (the line of the level's style; the texts are the terms, as the language file has
+        // none), in close-up: play pauses. Interact ends the line once written out; then he speaks, and again.
+        Assert.True(StepUntil(() => CinematicCoordinatorScript.instance.zoomTransition >= 1, 30));
+        Assert.Equal(0, RootScript.timescale);
+        Assert.True(StepUntil(() => speech.text.StartsWith("pSpeech1<"), 60));
+        Press("<Keyboard>/e");
+        Assert.True(StepUntil(() => speech.text.StartsWith("satanSpeech1<"), 60));
+        Assert.True(SpeechScript.instance.activated);
+        Press("<Keyboard>/e");
+
+        // Then his flyers carry him off to the right and the piece is done; the player moves again.
+        Assert.True(StepUntil(() => !go.activeSelf, 600));
+        Assert.True(flyer.position.x > 20);
+        Steps(2);
+        Assert.False(player.disableAllInput);
+        Assert.False(SpeechScript.instance.activated);
     }
 
     static void Watch(MonoBehaviour boss, Func<HitScript> target, float strength, int every, int max, Func<string> info)
