@@ -75,6 +75,7 @@ public static class Scene
             "Audio/O", typeof(AudioSource), "Audio/E", typeof(AudioSource), "Audio/A", typeof(AudioSource), "Audio/M", typeof(AudioSource), "Audio/Start", typeof(AudioSource),
             "CinematicPlayerCamera", typeof(Camera), typeof(UnityEngine.Rendering.Universal.UniversalAdditionalCameraData));
         cinematic.Find("HighResSatan").GetComponent<CinematicCharacterScript>().isSatan = true;
+        Kids(gameAssets.transform, "BloodMagic", typeof(BloodMagicScript), "BloodMagic/Blood1", "BloodMagic/Blood2");
         Kids(canvas, "InGameTimer", typeof(InGameTimerScript), "InGameTimer/TotalTimer", typeof(TextMeshProUGUI),
             "InGameTimer/CurrentTimer", typeof(TextMeshProUGUI), "InGameTimer/AccessibilityIndicator",
             "BossHealthBar", typeof(Image), typeof(BossHealthBarScript), "BossHealthBar/Name/Text", typeof(TextMeshProUGUI), "BossHealthBar/HealthBar", typeof(Image),

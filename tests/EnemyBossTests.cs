@@ -43,7 +43,7 @@ public class EnemyBossTests
     static PlayerScript Play(Vector2 pos)
     {
         ModeSelectorScript.instance.ActivateGame("Level1");
-        foreach (var (x, value) in settings) LvlBuilderScript.instance.lvl[x, 0] = value;
+        foreach (var (tile, value) in settings) LvlBuilderScript.instance.lvl[tile % 10, tile / 10] = value;
         Floor(pos.x, pos.y - 2, 120, 2);
         PlayerScript player = PlayerScript.instance;
         player.ResetPlayer(pos);
@@ -53,7 +53,7 @@ public class EnemyBossTests
         return player;
     }
 
-    static readonly List<(int x, string value)> settings = new List<(int, string)>();
+    static readonly List<(int tile, string value)> settings = new List<(int, string)>();
 
     /// <summary>Solid terrain (layer 6): a box whose top edge is at top.</summary>
     static GameObject Floor(float x, float top, float width, float height)
@@ -120,10 +120,10 @@ public class EnemyBossTests
     }
 
     /// <summary>
-    /// The piece's settings as the level stores them: "type.RRV1V2..." at a tile of the loaded level, two digits a
+    /// The piece's settings as the level stores them: "type.RRV1V2..." at a tile of the loaded level (tile n is at n % 10, n / 10), two digits a
     /// setting by id (slot 0 is the rotation); ObjSettingsScript reads them from there.
     /// </summary>
-    static void Settings(GameObject piece, int tileX, params (int id, int value)[] values)
+    static void Settings(GameObject piece, int tile, params (int id, int value)[] values)
     {
         int slots = values.Length == 0 ? 1 : values.Max(v => v.id) + 1;
         var digits = new char[slots * 2];
@@ -133,10 +133,10 @@ public class EnemyBossTests
             digits[id * 2] = (char)('0' + value / 10);
             digits[id * 2 + 1] = (char)('0' + value % 10);
         }
-        settings.Add((tileX, "99." + new string(digits)));
+        settings.Add((tile, "99." + new string(digits)));
         // Before the level is loaded Play writes it.
-        if (tileX < LvlBuilderScript.instance.lvl.GetLength(0)) LvlBuilderScript.instance.lvl[tileX, 0] = settings[settings.Count - 1].value;
-        piece.GetComponent<ObjSettingsScript>().pos = new Vector2(tileX, 0);
+        if (LvlBuilderScript.instance.lvl.Length > 1) LvlBuilderScript.instance.lvl[tile % 10, tile / 10] = settings[settings.Count - 1].value;
+        piece.GetComponent<ObjSettingsScript>().pos = new Vector2(tile % 10, tile / 10);
     }
 
     /// <summary>A bullet of the player's pistol (unfriendly: it hits enemies) from the player toward a point, flown until it is spent.</summary>
@@ -509,15 +509,29 @@ public class EnemyBossTests
         Assert.True(StepUntil(() => Move(boss) == -1, 5));
     }
 
+    /// <summary>The inflate boss (the final boss's variant hides itself until the final boss brings it up, and has no output).</summary>
+    static GameObject InflateBoss(Vector2 pos, int tileX, bool finalBoss = false)
+        => Boss("InflateBoss", pos, tileX, 3, finalBoss ? 0 : 4, (12, 12, 12, 0), g =>
+            {
+                var b = g.GetComponent<InflateBossScript>();
+                b.mainCollider = g.transform.Find("Body").GetComponent<CircleCollider2D>();
+                b.finalBoss = finalBoss;
+            },
+            "", typeof(AudioSource), typeof(InflateBossScript), "Body", typeof(AudioSource), typeof(HitScript), typeof(CircleCollider2D),
+            "Body/CheekR/ArmFollowPos", "Body/CheekR/LegFollowPos", "Body/CheekR_outline1", "Body/CheekR_outline2", "Body/CheekL", "Body/CheekL_outline1",
+            "Body/CheekL_outline2", "Body/ArmR", "Body/ArmL", "Body/LegR", "Body/LegL", "Body/Eye", "Body/Mouth/MouthVisual", "Body/Mouth/AirLine");
+
+    /// <summary>The saw boss with its eye and the wall hugger it copies.</summary>
+    static GameObject SawBoss(Vector2 pos, int tileX, bool finalBoss = false)
+        => Boss("SawBoss", pos, tileX, 3, finalBoss ? 0 : 4, (12, 12, 6, 4), g => g.GetComponent<SawBossScript>().finalBoss = finalBoss,
+            "", typeof(AudioSource), typeof(HitScript), typeof(CircleCollider2D), typeof(SawBossScript), "Blade", "SmallBlade", "SmallerBlade", "SmallestBlade",
+            "Eye", typeof(SawBossEyeScript), "Eye/Iris", "WallHugger", typeof(SawBossWallHuggerScript));
+
     [Fact]
     public void TheInflateBossInhalesBurstsIntoBulletRingsLeapsBlowsAndDiesFiringItsOutput()
     {
         IOScript output = Arena();
-        GameObject go = Boss("InflateBoss", new Vector2(0, 1), 8, 3, 4, (12, 12, 12, 0),
-            g => g.GetComponent<InflateBossScript>().mainCollider = g.transform.Find("Body").GetComponent<CircleCollider2D>(),
-            "", typeof(AudioSource), typeof(InflateBossScript), "Body", typeof(AudioSource), typeof(HitScript), typeof(CircleCollider2D),
-            "Body/CheekR/ArmFollowPos", "Body/CheekR/LegFollowPos", "Body/CheekR_outline1", "Body/CheekR_outline2", "Body/CheekL", "Body/CheekL_outline1",
-            "Body/CheekL_outline2", "Body/ArmR", "Body/ArmL", "Body/LegR", "Body/LegL", "Body/Eye", "Body/Mouth/MouthVisual", "Body/Mouth/AirLine");
+        GameObject go = InflateBoss(new Vector2(0, 1), 8);
         var boss = go.GetComponent<InflateBossScript>();
         Transform body = go.transform.Find("Body");
         PlayerScript player = Play(new Vector2(-16, 1));
@@ -581,9 +595,7 @@ public class EnemyBossTests
     public void TheSawBossChasesSweepsItsBladesStompsOutWallHuggersAndDiesFiringItsOutput()
     {
         IOScript output = Arena();
-        GameObject go = Boss("SawBoss", new Vector2(0, 8), 8, 3, 4, (12, 12, 6, 4), null,
-            "", typeof(AudioSource), typeof(HitScript), typeof(CircleCollider2D), typeof(SawBossScript), "Blade", "SmallBlade", "SmallerBlade", "SmallestBlade",
-            "Eye", typeof(SawBossEyeScript), "Eye/Iris", "WallHugger", typeof(SawBossWallHuggerScript));
+        GameObject go = SawBoss(new Vector2(0, 8), 8);
         var boss = go.GetComponent<SawBossScript>();
         Transform hugger = go.transform.Find("WallHugger"), outerBlade = go.transform.Find("SmallestBlade"), iris = go.transform.Find("Eye/Iris");
         PlayerScript player = Play(new Vector2(-16, 1));
@@ -826,19 +838,139 @@ public class EnemyBossTests
         Assert.False(SpeechScript.instance.activated);
     }
 
-    static void Watch(MonoBehaviour boss, Func<HitScript> target, float strength, int every, int max, Func<string> info)
+    static GameObject FinalBoss(Vector2 pos, GameObject[] vomitBosses, GameObject enemy, GameObject bomb)
     {
-        var sw = System.Diagnostics.Stopwatch.StartNew();
-        int last = -9;
-        for (int i = 0; i < max && boss.gameObject.activeSelf; i++)
-        {
-            if (i % every == 0 && target() != null) target().DoHit(false, true, strength, Vector3.right, Vector3.left, target().transform.position);
-            Steps(1);
-            if (PlayerScript.instance.health < 3 && PlayerScript.instance.hitScript.allowHit) { Console.WriteLine($"{i} HURT"); PlayerScript.instance.hitScript.allowHit = false; }
-            if (Move(boss) != last || i % 100 == 0) { last = Move(boss); Console.WriteLine($"{i} move {Move(boss)} player {PlayerScript.instance.transform.position} h {PlayerScript.instance.health} drops {Drops().Length} {info()}"); }
-        }
-        Console.WriteLine($"end {Time.frameCount} killed {RootScript.nrOfEnemiesKilled} out {output?.IsInputActive()} {sw.ElapsedMilliseconds} ms");
+        const string skull = "Skulll_HighRes_Background/";
+        GameObject go = Boss("FinalBoss", pos, 8, 3, 4, (14, 14, 14, 0), g =>
+            {
+                var b = g.GetComponent<FinalBossScript>();
+                Transform t = g.transform;
+                b.io = g.GetComponent<IOScript>();
+                b.startedDyingIOScript = t.Find("DyingOutput").GetComponent<IOScript>();
+                b.startedDyingIOScript.outputChannelOptionId = 1;
+                b.eyeGlow = t.Find(skull + "EyeGlow");
+                b.jaw = t.Find(skull + "Jaw");
+                b.jawGlow = t.Find(skull + "Jaw/JawGlow");
+                b.faceLight = t.Find(skull + "FaceLight").GetComponent<Light>();
+                b.sprinklePos = t.Find(skull + "SprinklePos");
+                b.sprinklePosL = t.Find(skull + "SprinklePosL");
+                b.generalMovementAudioTransforms = new[] { t.Find(skull + "Head"), t.Find(skull + "ArmL"), t.Find(skull + "ArmR") };
+                b.vomitBosses = vomitBosses;
+                b.enemyRefs = new List<GameObject> { enemy };
+                b.bombRef = bomb;
+                t.Find(skull + "Head").localPosition = new Vector3(0, 12, 0);
+                t.Find(skull + "Head").GetComponent<BoxCollider2D>().size = new Vector2(8, 8);
+                t.Find(skull + "SprinklePos").localPosition = new Vector3(0, 20, 0);
+                t.Find(skull + "SprinklePosL").localPosition = new Vector3(-10, 20, 0);
+                Transform arm = t.Find(skull + "ArmL");
+                arm.localPosition = new Vector3(-12, -1, 0);
+                arm.localScale = new Vector3(4, 4, 4);
+            },
+            "", typeof(AudioSource), typeof(FinalBossScript), "Skulll_HighRes_Background", typeof(Animator), typeof(FinalBossAnimationFunctionsScript),
+            skull + "Head", typeof(HitScript), typeof(BoxCollider2D), skull + "EyeGlow", skull + "Jaw/JawGlow", skull + "FaceLight", typeof(Light),
+            skull + "SprinklePos", skull + "SprinklePosL", skull + "ArmL", typeof(FinalBossHurtPlayerZoneScript), skull + "ArmR", typeof(FinalBossHurtPlayerZoneScript),
+            "MouthRoarAudio", typeof(AudioSource), "SprinkleAudio", typeof(AudioSource), "Boulder", typeof(BoulderScript), "Boulder/Piece1", "Boulder/Piece2",
+            "DyingOutput", typeof(IOScript), typeof(ObjSettingsScript));
+        Settings(go.transform.Find("DyingOutput").gameObject, 7, (1, 5));
+        return go;
     }
-    static IOScript output;
+
+    /// <summary>
+    /// The final boss's animation events, as its clips call them on its animation functions: (state, event, at what part
+    /// of the clip). Each fires once each time its state plays.
+    /// </summary>
+    static readonly (string state, string call, float at)[] finalBossEvents =
+    {
+        ("MakeItRain", "MakeItRain", 0.2f), ("SpawnEnemies", "SpawnEnemies", 0.2f), ("Vomit", "Vomit", 0.2f),
+        ("FingerGun", "FingerGun", 0.1f), ("FingerGun", "FingerGun", 0.2f), ("FingerGun", "FingerGun", 0.3f), ("FingerGun", "FingerGun", 0.4f),
+        ("Sprinkle", "StartSprinkle", 0.05f), ("Sprinkle", "StopSprinkle", 0.45f), ("Sprinkle_Inverted", "StartSprinkle", 0.05f),
+        ("Sprinkle_Inverted", "StopSprinkle", 0.45f), ("Dying", "FullyDead", 0.9f),
+    };
+
+    /// <summary>Calls the final boss's animation events due in its current state (once each per time the state plays).</summary>
+    static void FinalBossAnimationEvents(Animator anim, HashSet<int> fired, ref string playing)
+    {
+        AnimatorStateInfo info = anim.GetCurrentAnimatorStateInfo(0);
+        string state = finalBossEvents.Select(e => e.state).FirstOrDefault(n => info.IsName(n));
+        if (state != playing)
+        {
+            fired.Clear();
+            playing = state;
+        }
+        var functions = anim.GetComponent<FinalBossAnimationFunctionsScript>();
+        for (int k = 0; k < finalBossEvents.Length; k++)
+        {
+            if (finalBossEvents[k].state == state && info.normalizedTime >= finalBossEvents[k].at && fired.Add(k))
+                typeof(FinalBossAnimationFunctionsScript).GetMethod(finalBossEvents[k].call).Invoke(functions, null);
+        }
+    }
+
+    [Fact]
+    public void TheFinalBossWakesRunsItsAttacksWithItsAnimationEventsBringsUpBossesAndDiesFiringItsOutputs()
+    {
+        IOScript output = Arena(30, 30);
+        GameObject saw = SawBoss(new Vector2(0, 8), 9, true), inflate = InflateBoss(new Vector2(0, 1), 10, true);
+        GameObject enemy = Enemy(Vector2.zero, EnemyScript.EnemyType.Regular, prefab: true).gameObject;
+        GameObject bomb = Prefab("Bomb", g => g.GetComponent<FakePhysics>().layerMask = (int)LayerMasks.solid, "", typeof(CircleCollider2D), typeof(AudioSource), typeof(HitScript),
+            typeof(PickUpObjectScript), typeof(BombScript), typeof(FakePhysics), "Shine", "Fuse", "FuseTip/Particles", typeof(ParticleSystem));
+        GameObject go = FinalBoss(new Vector2(0, 1), new[] { saw, inflate }, enemy, bomb);
+        var boss = go.GetComponent<FinalBossScript>();
+        IOScript dying = Listener(11, 5);
+        Animator anim = go.transform.Find("Skulll_HighRes_Background").GetComponent<Animator>();
+        HitScript head = go.transform.Find("Skulll_HighRes_Background/Head").GetComponent<HitScript>();
+        PlayerScript player = Play(new Vector2(-16, 1));
+        Transform bullets = GameObject.Find("GameAssets/BulletHolder").transform;
+        WakeBoss(boss);
+        Assert.Equal(1, BossHealthBarScript.instance.transform.Find("HealthBar").localScale.x);
+
+        // Its arm's hurt zone hurts the player who stands in it.
+        player.ResetPlayer(new Vector2(-12, 1));
+        Assert.True(StepUntil(() => player.health < 3, 10));
+        player.hitScript.allowHit = false;
+        player.ResetPlayer(new Vector2(-16, 1));
+
+        // Hits of 3 on its head every 20 frames, except while a boss it brought up is out (its animation keeps the
+        // head out of reach then), and the bosses and enemies it brings are shot down as they come. It goes through
+        // its attacks in turn: arms, face, rain of boulders, a ring of enemies, bringing up a boss below 77% (another
+        // below 7%), bullet sprinkles and rings from its finger gun.
+        var fired = new HashSet<int>();
+        string playing = null;
+        int frame = 0, boulders = 0, enemies = 0, ringBullets = 0;
+        bool sawUp = false;
+        List<int> moves = Fight(boss, () => saw.activeSelf || inflate.activeSelf ? null : head, 3, 20, () =>
+        {
+            FinalBossAnimationEvents(anim, fired, ref playing);
+            if (++frame % 10 == 0)
+            {
+                foreach (EnemyScript e in Alive().Where(e => !e.dead && e.hitScript != null)) e.hitScript.DoHit(false, true, 2, Vector3.right, Vector3.left, e.transform.position);
+                foreach (GameObject b in new[] { saw, inflate }.Where(b => b.activeSelf))
+                    foreach (HitScript h in b.GetComponentsInChildren<HitScript>()) h.DoHit(false, true, 2, Vector3.right, Vector3.left, h.transform.position);
+            }
+            boulders = Math.Max(boulders, LvlBuilderScript.instance.lvlHolder.GetComponentsInChildren<BoulderScript>().Length);
+            enemies = Math.Max(enemies, Alive().Count(e => !e.dead));
+            ringBullets = Math.Max(ringBullets, bullets.GetComponentsInChildren<BulletScript>().Count(b => b.isSlowBullet));
+            sawUp |= saw.activeSelf;
+            return dying.IsInputActive();
+        }, 4000);
+        AssertMoves(new[] { -1, 0, 1, 2, 0, 3, 0, 4, 0, 5, 0, 9, 0 }, moves);
+        Assert.Contains(7, moves);
+        Assert.Contains(8, moves);
+        Assert.True(boulders >= 8 && enemies == 8 && ringBullets >= 12 && sawUp);
+        Assert.False(saw.activeSelf);
+
+        // Its death: the dying output fires at once, every enemy of the level counts as killed, and once its dying
+        // animation has called for the blood magic and that has played out, its output fires.
+        Assert.True(anim.GetCurrentAnimatorStateInfo(0).IsName("Dying"));
+        Assert.Equal(RootScript.nrOfEnemies, RootScript.nrOfEnemiesKilled);
+        Assert.Contains(19, RootScript.rootInstance.triggerAchivementsOnLevelComplete);
+        Assert.False(output.IsInputActive());
+        Assert.True(StepUntil(() =>
+        {
+            FinalBossAnimationEvents(anim, fired, ref playing);
+            return output.IsInputActive();
+        }, 400));
+        Assert.True(boss.fullyDead && BloodMagicScript.instance.finishedAnim);
+    }
+
 
 }
