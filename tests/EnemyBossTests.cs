@@ -120,8 +120,8 @@ public class EnemyBossTests
     }
 
     /// <summary>
-    /// The piece's settings as the level stores them: "type.RRV1V2..." at a tile of the loaded level (tile n is at n % 10, n / 10), two digits a
-    /// setting by id (slot 0 is the rotation); ObjSettingsScript reads them from there.
+    /// The piece's settings as the level stores them: "type.RRV1V2..." at a tile of the loaded level (tile n is at
+    /// n % 10, n / 10), two digits a setting by id (slot 0 is the rotation); ObjSettingsScript reads them from there.
     /// </summary>
     static void Settings(GameObject piece, int tile, params (int id, int value)[] values)
     {
@@ -273,6 +273,36 @@ public class EnemyBossTests
         Assert.True(swarm.dead);
         Assert.Equal(3, RootScript.nrOfEnemiesKilled);
         Assert.True(StepUntil(() => !swarm.gameObject.activeSelf, 100));
+    }
+
+    [Fact]
+    public void AWeaponDropsOnlyOnceMoreThanAThirdOfTheEnemiesAreDeadAndTheKillIsInTheOpen()
+    {
+        Boot();
+        EnemyScript first = Enemy(new Vector2(-10, 1), EnemyScript.EnemyType.Regular);
+        EnemyScript walledOff = Enemy(new Vector2(14, 1), EnemyScript.EnemyType.Regular);
+        EnemyScript third = Enemy(new Vector2(-14, 1), EnemyScript.EnemyType.Regular);
+        Enemy(new Vector2(-20, 1), EnemyScript.EnemyType.Regular);
+        Floor(8, 5, 2, 6);
+        PlayerScript player = Play(new Vector2(0, 1));
+        player.hitScript.allowHit = false;
+        Steps(2);
+        Assert.Equal(4, RootScript.nrOfEnemies);
+
+        // With the pistol the rule is more than 4 / 3 (so 2) kills since the last drop.
+        Hit(first.hitScript, 2);
+        Assert.Equal(1, player.weaponSpawnEnemiesKilled);
+        Assert.Empty(Drops());
+        // The second kill is behind a wall from the player: no drop, and the count goes on.
+        Hit(walledOff.hitScript, 2);
+        Assert.True(walledOff.dead);
+        Assert.Equal(2, player.weaponSpawnEnemiesKilled);
+        Assert.Empty(Drops());
+        // The next kill in the open drops one where it died and starts the count over.
+        Hit(third.hitScript, 2);
+        Assert.Single(Drops());
+        Assert.Equal(0, player.weaponSpawnEnemiesKilled);
+        Assert.Equal(3, RootScript.nrOfEnemiesKilled);
     }
 
     /// <summary>A logic piece listening on a channel: its input is on while something outputs on that channel.</summary>
@@ -783,26 +813,7 @@ public class EnemyBossTests
     public void SatanIsCarriedInByHisFlyersSpeaksAfterThePlayerAndIsCarriedOff()
     {
         Boot();
-        var spec = new List<object> { "", typeof(IOScript), typeof(SatanScript), typeof(ObjSettingsScript), "Satan", typeof(Animator),
-            "Satan/Armature/Center/LegUpper.L/LegLower.L", "Satan/Armature/Center/LegUpper.R/LegLower.R", "Satan/Armature/Center/ArmUpper.L/ArmLower.L/SatanFinger" };
-        foreach (string f in new[] { "SatanFlyer1", "SatanFlyer2" })
-            spec.AddRange(new object[] { f, typeof(AudioSource), typeof(FakeFlyingEnemyForSatanScript), typeof(FakePhysics), f + "/Line",
-                f + "/Armature/Center/ArmUpper.L/ArmLower.L", f + "/Armature/Center/ArmUpper.R/ArmLower.R", f + "/Armature/Center/LegUpper.L/LegLower.L",
-                f + "/Armature/Center/LegUpper.R/LegLower.R", f + "/Armature/Center/Wing_L", f + "/Armature/Center/Wing_R" });
-        GameObject go = Piece("Satan", new Vector2(0, 1), 0, g =>
-            {
-                g.GetComponent<IOScript>().inputChannelOptionId = 1;
-                g.transform.Find("SatanFlyer1").localPosition = new Vector3(-3, 6, 0);
-                g.transform.Find("SatanFlyer2").localPosition = new Vector3(3, 6.5f, 0);
-                foreach (FakeFlyingEnemyForSatanScript f in g.GetComponentsInChildren<FakeFlyingEnemyForSatanScript>(true))
-                {
-                    f.lineTarget = g.transform.Find("Satan");
-                    f.buzzingSoundSource = f.GetComponent<AudioSource>();
-                    f.GetComponent<FakePhysics>().gravity = 0;
-                }
-            }, spec.ToArray());
-        // In on channel 3; neither the final boss's nor the ending's variant.
-        Settings(go, 8, (1, 3), (2, 0), (4, 0));
+        GameObject go = Satan(new Vector2(0, 1), 8, 3, false);
         TriggerZone(new Vector2(-8, 0), 6, 3, 2, 3);
         PlayerScript player = Play(new Vector2(-16, 1));
         Transform satan = go.transform.Find("Satan"), flyer = go.transform.Find("SatanFlyer1");
@@ -836,6 +847,63 @@ public class EnemyBossTests
         Steps(2);
         Assert.False(player.disableAllInput);
         Assert.False(SpeechScript.instance.activated);
+    }
+
+    [Fact]
+    public void SatansFinalBossVariantSpeaksWithoutFlyersThenCastsHisBloodMagicAndFiresItsOutput()
+    {
+        Boot();
+        GameObject satan = Satan(new Vector2(0, 1), 8, 3, true);
+        IOScript output = Listener(5, 4);
+        TriggerZone(new Vector2(-8, 0), 6, 3, 2, 3);
+        PlayerScript player = Play(new Vector2(-16, 1));
+        var speech = SpeechScript.instance.transform.Find("Background/Mask/Text").GetComponent<TMPro.TextMeshProUGUI>();
+        Steps(2);
+        Assert.Null(satan.transform.Find("SatanFlyer1"));
+
+        // He needs no flyers: walking in, the player speaks at once (after the usual wait), then he does.
+        player.ResetPlayer(new Vector2(-8, 1));
+        Assert.True(StepUntil(() => speech.text.StartsWith("pSpeech10<"), 100));
+        Assert.True(player.disableAllInput);
+        Press("<Keyboard>/e");
+        Assert.True(StepUntil(() => speech.text.StartsWith("satanSpeech1<"), 60));
+        Press("<Keyboard>/e");
+
+        // Out of the close-up his blood magic flies; two seconds on he fires his output and is gone.
+        Assert.True(StepUntil(() => BloodMagicScript.instance.gameObject.activeSelf, 100));
+        Assert.False(output.IsInputActive());
+        Assert.True(StepUntil(() => !satan.activeSelf, 200));
+        Assert.True(output.IsInputActive());
+        Steps(2);
+        Assert.False(player.disableAllInput);
+    }
+
+    /// <summary>Satan's entrance: the figure and his two flyers (option 2 over 50: the final boss's variant).</summary>
+    static GameObject Satan(Vector2 pos, int tile, int inChannel, bool finalBoss)
+    {
+        var spec = new List<object> { "", typeof(IOScript), typeof(SatanScript), typeof(ObjSettingsScript), "Satan", typeof(Animator),
+            "Satan/Armature/Center/LegUpper.L/LegLower.L", "Satan/Armature/Center/LegUpper.R/LegLower.R", "Satan/Armature/Center/ArmUpper.L/ArmLower.L/SatanFinger" };
+        foreach (string f in new[] { "SatanFlyer1", "SatanFlyer2" })
+            spec.AddRange(new object[] { f, typeof(AudioSource), typeof(FakeFlyingEnemyForSatanScript), typeof(FakePhysics), f + "/Line",
+                f + "/Armature/Center/ArmUpper.L/ArmLower.L", f + "/Armature/Center/ArmUpper.R/ArmLower.R", f + "/Armature/Center/LegUpper.L/LegLower.L",
+                f + "/Armature/Center/LegUpper.R/LegLower.R", f + "/Armature/Center/Wing_L", f + "/Armature/Center/Wing_R" });
+        GameObject go = Piece("Satan", pos, 0, g =>
+            {
+                var io = g.GetComponent<IOScript>();
+                io.inputChannelOptionId = 1;
+                io.outputChannelOptionId = 3;
+                g.transform.Find("SatanFlyer1").localPosition = new Vector3(-3, 6, 0);
+                g.transform.Find("SatanFlyer2").localPosition = new Vector3(3, 6.5f, 0);
+                foreach (FakeFlyingEnemyForSatanScript f in g.GetComponentsInChildren<FakeFlyingEnemyForSatanScript>(true))
+                {
+                    f.lineTarget = g.transform.Find("Satan");
+                    f.buzzingSoundSource = f.GetComponent<AudioSource>();
+                    f.GetComponent<FakePhysics>().gravity = 0;
+                }
+            }, spec.ToArray());
+        // Option 4 (the ending's variant) stays off.
+        Settings(go, tile, (1, inChannel), (2, finalBoss ? 99 : 0), (3, inChannel + 1), (4, 0));
+        return go;
     }
 
     static GameObject FinalBoss(Vector2 pos, GameObject[] vomitBosses, GameObject enemy, GameObject bomb)
