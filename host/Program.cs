@@ -185,7 +185,7 @@ public static class Scene
         return parent.Find("Scrollbar").GetComponent<ScrollbarScript>();
     }
 
-    /// <summary>A prefab the code loads by name: a blank object with just the components and children given.</summary>
+    /// <summary>A prefab (one the code loads by name, or one a field of the game's scripts holds): a blank asset with just the components and children given.</summary>
     static GameObject Prefab(string path, params object[] spec)
     {
         bool rect = spec.Length > 0 && (spec[0] as Type) == typeof(RectTransform);

@@ -27,10 +27,14 @@ public class EnemyBossTests
         return done();
     }
 
-    /// <summary>Boots to the main menu; the pieces built next are there when the level starts, as a level's own are.</summary>
+    /// <summary>
+    /// Boots to the main menu; the pieces built next are there when the level starts, as a level's own are. The
+    /// random rolls start over, so a fight does not depend on the tests run before it.
+    /// </summary>
     static void Boot()
     {
         TestSupport.NewDataDir();
+        UnityEngine.Random.InitState(0);
         settings.Clear();
         Scene.Build();
         Steps(3);

@@ -324,8 +324,8 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~(1 << 2);
 
         /// <summary>
-        /// Shape casts (circles, boxes, bodies) stop this far short of touching, as Unity's 2D physics keeps shapes
-        /// its contact offset apart: a body moved to a cast's centroid is then never left overlapping what it hit.
+        /// Shape casts (circles, boxes, bodies) stop this far short of touching, as Unity's (Box2D's) shape casts
+        /// stop within a small skin of the surface: a body moved to a cast's centroid is not left overlapping what it hit.
         /// </summary>
         const float ContactOffset = 0.01f;
 
