@@ -51,6 +51,9 @@ public static class Scene
         Kids(gameAssets.transform, "PickupIndicator");
         Kids(canvas, "Ammo/Primary/Bullet", "Ammo/Secondary/Bullet");
         Transform player = Child(gameAssets.transform, "Player", typeof(CircleCollider2D), typeof(HitScript), typeof(FakePhysics), typeof(PlayerScript));
+        player.gameObject.layer = 3;
+        // PlayerScript moves the player and resolves its collisions itself; its FakePhysics only takes pushes.
+        player.GetComponent<FakePhysics>().handleLogicExternally = true;
         Kids(player, "PlayerVisuals", typeof(Animator), "PlayerVisuals/Player", typeof(SkinnedMeshRenderer),
             "PlayerVisuals/PlayerInside", typeof(SkinnedMeshRenderer), "LaserSight", "LaserSight2", "LaserSight3", "Flame", typeof(ParticleSystem),
             "PlayerVisuals/Armature/Center/Head/Hat", "PlayerVisuals/Armature/Center/CarryPos",
@@ -66,9 +69,6 @@ public static class Scene
         {
             Child(player, "Audio/" + sound, typeof(AudioSource));
         }
-        // The player is on the friendly layer and moves itself; its FakePhysics holds speed and pushes.
-        player.gameObject.layer = 3;
-        player.GetComponent<FakePhysics>().handleLogicExternally = true;
         var playerScript = player.GetComponent<PlayerScript>();
         playerScript.weaponIcons = Enum.GetNames(typeof(PlayerScript.PrimaryWeapon)).Select(n => Resources.Load<Sprite>("WeaponIcons/" + n)).ToList();
         // The weapon pickup prefabs held by the player's <weapon>Ref fields (enemy drops).
@@ -91,6 +91,7 @@ public static class Scene
             Kids(cinematic, who, typeof(Animator), typeof(CinematicCharacterScript), who + "/Head", typeof(SkinnedMeshRenderer), who + "/Armature/Body/Head");
         }
         cinematic.Find("HighResSatan").GetComponent<CinematicCharacterScript>().isSatan = true;
+        Kids(gameAssets.transform, "BloodMagic", typeof(BloodMagicScript), "BloodMagic/Blood1", "BloodMagic/Blood2");
         Kids(canvas, "InGameTimer", typeof(InGameTimerScript), "InGameTimer/TotalTimer", typeof(TextMeshProUGUI),
             "InGameTimer/CurrentTimer", typeof(TextMeshProUGUI), "InGameTimer/AccessibilityIndicator",
             "BossHealthBar", typeof(Image), typeof(BossHealthBarScript), "BossHealthBar/Name/Text", typeof(TextMeshProUGUI), "BossHealthBar/HealthBar", typeof(Image),
@@ -129,6 +130,7 @@ public static class Scene
         // The editor's assets wake when the editor opens (ModeSelectorScript turns them on): the piece menu then
         // builds itself from the scene's piece table.
         editor.transform.Find("LvlEditorAssets").gameObject.SetActive(false);
+        foreach (Camera c in editor.GetComponentsInChildren<Camera>(true)) c.orthographic = true;
 
         GameObject menus = Root("Menus", typeof(RectTransform));
         Transform mainMenu = Child(menus.transform, "MainMenu", typeof(MainMenuScript));
@@ -194,6 +196,7 @@ public static class Scene
             "WayLine", "ArchPoint", "LevelMarkerHighlight",
             "Explosion", typeof(ParticleSystem), "Canvas/Fade", typeof(Image), "Canvas/BlackBars", "Canvas/Next", "Canvas/Previous",
             "Canvas/NextLevel", "Canvas/PreviousLevel", "Canvas/Play", "Canvas/BlackLower");
+        worldMap.transform.Find("WorldMapCamera").GetComponent<Camera>().orthographic = true;
         foreach (string text in new[] { "LevelText", "CampaignName", "BestTime" }) Child(worldMap.transform, "Canvas/Black/" + text, typeof(TextMeshProUGUI));
         for (int i = 1; i <= 4; i++) Kids(worldMap.transform, "Canvas/Black/ChallengeIcon" + i, typeof(Image), "Canvas/Black/ChallengeIcon" + i + "/Icon", typeof(Image));
 
@@ -204,8 +207,10 @@ public static class Scene
         settingsScript.levelPlaylist = Playlist(Child(settings, "Menu", typeof(RectTransform)));
         settingsScript.levelPlaylist.globalSettingsMenuScript = settingsScript;
 
+        root.GetComponent<EffectsScript>().bloodSplatterRef = Prefab("BloodSplatter", typeof(UnityEngine.Rendering.Universal.DecalProjector));
+
         Prefab("Bullet", typeof(BulletScript));
-        Prefab("SlowBullet", typeof(BulletScript));
+        Prefab("SlowBullet", typeof(BulletScript)).GetComponent<BulletScript>().isSlowBullet = true;
         Prefab("InputKey", typeof(SpriteRenderer), "Text", typeof(TextMeshPro));
         Prefab("InputKeyUI", typeof(RectTransform), "Text", typeof(TextMeshProUGUI));
         GameObject blackFill = Prefab("SpecialLvlPieces/BlackFill", typeof(BoxCollider2D), "Outline");
@@ -248,7 +253,7 @@ public static class Scene
         return parent.Find("Scrollbar").GetComponent<ScrollbarScript>();
     }
 
-    /// <summary>A prefab the code loads by name: a blank object with just the components and children given.</summary>
+    /// <summary>A prefab (one the code loads by name, or one a field of the game's scripts holds): a blank asset with just the components and children given.</summary>
     static GameObject Prefab(string path, params object[] spec)
     {
         GameObject go = Asset(Path.GetFileName(path), spec);
@@ -318,7 +323,7 @@ public static class Scene
     /// child named after the field (with the component when it is one), an asset field a placeholder asset.
     /// Fields of the game's own scripts are wired by hand.
     /// </summary>
-    static void Fill(GameObject go)
+    public static void Fill(GameObject go)
     {
         foreach (MonoBehaviour m in go.GetComponentsInChildren<MonoBehaviour>(true))
         {
