@@ -1,5 +1,6 @@
 // Stand-in for Unity's player loop and Time: one Step() is one 1/60 s frame (Start, FixedUpdate, Update,
-// coroutines, LateUpdate, then the destroys of the frame). Reset() drops every object, for tests.
+// coroutines, LateUpdate, then the destroys of the frame; as in Unity, a script added during the frame gets its
+// Start just before its first Update or LateUpdate). Reset() drops every object, for tests.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -40,12 +41,14 @@ namespace UnityEngine
                 Broadcast("FixedUpdate");
             }
             Time.deltaTime = frameDelta;
+            RunStarts();
             Broadcast("Update");
             foreach (MonoBehaviour m in behaviours.ToArray())
             {
                 if (m.destroyed) continue;
                 foreach (Coroutine co in m.coroutines.ToArray()) co.Advance();
             }
+            RunStarts();
             Broadcast("LateUpdate");
             RunDestroys();
             if (!quitRequested) return true;
