@@ -42,11 +42,14 @@ public class EnemyBossTests
 
     /// <summary>
     /// Starts a level as the campaign does (the pieces hear it enter play mode) and stands the player on a floor at
-    /// pos. The level's data is loaded afresh, so the pieces' settings are written into it again.
+    /// pos. The level's data is loaded afresh, so the pieces' settings are written into it again. The test's pieces
+    /// are the level: Level1's own (its walls and floor, the solid fill around it, its start point, which would move
+    /// the player) are put away before they start.
     /// </summary>
     static PlayerScript Play(Vector2 pos)
     {
         ModeSelectorScript.instance.ActivateGame("Level1");
+        foreach (Transform piece in LvlBuilderScript.instance.lvlHolder.transform) piece.gameObject.SetActive(false);
         foreach (var (tile, value) in settings) LvlBuilderScript.instance.lvl[tile % 10, tile / 10] = value;
         Floor(pos.x, pos.y - 2, 120, 2);
         PlayerScript player = PlayerScript.instance;
@@ -185,8 +188,8 @@ public class EnemyBossTests
         return go.GetComponent<EnemyScript>();
     }
 
-    /// <summary>The enemies of this test in the game's list of enabled enemies (those of earlier tests were dropped, not disabled).</summary>
-    static EnemyScript[] Alive() => EnemyScript.allEnemyScripts.Where(e => e != null).ToArray();
+    /// <summary>The game's list of enabled enemies.</summary>
+    static EnemyScript[] Alive() => EnemyScript.allEnemyScripts.ToArray();
 
     /// <summary>The weapons dropped so far (they hide after 10 s), from where the game puts them: the level holder.</summary>
     static WeaponPickupScript[] Drops() => LvlBuilderScript.instance.lvlHolder.GetComponentsInChildren<WeaponPickupScript>(true).Where(w => w.droppedByEnemy).ToArray();

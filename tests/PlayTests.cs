@@ -86,13 +86,15 @@ public class PlayTests
 
         Run(10);
         Assert.Equal(8 - 0.02f * 55, p.transform.position.y, 3);
+        // Where the player's swept circle stops it (landings, the left wall), it rests the shape cast's contact
+        // offset (0.01) off the surface; the probes (ground snap, the upper wall probe) put it right against it.
         Run(30);
         Assert.True(p.onGround);
-        Assert.Equal(5.25f, p.transform.position.y, 3);
+        Assert.Equal(5.26f, p.transform.position.y, 3);
 
         Hold("<Gamepad>/leftStick", Vector2.down, 40);
         Assert.True(p.onGround);
-        Assert.Equal(1f, p.transform.position.y, 3);
+        Assert.Equal(1.01f, p.transform.position.y, 3);
 
         Hold("<Gamepad>/leftStick", Vector2.right, 60);
         Assert.Equal(508f, p.transform.position.x, 3);
@@ -100,7 +102,7 @@ public class PlayTests
         Assert.True(p.onGround);
 
         Hold("<Gamepad>/leftStick", Vector2.left, 120);
-        Assert.Equal(492f, p.transform.position.x, 3);
+        Assert.Equal(492.01f, p.transform.position.x, 3);
     }
 
     [Fact]
@@ -375,7 +377,7 @@ public class PlayTests
         Hold("<Gamepad>/leftTrigger", 1f, 30);
         Assert.True(p.transform.position.y > 11);
         Hold("<Gamepad>/leftTrigger", 0f, 60);
-        Assert.Equal(1f, p.transform.position.y, 3);
+        Assert.Equal(1.01f, p.transform.position.y, 3);    // landed, the contact offset above the floor
 
         var pad = Thing<KnockBackScript>("KnockBack", 7, new Vector2(510, 2), typeof(CircleCollider2D), typeof(HitScript), typeof(KnockBackScript));
         new GameObject("Ring").transform.parent = pad.transform;
