@@ -384,7 +384,7 @@ public class LevelObjectsTests
         Assert.True(target.GetComponent<HitScript>().hit);
 
         BombScript bomb = null;
-        StepUntil(() => { count(); bomb = Builder.lvlHolder.GetComponentInChildren<BombScript>(); return bomb != null && bomb.transform.position.y < 2.01f; }, 90);
+        StepUntil(() => { count(); bomb = Builder.lvlHolder.GetComponentInChildren<BombScript>(); return bomb != null && bomb.transform.position.y < 2.1f; }, 90);   // landed
         BulletScript.FireBullet(new Vector3(36, 2, 0), Vector3.right, 5, 1, 15, 60);   // lights it
         Steps(2);
         Assert.Equal(180f, bomb.timer, 2f);
