@@ -350,6 +350,7 @@ public class EnemyBossTests
         }
         IOScript allDead = Listener(5, 6);
         TriggerZone(new Vector2(10, 0), 6, 5, 3, 3);
+        Transform counter = KillCounter();
         PlayerScript player = Play(new Vector2(0, 1));
 
         // Nothing spawns until the player walks into the zone (channel 5); then two of the three come, from the
@@ -373,7 +374,34 @@ public class EnemyBossTests
         Hit(Alive().Single(e => !e.dead).hitScript, 2);
         Assert.True(StepUntil(() => allDead.IsInputActive(), 5));
         Assert.Equal(3, RootScript.nrOfSpawnedEnemiesKilled);
+        // The kill counter shows " 3" killed of " 3": a blank left digit and a 3.
+        foreach (string number in new[] { "Kill", "Total" })
+        {
+            Assert.Equal("0000000", Segments(counter.Find(number + "NrLeft")));
+            Assert.Equal("1111001", Segments(counter.Find(number + "NrRight")));
+        }
     }
+
+    /// <summary>A kill counter with its four seven-segment digits; the digits start before the counter shows a number.</summary>
+    static Transform KillCounter()
+    {
+        var counter = new GameObject("KillCounter");
+        counter.SetActive(false);
+        new GameObject("Flash").transform.parent = counter.transform;
+        foreach (string name in new[] { "KillNrLeft", "KillNrRight", "TotalNrLeft", "TotalNrRight" })
+        {
+            var digit = new GameObject(name);
+            digit.transform.parent = counter.transform;
+            for (int i = 1; i <= 7; i++) new GameObject(i.ToString()).transform.parent = digit.transform;
+            digit.AddComponent<DigitalNumberScript>();
+        }
+        counter.AddComponent<KillCounterScript>();
+        counter.SetActive(true);
+        return counter.transform;
+    }
+
+    /// <summary>Segments 1 to 7 of a digit, 1 where shown.</summary>
+    static string Segments(Transform digit) => string.Concat(Enumerable.Range(1, 7).Select(i => digit.Find(i.ToString()).localScale.z > 0 ? '1' : '0'));
 
     /// <summary>
     /// A boss piece: its own parts plus what every boss has, the logic IO (input channel in setting 1, output in
