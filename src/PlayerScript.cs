@@ -1355,6 +1355,25 @@ public class PlayerScript : MonoBehaviour
                     interactButton = playerInput.actions["Interact"].ReadValue<float>() > 0.5f;
                     interactButtonThisFrame = playerInput.actions["Interact"].WasPressedThisFrame();
 
+                    // Once per press, the nearest enabled interactable within its radius is used.
+                    if (interactButton && !interactButtonDoOnce)
+                    {
+                        InteractScript nearest = null;
+                        foreach (InteractScript i in InteractScript.allInteractScripts)
+                        {
+                            float dist = Vector2.Distance(i.transform.position, transform.position);
+                            if (i.isActiveAndEnabled && dist < i.interactionRadius && (nearest == null || dist < Vector2.Distance(nearest.transform.position, transform.position)))
+                            {
+                                nearest = i;
+                            }
+                        }
+                        if (nearest != null)
+                        {
+                            nearest.isInteracting = true;
+                        }
+                    }
+                    interactButtonDoOnce = interactButton;
+
                     // The fire button follows trigger movement, not a threshold. It turns on when
                     // the value rises by more than 0.005 since last frame and off when it falls by
                     // that much. A newly started press also queues doDelayedFireButton, which

@@ -192,9 +192,10 @@ public class LevelObjectsTests
         Assert.Equal(angle, Angle(10, 5, "LaserBase"));         // paused with the timer
         Assert.Equal(0, saves);                                 // no checkpoint saved in the zone
 
-        // The button toggles on an interaction. No code of the game's sets InteractScript.isInteracting (the player
-        // reads the interact key but looks up no interactable), so the test sets it as that interaction would.
-        At(1, 6).GetComponent<InteractScript>().isInteracting = true;
+        // The button toggles when the player uses it: the interact key next to it.
+        PlayerScript.instance.Teleport(At(1, 6).transform.position, true);
+        Press("<Keyboard>/e");
+        PlayerScript.instance.Teleport(new Vector2(4, 2), true);
         SpeechScript.instance.Speak("Hi");
         Steps(3);
         Assert.True(At(8, 5).GetComponent<BoxCollider2D>().enabled);   // the AND gate waits for the switch
