@@ -25,10 +25,11 @@ public class ModesAndMenusTests
     }
 
     /// <summary>The active mode, and of the mode screens only the given one switched on.</summary>
-    static void AssertMode(Mode mode, string screen)
+    static void AssertMode(Mode mode, string screen, string snapshot = null)
     {
         Assert.Equal(mode, ModeSelectorScript.instance.activeMode);
         Assert.Equal(new[] { screen }, screens.Where(s => GameObject.Find(s) != null));
+        if (snapshot != null) Assert.Equal(snapshot, ModeSelectorScript.instance.theAudioMixer.currentSnapshot.name);
     }
 
     /// <summary>Boots to the main menu with a new data folder.</summary>
@@ -53,25 +54,25 @@ public class ModesAndMenusTests
     public void MainMenuItemsSwitchTheModesAndTheirScreens()
     {
         Boot();
-        AssertMode(Mode.MainMenu, "Menus/MainMenu");
+        AssertMode(Mode.MainMenu, "Menus/MainMenu", "MenuLow");
 
         MainMenuScript.instance.OpenWorldMap();
         Steps(2);
-        AssertMode(Mode.WorldMap, "WorldMap");
+        AssertMode(Mode.WorldMap, "WorldMap", "Menu");
         Assert.Equal(new[] { "Level1", "Level2" }, WorldMapScript.instance.GetComponentsInChildren<WorldMapMarkerScript>().Select(m => m.levelName));
         WorldMapScript.instance.PlayLevel();
         Steps(25);
         AssertMode(Mode.Game, "GameAssets");
         Assert.Equal("Level1", LvlBuilderScript.lvlName);
         ModeSelectorScript.instance.ActivateUGCRatingScreen();
-        AssertMode(Mode.UGCRating, "Menus/UGCRating");
+        AssertMode(Mode.UGCRating, "Menus/UGCRating", "Default");
         UGCRatingScreenScript.instance.Continue();
         AssertMode(Mode.WorldMap, "WorldMap");
         WorldMapScript.instance.BackButton();
         AssertMode(Mode.MainMenu, "Menus/MainMenu");
 
         MainMenuScript.instance.BonusCampaigns();
-        AssertMode(Mode.CustomCampaign, "Menus/CustomCampaignMenu");
+        AssertMode(Mode.CustomCampaign, "Menus/CustomCampaignMenu", "MenuLow");
         Assert.Equal("mBonusCamp", CustomCampaignMenuScript.instance.headerText.text);
         CustomCampaignMenuScript.instance.BackButton();
         MainMenuScript.instance.CustomCampaigns();
@@ -84,11 +85,11 @@ public class ModesAndMenusTests
         EditCampaignMenuScript.instance.levelPlaylist.OpenLevelMenu();
         EditCampaignMenuScript.instance.levelPlaylist.LevelMenuEdit();
         Steps(2);
-        AssertMode(Mode.EditMode, "LvlEditor/LvlEditorAssets");
+        AssertMode(Mode.EditMode, "LvlEditor/LvlEditorAssets", "Editor");
 
         ModeSelectorScript.instance.ActivateMainMenu();
         MainMenuScript.instance.Credits();
-        AssertMode(Mode.Credits, "Menus/Credits");
+        AssertMode(Mode.Credits, "Menus/Credits", "Default");
         ModeSelectorScript.instance.ActivateMainMenu();
         MainMenuScript.instance.ShowOptions();
         Steps(1);
@@ -286,10 +287,16 @@ public class ModesAndMenusTests
         Assert.InRange(AudioEffectsHandlerScript.instance.reverbSize, 0.1f, 0.5f);
         Assert.Equal(Mathf.Lerp(0, -648, AudioEffectsHandlerScript.instance.reverbSize), room);
 
+        // With a gamepad in play, a screenshake drives the motors; the pause menu stops them.
         Assert.True(ControllerRumbleScript.enableRumble);
+        InputAction.StandInSet("<Gamepad>/leftStick", Vector2.zero);
+        CameraScript.instance.Screenshake(0.5f);
+        Steps(2);
+        Assert.True(Gamepad.current.highFrequencyMotorSpeed > 0);
         Press("<Gamepad>/start");
-        Steps(1);
+        Steps(2);
         Assert.True(ControllerRumbleScript.pauseRumble);
+        Assert.Equal(0f, Gamepad.current.highFrequencyMotorSpeed);
     }
 
     [Fact]
