@@ -1,3 +1,4 @@
+using static TestSupport;
 using System;
 using System.Collections;
 using System.IO;
@@ -10,17 +11,6 @@ using Xunit;
 /// <summary>The level editor, test-play, finishing levels, checkpoints, the world map and the in-game HUD.</summary>
 public class EditorPlayTests
 {
-    static void Steps(int n) { for (int i = 0; i < n; i++) StandInPlayerLoop.Step(); }
-
-    /// <summary>Sets a control for one frame, releases it and runs the frames after.</summary>
-    static void Press(string path, int after = 1)
-    {
-        InputAction.StandInSet(path, true);
-        Steps(1);
-        InputAction.StandInSet(path, false);
-        Steps(after);
-    }
-
     static void Hold(string path, object value)
     {
         InputAction.StandInSet(path, value);

@@ -1,3 +1,4 @@
+using static TestSupport;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,11 +12,6 @@ using Xunit;
 /// </summary>
 public class EnemyBossTests
 {
-    static void Steps(int n)
-    {
-        for (int i = 0; i < n; i++) StandInPlayerLoop.Step();
-    }
-
     /// <summary>Steps until the condition holds (at most max frames); false if it never did.</summary>
     static bool StepUntil(Func<bool> done, int max)
     {
@@ -834,14 +830,6 @@ public class EnemyBossTests
         Assert.True(shots && onRightWall && onCeiling && lasers);
         Assert.False(body.gameObject.activeSelf || wheelR.gameObject.activeSelf);
         AssertDefeated(boss, output);
-    }
-
-    static void Press(string control)
-    {
-        UnityEngine.InputSystem.InputAction.StandInSet(control, true);
-        Steps(1);
-        UnityEngine.InputSystem.InputAction.StandInSet(control, false);
-        Steps(1);
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using static TestSupport;
 using System;
 using System.Linq;
 using UnityEngine;
@@ -12,18 +13,6 @@ public class LevelObjectsTests
 {
     static LvlBuilderScript Builder => LvlBuilderScript.instance;
     static int nextType;
-
-    static void Steps(int n)
-    {
-        for (int i = 0; i < n; i++) StandInPlayerLoop.Step();
-    }
-
-    static void Press(string control)
-    {
-        InputAction.StandInSet(control, true);
-        StandInPlayerLoop.Step();
-        InputAction.StandInSet(control, false);
-    }
 
     /// <summary>
     /// Boots into the level editor on an empty w x h level with a floor row at y = 0 and the start point at (sx, 1).
@@ -91,7 +80,7 @@ public class LevelObjectsTests
     /// <summary>The editor's play key: the level is built in play mode, which it enters at the end of the next frame.</summary>
     static void Play()
     {
-        Press("<Keyboard>/p");
+        Press("<Keyboard>/p", 0);
         Steps(1);
     }
 
@@ -194,7 +183,7 @@ public class LevelObjectsTests
 
         // The button toggles when the player uses it: the interact key next to it.
         PlayerScript.instance.Teleport(At(1, 6).transform.position, true);
-        Press("<Keyboard>/e");
+        Press("<Keyboard>/e", 0);
         PlayerScript.instance.Teleport(new Vector2(4, 2), true);
         SpeechScript.instance.Speak("Hi");
         Steps(3);
@@ -567,7 +556,7 @@ public class LevelObjectsTests
         // A letter a frame; 4 frames after a comma, 3 after a space.
         Assert.Equal(new[] { "H", "Hi", "Hi,", "Hi,", "Hi,", "Hi,", "Hi, ", "Hi, ", "Hi, ", "Hi, y", "Hi, yo", "Hi, you", "Hi, you.", "Hi, you.", "Hi, you.", "Hi, you." }, typed);
         Assert.True(GameObject.Find("GameAssets/Canvas/Speech/Background") != null);
-        Press("<Keyboard>/e");                      // the interact key closes the finished speech
+        Press("<Keyboard>/e", 0);                      // the interact key closes the finished speech
         Assert.False(box.activated);
         Steps(20);
         Assert.Null(GameObject.Find("GameAssets/Canvas/Speech/Background"));
@@ -609,7 +598,7 @@ public class LevelObjectsTests
         Assert.True(cinematic.Find("Audio/Start").GetComponent<AudioSource>().volume > 0);
         var line = SpeechScript.instance.transform.Find("Background/Mask/Text").GetComponent<TMPro.TextMeshProUGUI>();
         StepUntil(() => line.text == "Look at me.<color=black>", 30);   // typed out
-        Press("<Keyboard>/e");                                       // closing the speech zooms back out
+        Press("<Keyboard>/e", 0);                                       // closing the speech zooms back out
         StepUntil(() => CinematicCoordinatorScript.instance.zoomTransition == 0, 12);
         Assert.False(cinematic.Find("HighResPlayer").gameObject.activeSelf);
         Assert.True(playerMesh.enabled);
@@ -649,12 +638,12 @@ public class LevelObjectsTests
             var shown = new System.Collections.Generic.List<int> { text.maxVisibleCharacters };
             for (int i = 0; i < 4; i++)
             {
-                Press("<Keyboard>/leftShift");              // the next word
+                Press("<Keyboard>/leftShift", 0);              // the next word
                 shown.Add(text.maxVisibleCharacters);
             }
             Assert.Equal(new[] { 0, 6, 12, 19, 4 }, shown);
             Assert.Equal("Bye now.", text.text);
-            Press("<Keyboard>/f6");                          // the devil takes over
+            Press("<Keyboard>/f6", 0);                          // the devil takes over
             Assert.False(rig.transform.Find("Presenter").gameObject.activeSelf);
             Assert.True(rig.transform.Find("Devil").gameObject.activeSelf);
             Assert.Equal(Color.red, text.color);
@@ -666,7 +655,7 @@ public class LevelObjectsTests
             Steps(30);
             InputAction.StandInSet("<Gamepad>/leftStick", Vector2.zero);
             Assert.True(camera.transform.position.z > 0.4f);
-            Press("<Gamepad>/buttonEast");                   // and B puts it back
+            Press("<Gamepad>/buttonEast", 0);                   // and B puts it back
             Assert.Equal(Vector3.zero, camera.transform.position);
         }
         finally

@@ -1,3 +1,4 @@
+using static TestSupport;
 using System;
 using System.IO;
 using System.Linq;
@@ -11,18 +12,6 @@ public class ModesAndMenusTests
 {
     static readonly string[] screens = { "Menus/MainMenu", "Menus/CustomCampaignMenu", "Menus/EditCampaignMenu", "Menus/Credits",
         "Menus/UGCRating", "WorldMap", "GameAssets", "LvlEditor/LvlEditorAssets" };
-
-    static void Steps(int n)
-    {
-        for (int i = 0; i < n; i++) StandInPlayerLoop.Step();
-    }
-
-    static void Press(string control)
-    {
-        InputAction.StandInSet(control, true);
-        StandInPlayerLoop.Step();
-        InputAction.StandInSet(control, false);
-    }
 
     /// <summary>The active mode, and of the mode screens only the given one switched on.</summary>
     static void AssertMode(Mode mode, string screen, string snapshot = null)
@@ -114,18 +103,18 @@ public class ModesAndMenusTests
         Transform player = PlayerScript.instance.transform;
         Vector3 start = player.position;
 
-        Press("<Keyboard>/escape");
+        Press("<Keyboard>/escape", 0);
         Steps(1);
         Assert.True(PauseMenuScript.instance.IsPauseMenuEnabled());
         Assert.Equal(0f, RootScript.timescale);
         Assert.Equal(0f, Time.timeScale);
-        Press("<Keyboard>/escape");
+        Press("<Keyboard>/escape", 0);
         Steps(4);
         Assert.False(PauseMenuScript.instance.IsPauseMenuEnabled());
         Assert.Equal(1f, RootScript.timescale);
 
         player.position = start + Vector3.right * 6;
-        Press("<Keyboard>/escape");
+        Press("<Keyboard>/escape", 0);
         PauseMenuScript.instance.RestartLevel();
         Assert.True(MenuPromptsScript.IsPromptActive());
         Assert.False(PauseMenuScript.instance.GetComponent<CanvasGroup>().interactable);
@@ -139,7 +128,7 @@ public class ModesAndMenusTests
         Assert.Equal(start, player.position);
 
         Steps(3);
-        Press("<Keyboard>/escape");
+        Press("<Keyboard>/escape", 0);
         PauseMenuScript.instance.ExitToMainMenu();
         MenuPromptsScript.instance.OkButton();
         Steps(1);
@@ -176,7 +165,7 @@ public class ModesAndMenusTests
     {
         Boot();
         MainMenuScript.instance.CustomCampaigns();
-        Press("<Gamepad>/buttonSouth");
+        Press("<Gamepad>/buttonSouth", 0);
         CustomCampaignMenuScript.instance.CreateNewCampaign();
         Steps(1);
         var field = MenuPromptsScript.instance.inputField;
@@ -186,11 +175,11 @@ public class ModesAndMenusTests
         Assert.True(OnScreenKeyboardScript.instance.gameObject.activeInHierarchy);
 
         var keys = OnScreenKeyboardScript.instance.GetComponentsInChildren<OnScreenKeyboardKeyScript>();
-        Press("<Gamepad>/buttonWest");
-        Press("<Gamepad>/buttonNorth");
+        Press("<Gamepad>/buttonWest", 0);
+        Press("<Gamepad>/buttonNorth", 0);
         keys.Single(k => k.keyChar == "b").UseKey();
         keys.Single(k => k.keyChar == "8").UseKey();
-        Press("<Gamepad>/buttonNorth");
+        Press("<Gamepad>/buttonNorth", 0);
         keys.Single(k => k.keyChar == "x").UseKey();
         Assert.Equal("mccNewCampaign B+x", field.text);
         keys.Single(k => k.keyChar == "Backspace").UseKey();
@@ -224,7 +213,7 @@ public class ModesAndMenusTests
         Assert.Equal("G", hint.GetComponentsInChildren<TMPro.TextMeshPro>().Single(t => t.gameObject != hint).text);
         Assert.Equal("G", ControlsHelperScript.instance.GetKeyForAction("Throw"));
 
-        Press("<Gamepad>/rightShoulder");
+        Press("<Gamepad>/rightShoulder", 0);
         Steps(1);
         Assert.Equal("<sprite name=\"XB_RB\" tint=1>", hint.GetComponent<TMPro.TextMeshPro>().text);
         Assert.Single(hint.GetComponentsInChildren<Transform>());
@@ -293,7 +282,7 @@ public class ModesAndMenusTests
         CameraScript.instance.Screenshake(0.5f);
         Steps(2);
         Assert.True(Gamepad.current.highFrequencyMotorSpeed > 0);
-        Press("<Gamepad>/start");
+        Press("<Gamepad>/start", 0);
         Steps(2);
         Assert.True(ControllerRumbleScript.pauseRumble);
         Assert.Equal(0f, Gamepad.current.highFrequencyMotorSpeed);
@@ -304,7 +293,7 @@ public class ModesAndMenusTests
     {
         Boot();
         Assert.Null(GameObject.Find("Menus/MainMenu/Menu"));
-        Press("<Keyboard>/space");
+        Press("<Keyboard>/space", 0);
         Assert.Null(GameObject.Find("Menus/MainMenu/PressToStart"));
         Steps(30);
         Assert.Null(GameObject.Find("Menus/MainMenu/Menu"));
@@ -319,13 +308,13 @@ public class ModesAndMenusTests
         AssertMode(Mode.MainMenu, "Menus/MainMenu");
         ModeSelectorScript.instance.ActivateCredits(true);
         Steps(5);
-        Press("<Gamepad>/buttonSouth");
+        Press("<Gamepad>/buttonSouth", 0);
         AssertMode(Mode.WorldMap, "WorldMap");
 
         ModeSelectorScript.instance.ShowDemoScreen();
         Steps(1);
         Assert.InRange(WorldMapScript.disableInputTimer, 29f, 30f);
-        Press("<Keyboard>/escape");
+        Press("<Keyboard>/escape", 0);
         Assert.Null(GameObject.Find("DemoScreen"));
 
         WorldMapScript.instance.PlayLevel();
@@ -394,13 +383,13 @@ public class ModesAndMenusTests
         Steps(60);
         float levelTime = data.levelTime;
         Assert.InRange(levelTime, 1f, 1.2f);
-        Press("<Keyboard>/escape");
+        Press("<Keyboard>/escape", 0);
         Steps(59);
         Assert.True(data.isPaused);
         Assert.InRange(data.levelTime - levelTime, 0f, 0.05f);
         Assert.InRange(data.levelPausedTimeUnscaled, 0.95f, 1.05f);
         Assert.InRange(data.levelTimeUnscaledMinusPauseTime - data.levelTime, -0.05f, 0.05f);
-        Press("<Keyboard>/escape");
+        Press("<Keyboard>/escape", 0);
         Steps(4);
 
         RootScript.rootInstance.TransitionToLevel("Level2", false);
@@ -474,7 +463,7 @@ public class ModesAndMenusTests
         Steps(5);
         AssertMode(Mode.EditMode, "GameAssets");
 
-        Press("<Keyboard>/escape");
+        Press("<Keyboard>/escape", 0);
         PauseMenuScript.instance.RestartLevel();
         MenuPromptsScript.instance.CancelButton();
         PauseMenuScript.instance.ExitToMainMenu();

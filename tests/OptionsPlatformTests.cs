@@ -1,3 +1,4 @@
+using static TestSupport;
 using System;
 using System.IO;
 using System.Linq;
@@ -12,11 +13,6 @@ using Xunit;
 /// <summary>Boot, the options menus, rebinding, language, the demo save transfer and achievements, on the host's scene.</summary>
 public class OptionsPlatformTests
 {
-    static void Steps(int n)
-    {
-        for (int i = 0; i < n; i++) StandInPlayerLoop.Step();
-    }
-
     static void Boot()
     {
         Scene.Build();
@@ -36,14 +32,6 @@ public class OptionsPlatformTests
     }
 
     static GameOption Option(string key) => Frame.GetComponentsInChildren<GameOption>().First(g => g.saveString == key);
-
-    static void Press(string control)
-    {
-        InputAction.StandInSet(control, true);
-        Steps(1);
-        InputAction.StandInSet(control, false);
-        Steps(1);
-    }
 
     static float Mixer(string name)
     {

@@ -3,6 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.Reflection.Emit;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 // The game keeps static state (singletons, save paths), so tests run one at a time.
@@ -30,6 +31,20 @@ static class TestSupport
         Directory.CreateDirectory(dir);
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
         return dir;
+    }
+
+    public static void Steps(int n)
+    {
+        for (int i = 0; i < n; i++) StandInPlayerLoop.Step();
+    }
+
+    /// <summary>Presses a control for one frame, releases it and runs the frames after.</summary>
+    public static void Press(string control, int after = 1)
+    {
+        InputAction.StandInSet(control, true);
+        StandInPlayerLoop.Step();
+        InputAction.StandInSet(control, false);
+        Steps(after);
     }
 
     /// <summary>Runs a type's static field initializers again (the runtime runs a type initializer only once).</summary>
