@@ -31,16 +31,18 @@ public class PCSaveHandler : SaveHandlerInterface
             {
                 DirectoryInfo demoSaveGamePath = Directory.GetParent(Application.persistentDataPath);
 
-                demoSaveDataPath = demoSaveGamePath.FullName + "/" + "Shotgun Cop Man Demo" + "/";
+                demoSaveDataPath = demoSaveGamePath.FullName + @"\" + "Shotgun Cop Man Demo" + @"\";
 
                 if (id != "")
                 {
-                    demoSaveDataPath = demoSaveDataPath + id + "/" + "SaveData.scm";
+                    demoSaveDataPath = demoSaveDataPath + id + "\\" + "SaveData.scm";
                 }
                 else
                 {
                     demoSaveDataPath += "SaveData.scm";
                 }
+                // The separators above are Windows ones; "/" works on every platform.
+                demoSaveDataPath = demoSaveDataPath.Replace('\\', '/');
 
                 if (File.Exists(demoSaveDataPath))
                 {
