@@ -76,17 +76,15 @@ public class ObjSettingsScript : MonoBehaviour
 
     /// <summary>
     /// A piece's settings as the editor reads them when it flips or rotates a placed piece; settings
-    /// is null for a piece without ObjSettingsScript.
+    /// is null for a piece without ObjSettingsScript. The gamepad flag does not change them.
     /// </summary>
     public class AdjustedItemInfo
     {
         public ObjSettingsScript settings;
-        public bool gamepad;
 
         public AdjustedItemInfo(ObjSettingsScript settings, bool gamepad)
         {
             this.settings = settings;
-            this.gamepad = gamepad;
         }
     }
 
