@@ -373,7 +373,8 @@ public static class CampaignHandler
             {
                 newLvl.lvlData[i] = (i < newLvl.width) ? "1" : "0";
             }
-            newLvl.lvlData[1 * newLvl.width + 2] = "12";
+            // The level settings piece, with its visual style (option 1) set to 1.
+            newLvl.lvlData[1 * newLvl.width + 2] = "12.0001";
             newLvl.cursorPos = new Vector2(2, 1);
 
             SaveLevel(levelName, JsonUtility.ToJson(newLvl, false));

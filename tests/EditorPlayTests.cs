@@ -357,7 +357,7 @@ public class EditorPlayTests
         Alt("<Gamepad>/rightStickPress");                   // pick the level settings piece under the cursor
         Move(1, 0);
         Press("<Gamepad>/buttonSouth");                     // a second one is refused, with the warning
-        Assert.Single(Lvl.Cast<string>(), v => v == "12");
+        Assert.Single(Lvl.Cast<string>(), v => v != null && v.StartsWith("12"));
         Assert.NotNull(GameObject.Find("LvlEditor/LvlEditorAssets/Canvas/OnlyOnePieceText"));
 
         Move(0, -1);
