@@ -51,7 +51,7 @@ namespace TMPro
             int horizontal = (int)alignment & 0xFF;
             int count = 0;
             foreach (string line in lines) count += line.Length;
-            var info = new TMP_TextInfo { characterCount = count, characterInfo = new TMP_CharacterInfo[Math.Max(1, count)] };
+            var info = new TMP_TextInfo { characterInfo = new TMP_CharacterInfo[Math.Max(1, count)] };
             float top = area.y + area.height - margin.y;
             info.characterInfo[0].bottomLeft = new Vector3(area.x + margin.x, top - fontSize, 0);
             int index = 0;
@@ -88,7 +88,6 @@ namespace TMPro
 
     public class TMP_TextInfo
     {
-        public int characterCount;
         public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[0];
     }
 

@@ -23,7 +23,7 @@ namespace UnityEngine
 
         /// <summary>As in Unity, a camera is perspective unless set orthographic.</summary>
         public bool orthographic { get; set; }
-        public float fieldOfView { get; set; } = 60;
+        const float fieldOfView = 60;
 
         /// <summary>Half the view's height and width at distance z in front of the camera.</summary>
         float HalfHeight(float z) => orthographic ? orthographicSize : z * (float)System.Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);

@@ -56,16 +56,12 @@ namespace UnityEngine.Audio
     {
         internal AudioMixer mixer;
 
-        /// <summary>The snapshot any mixer last transitioned to (stand-in state, for tests).</summary>
-        internal static AudioMixerSnapshot lastTransitioned;
-
         internal AudioMixerSnapshot() { }
 
         /// <summary>Makes this the mixer's current snapshot at once; the fade time is not simulated.</summary>
         public void TransitionTo(float timeToReach)
         {
             if (mixer != null) mixer.currentSnapshot = this;
-            lastTransitioned = this;
         }
     }
 }

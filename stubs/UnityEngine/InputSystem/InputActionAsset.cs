@@ -44,9 +44,7 @@ namespace UnityEngine.InputSystem
     public class InputActionAsset : ScriptableObject, IEnumerable<InputAction>
     {
         internal readonly List<InputActionMap> maps = new List<InputActionMap>();
-        internal readonly List<string> controlSchemeNames = new List<string>();
 
-        public IReadOnlyList<InputActionMap> actionMaps => maps.AsReadOnly();
         public InputActionMap FindActionMap(string nameOrId, bool throwIfNotFound = false)
         {
             bool isId = Guid.TryParse(nameOrId?.Trim('{', '}'), out Guid guid);
@@ -126,7 +124,6 @@ namespace UnityEngine.InputSystem
                 }
                 asset.maps.Add(map);
             }
-            foreach (JsonElement s in Array(root, "controlSchemes")) asset.controlSchemeNames.Add(Str(s, "name") ?? "");
             return asset;
         }
 

@@ -7,9 +7,6 @@ namespace UnityEngine.InputSystem
         InputActionMap current;
         bool inputActive;
 
-        /// <summary>The map enabled when input is activated with no current map; when empty, the asset's first map.</summary>
-        public string defaultActionMap { get; set; }
-
         public InputActionAsset actions
         {
             get { return asset; }
@@ -41,8 +38,6 @@ namespace UnityEngine.InputSystem
         /// <summary>"Gamepad" when a gamepad was the device used last, else "Keyboard&amp;Mouse".</summary>
         public string currentControlScheme => asset == null ? null : InputAction.lastDevice == "Gamepad" ? "Gamepad" : "Keyboard&Mouse";
 
-        public bool inputIsActive => inputActive;
-
         public void SwitchCurrentActionMap(string mapNameOrId)
         {
             if (asset == null)
@@ -63,11 +58,8 @@ namespace UnityEngine.InputSystem
         {
             inputActive = true;
             if (asset == null) return;
-            if (current == null)
-            {
-                InputActionMap map = string.IsNullOrEmpty(defaultActionMap) ? null : asset.FindActionMap(defaultActionMap);
-                currentActionMap = map ?? (asset.maps.Count > 0 ? asset.maps[0] : null);
-            }
+            // With no current map, the asset's first map is enabled.
+            if (current == null) currentActionMap = asset.maps.Count > 0 ? asset.maps[0] : null;
             else current.Enable();
         }
 

@@ -27,24 +27,9 @@ namespace UnityEngine.UI
 
     public struct ColorBlock
     {
-        public Color normalColor { get; set; }
-        public Color highlightedColor { get; set; }
-        public Color pressedColor { get; set; }
         public Color selectedColor { get; set; }
-        public Color disabledColor { get; set; }
-        public float colorMultiplier { get; set; }
-        public float fadeDuration { get; set; }
 
-        public static ColorBlock defaultColorBlock => new ColorBlock
-        {
-            normalColor = new Color(1, 1, 1, 1),
-            highlightedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f, 1),
-            pressedColor = new Color(0.7843137f, 0.7843137f, 0.7843137f, 1),
-            selectedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f, 1),
-            disabledColor = new Color(0.7843137f, 0.7843137f, 0.7843137f, 0.5f),
-            colorMultiplier = 1,
-            fadeDuration = 0.1f
-        };
+        internal static ColorBlock defaultColorBlock => new ColorBlock { selectedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f, 1) };
     }
 
     public struct Navigation
@@ -53,6 +38,6 @@ namespace UnityEngine.UI
 
         public Mode mode { get; set; }
 
-        public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
+        internal static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
     }
 }
