@@ -8,6 +8,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.Samples.RebindUI;
 using UnityEngine.UI;
 using TMPro;
 
@@ -106,11 +107,17 @@ public static class Scene
         }
 
         GameObject editor = Root("LvlEditor", typeof(LvlBuilderScript), typeof(LvlEditorScript));
-        editor.GetComponent<LvlBuilderScript>().lvlStyles = new[] { new LvlBuilderScript.LvlStyle(), new LvlBuilderScript.LvlStyle() };
-        editor.GetComponent<LvlBuilderScript>().lvlPieces = new[] {
-            Piece(1, "Fill", LvlBuilderScript.LvlPieceInfo.TerrainDefinition.Full),
+        var builder = editor.GetComponent<LvlBuilderScript>();
+        builder.lvlStyles = new[] { new LvlBuilderScript.LvlStyle(), new LvlBuilderScript.LvlStyle() };
+        builder.lvlPieces = new[] {
+            Piece(1, "Fill", LvlBuilderScript.LvlPieceInfo.TerrainDefinition.Full, typeof(BoxCollider2D)),
             Piece(12, "StartPoint", LvlBuilderScript.LvlPieceInfo.TerrainDefinition.Empty, typeof(AudioSource), typeof(ObjSettingsScript), typeof(StartPointScript),
-                "Icon", "StartEndPointVisuals") };
+                "Icon", "StartEndPointVisuals"),
+            Piece(13, "EndPoint", LvlBuilderScript.LvlPieceInfo.TerrainDefinition.Empty, typeof(AudioSource), typeof(EndPointScript), "Icon", "StartEndPointVisuals") };
+        // A lone fill tile (the builder merges runs into BlackFill) is solid over its whole tile, centred on its cell.
+        builder.lvlPieces[0].refObj.layer = 6;
+        builder.lvlPieces[0].refObj.GetComponent<BoxCollider2D>().size = Vector2.one * LvlBuilderScript.tileSize;
+        builder.lvlPieces[1].refObj.GetComponent<ObjSettingsScript>().onlyAllowOneOfTileTypeInLevel = true;
         Child(editor.transform, "LvlEditorAssets/Canvas", typeof(RectTransform));
         Kids(editor.transform, "LvlEditorAssets/TileSelector", "LvlEditorAssets/EditorCamera", typeof(Camera),
             "LvlEditorAssets/EditorCanvasCamera", typeof(Camera), "LvlEditorAssets/Canvas/LoadedLevelText", typeof(TextMeshProUGUI),
@@ -138,8 +145,16 @@ public static class Scene
             "PressToStart", typeof(TextMeshProUGUI), "Menu/UnlockAll", "Menu/GodMode", "Menu/BonusCampaign", "Menu/BuyGame",
             "Menu/CustomCampaign", typeof(Button), "Menu/CustomCampaign/Text", typeof(TextMeshProUGUI), typeof(I2.Loc.Localize));
         mainMenu.Find("Menu").gameObject.SetActive(false);
-        Transform options = Child(menus.transform, "Options", typeof(CanvasGroup), typeof(GameOptionsHandler));
+        // The options panel is a root of its own: it opens from the main menu and from the pause menu in play.
+        Transform options = Root("Options", typeof(RectTransform), typeof(CanvasGroup), typeof(GameOptionsHandler)).transform;
         Kids(options, "Frame/Header", typeof(TextMeshProUGUI), "Frame/ApplyButton", "Frame/ControlsSetup");
+        // The controls screen's rebind rows: one for each action of the Player map, on its first (keyboard and mouse) binding.
+        foreach (InputAction action in actions.FindActionMap("Player"))
+        {
+            var row = Child(options, "Frame/ControlsSetup/" + action.name, typeof(RebindActionUI)).GetComponent<RebindActionUI>();
+            row.actionReference = InputActionReference.Create(action);
+            row.bindingId = action.bindings[0].id.ToString();
+        }
         Kids(options, "", typeof(ControlsHelperScript), "RebindScreen");
         options.GetComponent<ControlsHelperScript>().rebindScreen = options.Find("RebindScreen").gameObject;
         options.Find("RebindScreen").gameObject.SetActive(false);

@@ -41,28 +41,18 @@ public class CampaignTests
     static string[] Playlist() => CampaignHandler.activeCampaign.GetRawPlaylist().Split('\n', System.StringSplitOptions.RemoveEmptyEntries);
 
     /// <summary>
-    /// The builder's piece table as the scene holds it: 1 fill, 12 the level's settings piece, 20 a block covering
-    /// the tile to its right. The prefabs live under an inactive holder, out of play as prefab assets are.
+    /// The scene's piece table (1 fill, 12 the level's settings piece, ...) and, beside it, 20: a block covering the
+    /// tile to its right. Its prefab lives under an inactive holder, out of play as prefab assets are.
     /// </summary>
     static void Pieces()
     {
         var prefabs = new GameObject("Prefabs");
         prefabs.SetActive(false);
-        GameObject Piece(string name)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(prefabs.transform, false);
-            return go;
-        }
-        GameObject block = Piece("Block");
+        var block = new GameObject("Block");
+        block.transform.SetParent(prefabs.transform, false);
         block.AddComponent<ObjSettingsScript>().occupyExtraTiles = new[] { new Vector2(1, 0) };
-        LvlBuilderScript.instance.lvlPieces = new[]
-        {
-            new LvlBuilderScript.LvlPieceInfo { name = "Fill", refObj = Piece("Fill"), id = 1, terrainDefinition = LvlBuilderScript.LvlPieceInfo.TerrainDefinition.Full },
-            new LvlBuilderScript.LvlPieceInfo { name = "Settings", refObj = Piece("Settings"), id = 12 },
-            new LvlBuilderScript.LvlPieceInfo { name = "Block", refObj = block, id = 20, terrainDefinition = LvlBuilderScript.LvlPieceInfo.TerrainDefinition.Full },
-        };
-        LvlBuilderScript.instance.lvlStyles = new[] { new LvlBuilderScript.LvlStyle(), new LvlBuilderScript.LvlStyle() };
+        LvlBuilderScript.instance.lvlPieces = LvlBuilderScript.instance.lvlPieces.Append(
+            new LvlBuilderScript.LvlPieceInfo { name = "Block", refObj = block, id = 20, terrainDefinition = LvlBuilderScript.LvlPieceInfo.TerrainDefinition.Full }).ToArray();
     }
 
     [Fact]
@@ -292,7 +282,8 @@ public class CampaignTests
         Assert.Same(builder.lvlGameObjectRef[0, 3], fills[1].gameObject);
         Assert.Same(builder.lvlGameObjectRef[5, 0], fills[0].gameObject);
 
-        Assert.Equal("1x3", builder.lvlGameObjectRef[1, 3].name);
+        Assert.Equal("1x3", builder.lvlGameObjectRef[1, 3].name);     // the lone fill tile, solid over its whole cell
+        Assert.Equal(7f, Physics2D.Raycast(new Vector2(1.5f, 8), Vector2.down, 10, (int)LayerMasks.solid).point.y, 3);
         GameObject block = builder.lvlGameObjectRef[3, 1];
         Assert.Equal(new Vector2(3, 1), block.GetComponent<ObjSettingsScript>().pos);
         Assert.Equal(90f, block.transform.rotation.eulerAngles.z, 3);

@@ -40,40 +40,21 @@ public class EditorPlayTests
     static Vector2 Cursor => Get<Vector2>(LvlEditorScript.instance, "cursorPos");
 
     /// <summary>
-    /// The piece table the scene's builder holds: blank prefabs (kept under an inactive holder, as assets are
-    /// outside the scene) with the game's components: 1 fill, 12 level settings and start, 13 exit, 20 a
-    /// two-cell block that turns and mirrors and has one number option (default 3).
+    /// The scene's piece table (1 fill, 12 level settings and start, 13 exit) and, beside it, 20: a blank prefab
+    /// (kept under an inactive holder, as assets are outside the scene) of a two-cell block that turns and mirrors
+    /// and has one number option (default 3).
     /// </summary>
     static void PieceTable()
     {
         var holder = new GameObject("Prefabs");
         holder.SetActive(false);
-        GameObject Piece(string name, params Type[] components)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(holder.transform, false);
-            foreach (Type t in components) go.AddComponent(t);
-            return go;
-        }
-        GameObject start = Piece("LevelSettings", typeof(AudioSource), typeof(ObjSettingsScript), typeof(StartPointScript));
-        start.GetComponent<ObjSettingsScript>().onlyAllowOneOfTileTypeInLevel = true;
-        GameObject end = Piece("EndPoint", typeof(AudioSource), typeof(EndPointScript));
-        foreach (GameObject point in new[] { start, end })
-        {
-            new GameObject("Icon").transform.SetParent(point.transform, false);
-            new GameObject("StartEndPointVisuals").transform.SetParent(point.transform, false);
-        }
-        var block = Piece("Block", typeof(ObjSettingsScript)).GetComponent<ObjSettingsScript>();
+        var block = new GameObject("Block").AddComponent<ObjSettingsScript>();
+        block.transform.SetParent(holder.transform, false);
         block.allowRotation = block.allowFlip = true;
         block.occupyExtraTiles = new[] { new Vector2(1, 0) };
         block.objSettings = new[] { new ObjSettingsScript.ObjSetting { id = 1, value = 3, maxValue = 9, optionType = ObjSettingsScript.ObjSetting.OptionType.Number } };
-        LvlBuilderScript.instance.lvlPieces = new[]
-        {
-            new LvlBuilderScript.LvlPieceInfo { id = 1, name = "Fill", refObj = Piece("Fill"), terrainDefinition = LvlBuilderScript.LvlPieceInfo.TerrainDefinition.Full },
-            new LvlBuilderScript.LvlPieceInfo { id = 20, name = "Block", refObj = block.gameObject, sortOrder = 1 },
-            new LvlBuilderScript.LvlPieceInfo { id = 12, name = "LevelSettings", refObj = start, category = LvlBuilderScript.LvlPieceInfo.Category.Other },
-            new LvlBuilderScript.LvlPieceInfo { id = 13, name = "EndPoint", refObj = end, category = LvlBuilderScript.LvlPieceInfo.Category.Other },
-        };
+        LvlBuilderScript.instance.lvlPieces = LvlBuilderScript.instance.lvlPieces
+            .Append(new LvlBuilderScript.LvlPieceInfo { id = 20, name = "Block", refObj = block.gameObject, sortOrder = 1 }).ToArray();
     }
 
     /// <summary>A fresh boot to the main menu, with the piece table in place before the first frame.</summary>
@@ -122,9 +103,9 @@ public class EditorPlayTests
         Alt("<Gamepad>/rightShoulder");                     // redo
         Assert.Equal("0", Lvl[7, 1]);
 
-        Press("<Gamepad>/buttonWest");                      // piece menu (no options here): right to the block, pick it
+        Press("<Gamepad>/buttonWest");                      // piece menu (no options here): down to the block under fill, start and exit, pick it
         Assert.True(PieceMenuScript.instance.gameObject.activeSelf);
-        Move(1, 0);
+        Move(0, -1);
         Press("<Gamepad>/buttonSouth", 12);
         Assert.False(PieceMenuScript.instance.gameObject.activeSelf);
         Press("<Gamepad>/buttonSouth");                     // the block at 6,1 takes 7,1 too, with its default option
@@ -177,11 +158,12 @@ public class EditorPlayTests
         Assert.Equal(edited, Lvl);
     }
 
-    /// <summary>Puts the player on the level's exit (the main levels have it at cell 7,1) and waits for the rating screen.</summary>
-    static void ReachExit(string cell = "7x1")
+    /// <summary>Walks right (D held) into the level's exit and waits for the rating screen.</summary>
+    static void ReachExit()
     {
-        PlayerScript.instance.transform.position = GameObject.Find("lvlHolder/" + cell).transform.position;
-        for (int i = 0; i < 120 && !RatingScreenScript.instance.gameObject.activeSelf; i++) Steps(1);
+        InputAction.StandInSet("<Keyboard>/d", true);
+        for (int i = 0; i < 300 && !RatingScreenScript.instance.gameObject.activeSelf; i++) Steps(1);
+        InputAction.StandInSet("<Keyboard>/d", false);
         Assert.True(RatingScreenScript.instance.gameObject.activeSelf);
         Steps(90);                                          // the badges and buttons come in
     }
@@ -238,7 +220,7 @@ public class EditorPlayTests
         campaign.PlayCampaign();
         Steps(2);
         Press("<Keyboard>/enter", 30);
-        ReachExit("3x1");
+        ReachExit();
         Press("<Keyboard>/e", 5);
         Assert.Equal(ModeSelectorScript.ActiveMode.WorldMap, ModeSelectorScript.instance.activeMode);
         Assert.Equal(1, SaveHandler.GetInt("Solo/" + level + "/AllInOne"));
@@ -387,7 +369,7 @@ public class EditorPlayTests
         Steps(2);
         Press("<Gamepad>/select");
 
-        ReachExit("3x1");
+        ReachExit();
         Press("<Keyboard>/e", 5);
 
         Assert.True(LvlEditorScript.editMode);

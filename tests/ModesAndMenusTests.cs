@@ -82,7 +82,7 @@ public class ModesAndMenusTests
         ModeSelectorScript.instance.ActivateMainMenu();
         MainMenuScript.instance.ShowOptions();
         Steps(1);
-        Assert.NotNull(GameObject.Find("Menus/Options"));
+        Assert.NotNull(GameObject.Find("Options"));
         Assert.Null(GameObject.Find("Menus/MainMenu"));
 
         var printed = new StringWriter();
@@ -133,6 +133,28 @@ public class ModesAndMenusTests
         MenuPromptsScript.instance.OkButton();
         Steps(1);
         AssertMode(Mode.WorldMap, "WorldMap");
+    }
+
+    [Fact]
+    public void OptionsOpenedFromThePauseMenuInALevelChangeAnOptionAndEscapeGoesBackToPlay()
+    {
+        BootAndPlayFirstLevel();
+        Press("<Keyboard>/escape", 2);
+        PauseMenuScript.instance.ShowOptions();
+        Steps(1);
+        Transform frame = GameOptionsHandler.instance.transform.Find("Frame");
+        frame.GetComponentsInChildren<OptionButton>().First(b => b.GetComponentInChildren<TMPro.TextMeshProUGUI>().text == "mGameSettings").InteractedWithButton();
+        Steps(1);
+        frame.GetComponentsInChildren<GameOption>().First(g => g.saveString == "GameScreenshake").OnArrowKey(-1);
+        Assert.Equal(0.99f, CameraScript.screenshakeMultiplier);
+
+        Press("<Keyboard>/escape");                         // to the options' first page, then closed: the pause menu again
+        Press("<Keyboard>/escape", 2);
+        Assert.False(GameOptionsHandler.instance.gameObject.activeSelf);
+        Assert.True(PauseMenuScript.instance.IsPauseMenuEnabled());
+        Press("<Keyboard>/escape", 4);
+        Assert.False(PauseMenuScript.instance.IsPauseMenuEnabled());
+        Assert.Equal(1f, Time.timeScale);
     }
 
     [Fact]

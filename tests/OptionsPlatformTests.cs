@@ -182,30 +182,29 @@ public class OptionsPlatformTests
     }
 
     [Fact]
-    public void ARebindIsSavedWhenRebindSaveLoadIsDisabledLoadedAtStartAndResetToDefault()
+    public void ARebindOnTheControlsScreenIsSavedWhenRebindSaveLoadIsDisabledLoadedAtStartAndResetToDefault()
     {
         TestSupport.NewDataDir();
         Boot();
-        InputAction throwAction = RootScript.rootInstance.playerInput.actions["Throw"];
-        Assert.Equal("<Keyboard>/f", throwAction.bindings[0].effectivePath);
-        throwAction.ApplyBindingOverride(0, "<Keyboard>/k");
+        OpenOptions("mControlsSettings");
+        InputActionMap player = RootScript.rootInstance.playerInput.actions.FindActionMap("Player");
+        Assert.Equal(player.actions.Select(a => a.name), RebindActionUI.allRebindActions.Select(r => r.actionReference.action.name));
+        // The Throw row's binding, rebound to K as its interactive rebind does.
+        RebindActionUI row = RebindActionUI.allRebindActions.Single(r => r.actionReference.action == player.FindAction("Throw"));
+        Assert.True(row.ResolveActionAndBinding(out InputAction throwAction, out int binding));
+        Assert.Equal("<Keyboard>/f", throwAction.bindings[binding].effectivePath);
+        throwAction.ApplyBindingOverride(binding, "<Keyboard>/k");
         GameObject.Find("Root").GetComponent<RebindSaveLoad>().enabled = false;
         Assert.Contains("\"path\":\"<Keyboard>/k\"", SaveHandler.GetString("rebinds"));
 
         StandInPlayerLoop.Reset();
         Boot();
-        throwAction = RootScript.rootInstance.playerInput.actions["Throw"];
-        Assert.Equal("<Keyboard>/k", throwAction.bindings[0].effectivePath);
-
-        // The controls menu's rebind row for the action, as the scene holds it under ControlsSetup.
-        var row = new GameObject("ThrowRebind").AddComponent<RebindActionUI>();
-        row.transform.SetParent(Frame.Find("ControlsSetup"), false);
-        row.actionReference = InputActionReference.Create(throwAction);
-        row.bindingId = throwAction.bindings[0].id.ToString();
         OpenOptions("mControlsSettings");
-        Assert.Contains(row, RebindActionUI.allRebindActions);
+        row = RebindActionUI.allRebindActions.Single(r => r.actionReference.action.name == "Throw");
+        row.ResolveActionAndBinding(out throwAction, out binding);
+        Assert.Equal("<Keyboard>/k", throwAction.bindings[binding].effectivePath);
         row.ResetToDefault();
-        Assert.Equal("<Keyboard>/f", throwAction.bindings[0].effectivePath);
+        Assert.Equal("<Keyboard>/f", RootScript.rootInstance.playerInput.actions["Throw"].bindings[binding].effectivePath);
     }
 
     [Fact]
