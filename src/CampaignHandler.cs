@@ -545,11 +545,12 @@ public static class CampaignHandler
     }
 
     /// <summary>
-    /// Whether a local campaign of that name exists; false for an invalid name.
+    /// Whether a local campaign of that name exists, or the name is the main campaign's (its progress keys would be
+    /// shared); false for an invalid name.
     /// </summary>
     public static bool DoesCampaignExist(string name)
     {
-        return ValidName(name) && Directory.Exists(CampaignsFolder() + "/" + name);
+        return ValidName(name) && (name == mainCampaign.name || Directory.Exists(CampaignsFolder() + "/" + name));
     }
 
     /// <summary>

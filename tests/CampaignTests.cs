@@ -147,6 +147,24 @@ public class CampaignTests
     }
 
     [Fact]
+    public void TheMainCampaignsNameIsRefusedAsTakenAndOtherNamesPass()
+    {
+        Boot();
+        ModeSelectorScript.instance.ActivateCustomCampaignMenu();
+        StandInPlayerLoop.Step();
+        CustomCampaignMenuScript.instance.CreateNewCampaign();
+        Prompt("Main");
+        Assert.Equal("mccCampaignExists Main", MenuPromptsScript.instance.bodyText.text);
+        MenuPromptsScript.instance.OkButton();
+
+        string folder = NewCampaign("Mains");
+        EditCampaignMenuScript.instance.EditName();
+        Prompt("Main");
+        Assert.Equal("mccCampaignExists Main", MenuPromptsScript.instance.bodyText.text);
+        Assert.Equal(new[] { folder }, Directory.GetDirectories(LvlBuilderScript.dataPath + "/Campaigns"));
+    }
+
+    [Fact]
     public void BonusViewListsOnlyTheShippedCampaignsAndMyCampaignsComeBack()
     {
         Boot();
