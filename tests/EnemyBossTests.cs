@@ -72,11 +72,18 @@ public class EnemyBossTests
     /// serialized fields filled and its audio sources given clips as the host's scene does, then woken at pos.
     /// Scripts update in the order they are listed: a piece's own script comes before the FakePhysics that moves
     /// it by the speed the script set (a jump set after the move is undone by the landing), and ObjSettingsScript
-    /// last, as it clears its first-frame "settings changed" flag that the others read.
+    /// last, as it clears its first-frame "settings changed" flag that the others read. Without a pos the piece is
+    /// a type of the level builder's table instead, an asset of the type its settings are written under (99), that
+    /// the builder builds at its tile.
     /// </summary>
-    static GameObject Piece(string name, Vector2 pos, int layer, Action<GameObject> setup, params object[] spec)
+    static GameObject Piece(string name, Vector2? pos, int layer, Action<GameObject> setup, params object[] spec)
     {
-        GameObject root = Build(name, pos, layer, setup, spec);
+        GameObject root = Build(name, pos ?? Vector2.zero, layer, setup, spec);
+        if (pos == null)
+        {
+            Resources.StandInRegister("Test/" + name, root);
+            LvlBuilderScript.instance.lvlPieces = LvlBuilderScript.instance.lvlPieces.Append(new LvlBuilderScript.LvlPieceInfo { id = 99, name = name, refObj = root }).ToArray();
+        }
         root.SetActive(true);
         return root;
     }
@@ -408,7 +415,7 @@ public class EnemyBossTests
         => Boss(name, pos, tileX, inChannel, outChannel, arena, true, setup, spec);
 
     /// <summary>A boss piece that marks out its own arena from the same settings instead of a BossAreaScript (withArea false).</summary>
-    static GameObject Boss(string name, Vector2 pos, int tileX, int inChannel, int outChannel, (int left, int right, int up, int down) arena, bool withArea,
+    static GameObject Boss(string name, Vector2? pos, int tileX, int inChannel, int outChannel, (int left, int right, int up, int down) arena, bool withArea,
         Action<GameObject> setup, params object[] spec)
     {
         object[] all = new object[] { "", typeof(IOScript) }.Concat(withArea ? new object[] { typeof(BossAreaScript) } : new object[0]).Concat(spec)
@@ -683,7 +690,8 @@ public class EnemyBossTests
     public void TheSkeletonBossTauntsJumpsThrowsItsSwordsSendsItsSwarmingHeadAndDiesFiringItsOutput()
     {
         IOScript output = Arena();
-        GameObject go = Boss("SkeletonBoss", new Vector2(0, 1), 8, 3, 4, (12, 12, 8, 0), false, g =>
+        // A level piece, as every boss is: the level builder builds it at its tile (0, 0), 1 above the floor.
+        Boss("SkeletonBoss", null, 0, 3, 4, (12, 12, 8, 0), false, g =>
             {
                 var b = g.GetComponent<SkeletonBossScript>();
                 b.swordR = g.transform.Find("SkullBoss/SwordR");
@@ -691,14 +699,22 @@ public class EnemyBossTests
                 b.bossHead = g.transform.Find("SkullBoss/Neck/Head").GetComponent<SwarmScript>();
                 b.bossHead.isBoss = true;
                 b.bossHead.GetComponent<FakePhysics>().layerMask = (int)LayerMasks.solid;
+                b.bossHead.GetComponent<FakePhysics>().gravity = 0;
+                // Its neck is up on its body. A head at its feet would rest on the floor, and once the boss lands a hair
+                // low (sin of pi in floats) the head's casts would start inside the floor and hold it there.
+                g.transform.Find("SkullBoss/Neck").localPosition = new Vector3(0, 3, 0);
             },
             "", typeof(SkeletonBossScript), "SkullBoss", typeof(Animator), "SkullBoss/SwordR", "SkullBoss/SwordL",
             "SkullBoss/Neck/Head", typeof(AudioSource), typeof(CircleCollider2D), typeof(HitScript), typeof(AiScript), typeof(SwarmScript), typeof(FakePhysics),
             "SkullBoss/Neck/Head/Swarmer", typeof(CircleCollider2D), typeof(HitScript), typeof(SwarmerScript));
+        PlayerScript player = Play(new Vector2(-8, 1));
+        // The level is built again with the boss's settings in it; Level1's own pieces are put away again.
+        LvlBuilderScript builder = LvlBuilderScript.instance;
+        builder.BuildLevel();
+        GameObject go = builder.lvlGameObjectRef[0, 0];
+        foreach (Transform piece in builder.lvlHolder.transform) piece.gameObject.SetActive(piece.gameObject == go);
         var boss = go.GetComponent<SkeletonBossScript>();
         SwarmScript head = boss.bossHead;
-        head.GetComponent<FakePhysics>().gravity = 0;
-        PlayerScript player = Play(new Vector2(-8, 1));
         WakeBoss(boss);
 
         // Its moves follow its animations' progress. Hits of 2 on its head every 20 frames: it jumps onto the
@@ -709,7 +725,7 @@ public class EnemyBossTests
         {
             jumped |= boss.transform.position.y > 10;
             swordsOut |= boss.swordR.position.x > 20 && boss.swordL.position.x < -20;
-            headOff |= head.transform.parent == go.transform && Vector2.Distance(head.transform.position, boss.transform.position) > 5;
+            headOff |= head.transform.parent == builder.lvlHolder.transform && Vector2.Distance(head.transform.position, boss.transform.position) > 5;
             return !go.activeSelf;
         }, 3000);
         AssertMoves(new[] { -1, 0, 1, 0, 2, 0, 3, 0 }, moves);
