@@ -379,7 +379,7 @@ public static class Scene
 
 public static class Program
 {
-    /// <summary>Runs the game until Application.Quit() or --frames N (default 600) frames.</summary>
+    /// <summary>Runs the game until Application.Quit() or --frames N (default 600) frames, then quits.</summary>
     public static int Main(string[] args)
     {
         int frames = 600;
@@ -388,7 +388,9 @@ public static class Program
         bool firstBoot = !Directory.Exists(Application.persistentDataPath) || Directory.GetFiles(Application.persistentDataPath, "SaveData.scm", SearchOption.AllDirectories).Length == 0;
         Scene.Build();
         Debug.Log("Save file: " + PCSaveHandler.saveDataPath + (firstBoot ? " (first boot: default options written)" : " (options read back)"));
-        for (int f = 0; f < frames && StandInPlayerLoop.Step(); f++) { }
+        for (int f = 1; f < frames && StandInPlayerLoop.Step(); f++) { }
+        Application.Quit();     // the last frame ends as quitting does: OnApplicationQuit, then the scene unloads
+        StandInPlayerLoop.Step();
         Debug.Log("Mode: " + ModeSelectorScript.instance.activeMode);
         return 0;
     }

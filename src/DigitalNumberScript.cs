@@ -4,6 +4,7 @@ using UnityEngine;
 /// Seven-segment display built from child transforms named "1" to "7"; the field comments give each
 /// segment's place.
 /// </summary>
+[DefaultExecutionOrder(-1)]
 public class DigitalNumberScript : MonoBehaviour {
 	Transform p1;//top.
 	Transform p2;//top right.

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
+[DefaultExecutionOrder(-1)]
 public class EnemySpawnHandlerScript : MonoBehaviour
 {
 	private ObjSettingsScript objSettings;

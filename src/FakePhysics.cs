@@ -6,6 +6,7 @@ using UnityEngine.Events;
 /// Circle-based motion stepped by RootScript.timescale; Update integrates speed, LateUpdate sweeps
 /// from prevPos to resolve terrain overlaps.
 /// </summary>
+[DefaultExecutionOrder(1)]
 public class FakePhysics : MonoBehaviour
 {
 	/// <summary>

@@ -7,6 +7,7 @@ using UnityEngine;
 /// list of settings. The stored values themselves are read and written by position and id through
 /// LvlBuilderScript.
 /// </summary>
+[DefaultExecutionOrder(100)]
 public class ObjSettingsScript : MonoBehaviour
 {
     public Vector2[] occupyExtraTiles;

@@ -154,6 +154,22 @@ public class EditorPlayTests
     }
 
     [Fact]
+    public void StartOpensTheEditorsSettingsMenuAndAFreshStartOrCancelClosesIt()
+    {
+        Boot();
+        OpenEditor();
+        GameObject menu = GlobalSettingsMenuScript.instance.transform.Find("Menu").gameObject;
+        Press("<Gamepad>/start");
+        Assert.True(menu.activeSelf);
+        Press("<Gamepad>/start", 10);                       // the editor's controls wait 10 frames after the menu
+        Assert.False(menu.activeSelf);
+        Press("<Keyboard>/tab");
+        Assert.True(menu.activeSelf);
+        Press("<Keyboard>/escape");
+        Assert.False(menu.activeSelf);
+    }
+
+    [Fact]
     public void TestPlayFromTheEditorStartsAtTheStartPieceAndReturnsToTheEditedGrid()
     {
         Boot();
@@ -201,7 +217,7 @@ public class EditorPlayTests
         ReachExit();
         Assert.Equal("0-1", Rating("Title"));
         Assert.Equal("0  /  0", Rating("KillAll/Stats"));
-        Assert.EndsWith("/  00:45.00", Rating("Speedrun/Stats"));
+        Assert.EndsWith("/  00:44.00", Rating("Speedrun/Stats"));   // the level's settings set no time: 22 s, doubled
         Assert.Equal("mHitsTaken  0", Rating("NoDamage/Stats"));
         Assert.Equal("Level2", SaveHandler.GetString("Main/GameProgress"));
         Assert.Equal(1, SaveHandler.GetInt("Main/Level2/LevelUnlocked"));

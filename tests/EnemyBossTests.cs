@@ -70,9 +70,6 @@ public class EnemyBossTests
     /// <summary>
     /// A level piece: paths ("" is the piece itself) each followed by its components, built inactive, its empty
     /// serialized fields filled and its audio sources given clips as the host's scene does, then woken at pos.
-    /// Scripts update in the order they are listed: a piece's own script comes before the FakePhysics that moves
-    /// it by the speed the script set (a jump set after the move is undone by the landing), and ObjSettingsScript
-    /// last, as it clears its first-frame "settings changed" flag that the others read.
     /// </summary>
     static GameObject Piece(string name, Vector2 pos, int layer, Action<GameObject> setup, params object[] spec)
     {
@@ -174,7 +171,7 @@ public class EnemyBossTests
                 foreach (FakePhysics gib in g.transform.Find("Gibs").GetComponentsInChildren<FakePhysics>(true)) gib.layerMask = (int)LayerMasks.solid;
             };
         object[] spec = {
-            "", typeof(CircleCollider2D), typeof(HitScript), typeof(AimAssistScript), typeof(PickUpObjectScript), typeof(EnemyScript), typeof(FakePhysics),
+            "", typeof(FakePhysics), typeof(CircleCollider2D), typeof(HitScript), typeof(AimAssistScript), typeof(PickUpObjectScript), typeof(EnemyScript),
             "EnemyVisuals", typeof(Animator), typeof(AudioSource), "EnemyVisuals/Enemy", typeof(SkinnedMeshRenderer), "EnemyVisuals/Buzzing", typeof(AudioSource),
             arm + "ArmUpper.L/ArmLower.L/Pistol/FirePos", arm + "ArmUpper.R/ArmLower.R", arm + "LegUpper.L/LegLower.L/Foot", arm + "LegUpper.R/LegLower.R/Foot",
             arm + "Head", arm + "Wing_L", arm + "Wing_R", arm + "Enemy_BodyPiece_0", arm + "Enemy_BodyPiece_1", arm + "Enemy_BodyPiece_2", arm + "Enemy_BodyPiece_3",
@@ -229,10 +226,10 @@ public class EnemyBossTests
         EnemyScript flyer = Enemy(new Vector2(24, 10), EnemyScript.EnemyType.Flying);
         EnemyScript split = Enemy(new Vector2(-12, 1), EnemyScript.EnemyType.Split);
         JumpShooterScript jumper = Piece("JumpShooter", new Vector2(6, 1), 7, g => g.GetComponent<FakePhysics>().layerMask = (int)LayerMasks.solid,
-            "", typeof(CircleCollider2D), typeof(HitScript), typeof(AimAssistScript), typeof(JumpShooterScript), typeof(FakePhysics),
+            "", typeof(FakePhysics), typeof(CircleCollider2D), typeof(HitScript), typeof(AimAssistScript), typeof(JumpShooterScript),
             "Visuals", typeof(Animator), "Visuals/Armature/Body/CannonL", "Visuals/Armature/Body/CannonR").GetComponent<JumpShooterScript>();
         SwarmScript swarm = Piece("Swarm", new Vector2(-20, 8), 7, g => g.GetComponent<FakePhysics>().layerMask = (int)LayerMasks.solid,
-            "", typeof(CircleCollider2D), typeof(HitScript), typeof(AudioSource), typeof(AiScript), typeof(SwarmScript), typeof(FakePhysics),
+            "", typeof(FakePhysics), typeof(CircleCollider2D), typeof(HitScript), typeof(AudioSource), typeof(AiScript), typeof(SwarmScript),
             "Swarmer", typeof(CircleCollider2D), typeof(HitScript), typeof(SwarmerScript)).GetComponent<SwarmScript>();
         swarm.GetComponent<FakePhysics>().gravity = 0;
         PlayerScript player = Play(new Vector2(0, 1));
@@ -334,12 +331,12 @@ public class EnemyBossTests
 
         // Wave: enemy kind 0, group 1, 3 enemies, no delay, at most 2 at once; in on channel 5, out on channel 6.
         GameObject spawner = Piece("EnemySpawner", new Vector2(0, 6), 0, g => { var io = g.GetComponent<IOScript>(); io.inputChannelOptionId = 3; io.outputChannelOptionId = 7; },
-            "", typeof(MeshRenderer), typeof(IOScript), typeof(EnemySpawnHandlerScript), typeof(ObjSettingsScript));
+            "", typeof(ObjSettingsScript), typeof(MeshRenderer), typeof(IOScript), typeof(EnemySpawnHandlerScript));
         Settings(spawner, 1, (1, 0), (2, 1), (3, 5), (4, 3), (5, 0), (6, 2), (7, 6));
         var points = new List<GameObject>();
         foreach (float x in new[] { 24f, -14f, 30f })
         {
-            GameObject point = Piece("EnemySpawnPoint", new Vector2(x, 1), 0, null, "", typeof(MeshRenderer), typeof(EnemySpawnPointScript), typeof(ObjSettingsScript),
+            GameObject point = Piece("EnemySpawnPoint", new Vector2(x, 1), 0, null, "", typeof(ObjSettingsScript), typeof(MeshRenderer), typeof(EnemySpawnPointScript),
                 "SpawnParticles", typeof(ParticleSystem));
             Settings(point, 2 + points.Count, (1, x == 30 ? 2 : 1));
             points.Add(point);
@@ -378,11 +375,12 @@ public class EnemyBossTests
         }
     }
 
-    /// <summary>A kill counter with its four seven-segment digits; the digits start before the counter shows a number.</summary>
+    /// <summary>A kill counter with its four seven-segment digits.</summary>
     static Transform KillCounter()
     {
         var counter = new GameObject("KillCounter");
         counter.SetActive(false);
+        counter.AddComponent<KillCounterScript>();
         new GameObject("Flash").transform.parent = counter.transform;
         foreach (string name in new[] { "KillNrLeft", "KillNrRight", "TotalNrLeft", "TotalNrRight" })
         {
@@ -391,7 +389,6 @@ public class EnemyBossTests
             for (int i = 1; i <= 7; i++) new GameObject(i.ToString()).transform.parent = digit.transform;
             digit.AddComponent<DigitalNumberScript>();
         }
-        counter.AddComponent<KillCounterScript>();
         counter.SetActive(true);
         return counter.transform;
     }
@@ -411,8 +408,8 @@ public class EnemyBossTests
     static GameObject Boss(string name, Vector2 pos, int tileX, int inChannel, int outChannel, (int left, int right, int up, int down) arena, bool withArea,
         Action<GameObject> setup, params object[] spec)
     {
-        object[] all = new object[] { "", typeof(IOScript) }.Concat(withArea ? new object[] { typeof(BossAreaScript) } : new object[0]).Concat(spec)
-            .Concat(new object[] { "", typeof(ObjSettingsScript), "AreaMarker", typeof(SpriteRenderer) }).ToArray();
+        object[] all = new object[] { "", typeof(ObjSettingsScript), typeof(IOScript) }.Concat(withArea ? new object[] { typeof(BossAreaScript) } : new object[0]).Concat(spec)
+            .Concat(new object[] { "AreaMarker", typeof(SpriteRenderer) }).ToArray();
         GameObject go = Piece(name, pos, 0, g =>
         {
             var io = g.GetComponent<IOScript>();

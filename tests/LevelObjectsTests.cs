@@ -32,9 +32,7 @@ public class LevelObjectsTests
 
     /// <summary>
     /// A piece type of the builder's list: a prefab (an asset) with the components and children given, paths ("" is
-    /// the piece) each followed by its components; setup then sets the prefab's fields. A piece's scripts update in
-    /// the order listed, so ObjSettingsScript, which clears its "settings changed" flag of the first frame that the
-    /// others read, comes last.
+    /// the piece) each followed by its components; setup then sets the prefab's fields.
     /// </summary>
     static int Type(string name, Action<GameObject> setup, params object[] spec)
     {
@@ -526,6 +524,23 @@ public class LevelObjectsTests
     }
 
     [Fact]
+    public void TheLevelSettingsApplyInPlayAndAFullStrengthPadLaunchesThePlayerWhateverOrderTheirScriptsAreIn()
+    {
+        Editor(12, 40, 2);
+        int pad = Type("BouncePad", p => p.layer = 6, "", typeof(ObjSettingsScript), typeof(BouncePadScript), typeof(FakePhysicsCollisionDetectionScript),
+            typeof(HitScript), typeof(BoxCollider2D), "Top");
+        Place(12, 2, 1, 1, 1, 4, 15, 6, 99);       // the level's settings: style 1, 30 s to beat, machine guns dropped
+        Place(pad, 8, 0, 1, 99);                    // a floor tile at full strength
+        Play();
+        Assert.Equal(30f, RootScript.levelTimeToBeat);
+        Assert.Equal(new[] { PlayerScript.PrimaryWeapon.MachineGun }, PlayerScript.instance.allowedDroppedWeapons);
+
+        PlayerScript.instance.ResetPlayer(new Vector2(16, 4));      // dropped onto the pad
+        Steps(60);
+        Assert.True(PlayerScript.instance.transform.position.y > 20);
+    }
+
+    [Fact]
     public void ASpeechTriggerTypesItsTextOutAndClosesAndASpeechStopperEndsIt()
     {
         Editor(24, 8, 2);
@@ -669,17 +684,14 @@ public class LevelObjectsTests
     {
         Editor(16, 8, 2);
         Play();
-        // A kill counter: four one-digit displays of seven segments each. KillCounterScript sets them in its Start, so
-        // the displays must have started (and found their segments) first; they are running here before it is added.
-        var counter = new GameObject("KillCounter");
+        // A kill counter: four one-digit displays of seven segments each.
+        var counter = new GameObject("KillCounter", typeof(KillCounterScript));
         Child(counter.transform, "Flash");
         foreach (string display in new[] { "KillNrLeft", "KillNrRight", "TotalNrLeft", "TotalNrRight" })
         {
             Child(counter.transform, display).gameObject.AddComponent<DigitalNumberScript>();
             for (int i = 1; i <= 7; i++) Child(counter.transform, display + "/" + i);
         }
-        Steps(1);
-        counter.AddComponent<KillCounterScript>();
         Steps(1);
         // The seven segments of a display, top, top right, bottom right, bottom, bottom left, top left, middle: shown or not.
         Func<string, string> segments = display => string.Concat(Enumerable.Range(1, 7).Select(i => counter.transform.Find(display + "/" + i).localScale.z > 0 ? "1" : "0"));

@@ -209,6 +209,21 @@ public class OptionsPlatformTests
     }
 
     [Fact]
+    public void QuittingAndTheHostsLastFrameUnloadTheSceneSoARebindIsReadBackAtTheNextStart()
+    {
+        TestSupport.NewDataDir();
+        Program.Main(new[] { "--frames", "3" });           // the host's last frame: RebindSaveLoad saves the controls as it is disabled
+        Assert.True(SaveHandler.HasKey("rebinds"));
+
+        Boot();
+        RootScript.rootInstance.playerInput.actions["Throw"].ApplyBindingOverride(0, "<Keyboard>/k");
+        MainMenuScript.instance.Quit();
+        Assert.False(StandInPlayerLoop.Step());
+        Boot();                                             // the next start
+        Assert.Equal("<Keyboard>/k", RebindSaveLoad.instance.actions["Throw"].bindings[0].effectivePath);
+    }
+
+    [Fact]
     public void LanguageOptionSetsTheCurrentLanguageAndIsSaved()
     {
         TestSupport.NewDataDir();

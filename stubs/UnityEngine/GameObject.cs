@@ -118,7 +118,7 @@ namespace UnityEngine
             InitSerializedFields(c);
             c.gameObject = this;
             components.Add(c);
-            if (c is MonoBehaviour m) StandInPlayerLoop.behaviours.Add(m);
+            if (c is MonoBehaviour m) StandInPlayerLoop.Add(m);
             return c;
         }
 

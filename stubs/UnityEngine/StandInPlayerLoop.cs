@@ -1,6 +1,7 @@
-// Stand-in for Unity's player loop and Time: one Step() is one 1/60 s frame (Start, FixedUpdate, Update,
-// coroutines, particles, LateUpdate, then the destroys of the frame; as in Unity, a script added during the frame gets
-// its Start just before its first Update or LateUpdate). Reset() drops every object, for tests.
+// Stand-in for Unity's player loop, Time and DefaultExecutionOrder: one Step() is one 1/60 s frame (Start, FixedUpdate,
+// Update, coroutines, particles, LateUpdate, then the destroys of the frame; as in Unity, a script added during the frame
+// gets its Start just before its first Update or LateUpdate). Scripts run by ascending execution order, in creation order
+// within one order. Reset() drops every object, for tests.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,7 +21,26 @@ namespace UnityEngine
 
         internal static void QueueDestroy(Object obj, float at) => destroyQueue.Add((obj, at));
 
-        /// <summary>Runs one frame. Returns false once Application.Quit() was called (after OnApplicationQuit).</summary>
+        /// <summary>Adds a new script after those of its execution order or a lower one.</summary>
+        internal static void Add(MonoBehaviour m)
+        {
+            int order = Order(m);
+            behaviours.Insert(behaviours.FindLastIndex(b => Order(b) <= order) + 1, m);
+        }
+
+        static readonly Dictionary<Type, int> orders = new Dictionary<Type, int>();
+
+        static int Order(MonoBehaviour m)
+        {
+            Type type = m.GetType();
+            if (!orders.TryGetValue(type, out int order))
+            {
+                orders[type] = order = ((DefaultExecutionOrder)Attribute.GetCustomAttribute(type, typeof(DefaultExecutionOrder)))?.order ?? 0;
+            }
+            return order;
+        }
+
+        /// <summary>Runs one frame. Returns false once Application.Quit() was called, after OnApplicationQuit and the scene's unload.</summary>
         public static bool Step()
         {
             Time.frameCount++;
@@ -53,7 +73,9 @@ namespace UnityEngine
             Broadcast("LateUpdate");
             RunDestroys();
             if (!quitRequested) return true;
+            quitRequested = false;
             foreach (MonoBehaviour m in behaviours.ToArray()) if (!m.destroyed && m.awoken) m.Send("OnApplicationQuit");
+            Unload();
             return false;
         }
 
@@ -81,6 +103,16 @@ namespace UnityEngine
             }
         }
 
+        static void Unload()
+        {
+            foreach (GameObject go in objects.ToArray())
+            {
+                if (go.destroyed || go.transform.parent != null) continue;
+                try { go.DestroyNow(); }
+                catch (Exception) { }
+            }
+        }
+
         static void RunDestroys()
         {
             var due = destroyQueue.Where(d => d.at <= Time.time).ToList();
@@ -95,12 +127,7 @@ namespace UnityEngine
         /// </summary>
         public static void Reset()
         {
-            foreach (GameObject go in objects.ToArray())
-            {
-                if (go.destroyed || go.transform.parent != null) continue;
-                try { go.DestroyNow(); }
-                catch (Exception) { }
-            }
+            Unload();
             foreach (GameObject go in objects) go.destroyed = true;
             foreach (MonoBehaviour m in behaviours) m.destroyed = true;
             objects.Clear();
@@ -128,6 +155,15 @@ namespace UnityEngine
         public static float timeSinceLevelLoad { get; internal set; }
         public static int frameCount { get; internal set; }
         public static float timeScale { get; set; } = 1;
+    }
+
+    /// <summary>The order a script class runs in among the others (lower first, 0 when not given).</summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public class DefaultExecutionOrder : Attribute
+    {
+        public DefaultExecutionOrder(int order) { this.order = order; }
+
+        public int order { get; }
     }
 
     public class AsyncOperation : YieldInstruction

@@ -11,6 +11,7 @@ namespace UnityEngine.InputSystem
     {
         internal readonly List<InputBinding> bindingList = new List<InputBinding>();
         bool isEnabled;
+        int enabledFrame;
 
         public InputAction(string name = null, InputActionType type = InputActionType.Value, string binding = null,
             string interactions = null, string processors = null, string expectedControlType = null)
@@ -30,7 +31,11 @@ namespace UnityEngine.InputSystem
 
         public IReadOnlyList<InputBinding> bindings => new ReadOnlyCollection<InputBinding>(bindingList);
 
-        public void Enable() => isEnabled = true;
+        public void Enable()
+        {
+            if (!isEnabled) enabledFrame = Time.frameCount;
+            isEnabled = true;
+        }
 
         public void Disable() => isEnabled = false;
 
@@ -46,10 +51,13 @@ namespace UnityEngine.InputSystem
             return value is TValue t ? t : default;
         }
 
-        /// <summary>Whether one of its controls was pressed in this frame (while the action is enabled).</summary>
+        /// <summary>
+        /// Whether one of its controls was pressed in this frame, while the action is enabled; as in Unity, where actions
+        /// see input in the input update, an action enabled during this frame sees no press until the next one.
+        /// </summary>
         public bool WasPressedThisFrame()
         {
-            if (!enabled) return false;
+            if (!enabled || enabledFrame == Time.frameCount) return false;
             foreach (InputBinding b in bindingList)
             {
                 if (!b.isComposite && !string.IsNullOrEmpty(b.effectivePath) && StandInPressedThisFrame(b.effectivePath)) return true;
