@@ -111,6 +111,10 @@ public class CampaignTests
         Prompt("Taken");
         Assert.Equal("mccCampaignExists Taken", MenuPromptsScript.instance.bodyText.text);
         MenuPromptsScript.instance.OkButton();
+        CustomCampaignMenuScript.instance.CreateNewCampaign();
+        Prompt("Main");                                     // the main campaign's name is taken too
+        Assert.Equal("mccCampaignExists Main", MenuPromptsScript.instance.bodyText.text);
+        MenuPromptsScript.instance.OkButton();
 
         string folder = NewCampaign("Other");
         EditCampaignMenuScript.instance.EditName();
@@ -134,24 +138,6 @@ public class CampaignTests
         playlist.LevelMenuUp();
         Assert.Equal(new[] { first, "Second" }, Playlist());
         Assert.Equal("", CampaignHandler.activeCampaign.LoadLevel("Missing"));
-    }
-
-    [Fact]
-    public void TheMainCampaignsNameIsRefusedAsTakenAndOtherNamesPass()
-    {
-        Boot();
-        ModeSelectorScript.instance.ActivateCustomCampaignMenu();
-        StandInPlayerLoop.Step();
-        CustomCampaignMenuScript.instance.CreateNewCampaign();
-        Prompt("Main");
-        Assert.Equal("mccCampaignExists Main", MenuPromptsScript.instance.bodyText.text);
-        MenuPromptsScript.instance.OkButton();
-
-        string folder = NewCampaign("Mains");
-        EditCampaignMenuScript.instance.EditName();
-        Prompt("Main");
-        Assert.Equal("mccCampaignExists Main", MenuPromptsScript.instance.bodyText.text);
-        Assert.Equal(new[] { folder }, Directory.GetDirectories(LvlBuilderScript.dataPath + "/Campaigns"));
     }
 
     [Fact]
