@@ -7,6 +7,7 @@ using UnityEngine.Rendering.Universal;
 
 
 //Input-Output
+[DefaultExecutionOrder(-2)]
 public class IOScript : MonoBehaviour
 {
     //0: no signal. larger than 0: signal on

@@ -332,35 +332,39 @@ public class EnemyBossTests
     [Fact]
     public void ASpawnerReleasesItsWaveAtItsPointsWhenTheTriggerFiresAndReportsWhenAllAreDead()
     {
-        Boot();
-        LvlBuilderScript.instance.lvlPieces = new[] { new LvlBuilderScript.LvlPieceInfo { name = "Enemy", id = 40, category = LvlBuilderScript.LvlPieceInfo.Category.Enemy,
-            refObj = Enemy(Vector2.zero, EnemyScript.EnemyType.Regular, prefab: true).gameObject } };
-
-        // Wave: enemy kind 0, group 1, 3 enemies, no delay, at most 2 at once; in on channel 5, out on channel 6.
-        GameObject spawner = Piece("EnemySpawner", new Vector2(0, 6), 0, g => { var io = g.GetComponent<IOScript>(); io.inputChannelOptionId = 3; io.outputChannelOptionId = 7; },
+        // The pieces are in the level's grid, built as play starts, as a saved level's are (tile x is at 2x).
+        LevelObjectsTests.Editor(40, 10, 2);
+        UnityEngine.Random.InitState(0);
+        LvlBuilderScript builder = LvlBuilderScript.instance;
+        builder.lvlPieces = builder.lvlPieces.Append(new LvlBuilderScript.LvlPieceInfo { name = "Enemy", id = 40, category = LvlBuilderScript.LvlPieceInfo.Category.Enemy,
+            refObj = Enemy(Vector2.zero, EnemyScript.EnemyType.Regular, prefab: true).gameObject }).ToArray();
+        int spawner = LevelObjectsTests.Type("EnemySpawner", g => { var io = g.GetComponent<IOScript>(); io.inputChannelOptionId = 3; io.outputChannelOptionId = 7; },
             "", typeof(ObjSettingsScript), typeof(MeshRenderer), typeof(IOScript), typeof(EnemySpawnHandlerScript));
-        Settings(spawner, 1, (1, 0), (2, 1), (3, 5), (4, 3), (5, 0), (6, 2), (7, 6));
-        var points = new List<GameObject>();
-        foreach (float x in new[] { 24f, -14f, 30f })
-        {
-            GameObject point = Piece("EnemySpawnPoint", new Vector2(x, 1), 0, null, "", typeof(ObjSettingsScript), typeof(MeshRenderer), typeof(EnemySpawnPointScript),
-                "SpawnParticles", typeof(ParticleSystem));
-            Settings(point, 2 + points.Count, (1, x == 30 ? 2 : 1));
-            points.Add(point);
-        }
-        IOScript allDead = Listener(5, 6);
-        TriggerZone(new Vector2(10, 0), 6, 5, 3, 3);
+        int point = LevelObjectsTests.Type("EnemySpawnPoint", null, "", typeof(ObjSettingsScript), typeof(MeshRenderer), typeof(EnemySpawnPointScript),
+            "SpawnParticles", typeof(ParticleSystem));
+        int listener = LevelObjectsTests.Type("Listener", g => g.GetComponent<IOScript>().inputChannelOptionId = 1, "", typeof(IOScript), typeof(ObjSettingsScript));
+        int zone = LevelObjectsTests.Type("TriggerZone", g => g.GetComponent<IOScript>().outputChannelOptionId = 2,
+            "", typeof(IOScript), typeof(TriggerZoneScript), typeof(ObjSettingsScript), "Zone", typeof(SpriteRenderer), "Icon");
+        // Wave: enemy kind 0, group 1, 3 enemies, no delay, at most 2 at once; in on channel 5, out on channel 6.
+        LevelObjectsTests.Place(spawner, 2, 6, 1, 0, 2, 1, 3, 5, 4, 3, 5, 0, 6, 2, 7, 6);
+        LevelObjectsTests.Place(point, 32, 1, 1, 1);
+        LevelObjectsTests.Place(point, 8, 1, 1, 1);
+        LevelObjectsTests.Place(point, 36, 1, 1, 2);
+        LevelObjectsTests.Place(listener, 5, 6, 1, 6);
+        LevelObjectsTests.Place(zone, 20, 1, 1, 0, 2, 5, 4, 2, 5, 2, 6, 50, 7, 50);
         Transform counter = KillCounter();
-        PlayerScript player = Play(new Vector2(0, 1));
+        LevelObjectsTests.Play();
+        IOScript allDead = builder.lvlGameObjectRef[5, 6].GetComponent<IOScript>();
+        PlayerScript player = PlayerScript.instance;
 
         // Nothing spawns until the player walks into the zone (channel 5); then two of the three come, from the
         // group's points only.
         Steps(60);
         Assert.Empty(Alive());
         Assert.Equal(3, RootScript.nrOfSpawnedEnemies);
-        player.ResetPlayer(new Vector2(12, 1));
+        player.ResetPlayer(new Vector2(42, 2));
         Assert.True(StepUntil(() => Alive().Length == 2, 60));
-        Assert.All(Alive(), e => Assert.True(e.spawnedFromEnemySpawnPoint && Math.Min(Math.Abs(e.transform.position.x - 24), Math.Abs(e.transform.position.x + 14)) < 2));
+        Assert.All(Alive(), e => Assert.True(e.spawnedFromEnemySpawnPoint && Math.Min(Math.Abs(e.transform.position.x - 64), Math.Abs(e.transform.position.x - 16)) < 2));
         Steps(100);
         Assert.Equal(2, Alive().Length);
 

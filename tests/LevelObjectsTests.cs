@@ -17,7 +17,7 @@ public class LevelObjectsTests
     /// <summary>
     /// Boots into the level editor on an empty w x h level with a floor row at y = 0 and the start point at (sx, 1).
     /// </summary>
-    static void Editor(int w, int h, int sx)
+    internal static void Editor(int w, int h, int sx)
     {
         TestSupport.NewDataDir();
         Scene.Build();
@@ -34,7 +34,7 @@ public class LevelObjectsTests
     /// A piece type of the builder's list: a prefab (an asset) with the components and children given, paths ("" is
     /// the piece) each followed by its components; setup then sets the prefab's fields.
     /// </summary>
-    static int Type(string name, Action<GameObject> setup, params object[] spec)
+    internal static int Type(string name, Action<GameObject> setup, params object[] spec)
     {
         var piece = new GameObject(name);
         piece.SetActive(false);
@@ -69,14 +69,14 @@ public class LevelObjectsTests
     }
 
     /// <summary>Places a piece at (x, y) with settings given as id, value pairs, as the editor writes them.</summary>
-    static void Place(int type, int x, int y, params int[] settings)
+    internal static void Place(int type, int x, int y, params int[] settings)
     {
         Builder.lvl[x, y] = type.ToString();
         for (int i = 0; i < settings.Length; i += 2) Builder.SetOptionValue(new Vector2(x, y), settings[i], settings[i + 1]);
     }
 
     /// <summary>The editor's play key: the level is built in play mode, which it enters at the end of the next frame.</summary>
-    static void Play()
+    internal static void Play()
     {
         Press("<Keyboard>/p", 0);
         Steps(1);

@@ -139,6 +139,11 @@ public class OptionsPlatformTests
         ModeSelectorScript.instance.activeMode = ModeSelectorScript.ActiveMode.MainMenu;
         Steps(1);
 
+        // Throw rebound to G on the controls screen, which is hidden while the game settings are shown.
+        Button("mControlsSettings").InteractedWithButton();
+        InputAction throwAction = RootScript.rootInstance.playerInput.actions["Throw"];
+        throwAction.ApplyBindingOverride(0, "<Keyboard>/g");
+        GameOptionsHandler.instance.BackButton();
         Button("mGameSettings").InteractedWithButton();
         Option("GameBloodAndGore").OnClick();
         SaveHandler.SetString("Main/GameProgress", "Level2");
@@ -149,6 +154,7 @@ public class OptionsPlatformTests
         Assert.False(SaveHandler.HasKey("Main/GameProgress"));
         Assert.Equal(1, GameOption.GetOptionValue("GameBloodAndGore"));
         Assert.True(RootScript.bloodAndGore);
+        Assert.Equal("<Keyboard>/f", throwAction.bindings[0].effectivePath);
         Steps(1);
         Assert.Equal(1, Option("GameBloodAndGore").curValue);
     }

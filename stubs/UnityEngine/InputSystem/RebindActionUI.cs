@@ -38,8 +38,9 @@ namespace UnityEngine.InputSystem.Samples.RebindUI
             else action.RemoveBindingOverride(bindingIndex);
         }
 
-        void OnEnable() => allRebindActions.Add(this);
+        // Every row that exists is listed, shown or not, so a reset of all bindings reaches the hidden ones.
+        void Awake() => allRebindActions.Add(this);
 
-        void OnDisable() => allRebindActions.Remove(this);
+        void OnDestroy() => allRebindActions.Remove(this);
     }
 }
