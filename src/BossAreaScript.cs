@@ -39,6 +39,12 @@ public class BossAreaScript : MonoBehaviour
         LvlBuilderScript.enterPlayMode.AddListener(enterPlayMode);
     }
 
+    private void OnDestroy()
+    {
+        LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+        LvlBuilderScript.enterPlayMode.RemoveListener(enterPlayMode);
+    }
+
     private void Update()
     {
         if (objSettings.optionsHaveBeenUpdated)

@@ -31,6 +31,8 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) => listeners.Add(call);
 
+        public void RemoveListener(UnityAction call) => listeners.RemoveAll(d => d.Equals(call));
+
 
         public void Invoke()
         {
@@ -42,6 +44,8 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
+
+        public void RemoveListener(UnityAction<T0> call) => listeners.RemoveAll(d => d.Equals(call));
 
 
         public void Invoke(T0 arg0)
