@@ -51,6 +51,11 @@ public class BubbleScript : MonoBehaviour
     {
         allBubbles.Remove(this);
     }
+    void OnDestroy()
+    {
+        LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+        CheckpointHandlerScript.componentsToHandle.Remove(this);
+    }
 
     void Start()
     {
