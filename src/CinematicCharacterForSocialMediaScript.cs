@@ -477,7 +477,7 @@ public class CinematicCharacterForSocialMediaScript : MonoBehaviour
 			idleTimer1 -= m;
 			idleTimer2 -= m;
 
-			if (idleTimer1 <= 0f)
+			if (idleTimer1 <= 0f && !sadFace)
 			{
 				targetRot = startRot + new Vector3(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-1f, 1f)) * 0.25f;
 				headRotOffsetTarget = new Vector3(
