@@ -81,6 +81,8 @@ public class EndOfChapterDoorScript : MonoBehaviour
 
             //Gets the current animator state information.
             var currentState = theAnimator.GetCurrentAnimatorStateInfo(0);
+            //Waits until the animator has actually switched to the open state.
+            if (!currentState.IsName("Open")) return;
 
             // Saved every frame while opening so OnCheckpointLoad can resume the animation at the
             // same point.
