@@ -338,6 +338,7 @@ public class FakePhysics : MonoBehaviour
 										// Reflection is scaled by bounciness, so 0.5 halves speed
 										// on every bounce.
 										speed = Vector2.Reflect(speed, rHit.normal) * bounciness;
+										bounceCaught = true;
 									}
 								}
 								else
