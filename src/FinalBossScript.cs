@@ -147,6 +147,11 @@ public class FinalBossScript : MonoBehaviour
     /// </summary>
     void CheckpointLoad()
     {
+        if (!hasBeenActivated)
+        {
+            return;
+        }
+
         // Passing true sets prevMove to 0, so the attack rotation restarts from move 1. It also
         // marks Idle as already entered, which is why the Idle animation is played directly below.
         ChangeMove(0, true);

@@ -1028,6 +1028,15 @@ public class EnemyBossTests
         HitScript head = go.transform.Find("Skulll_HighRes_Background/Head").GetComponent<HitScript>();
         PlayerScript player = Play(new Vector2(-16, 1));
         Transform bullets = GameObject.Find("GameAssets/BulletHolder").transform;
+
+        // A checkpoint saved and loaded before it wakes (the player respawning) leaves it asleep and the player where they were.
+        Steps(30);
+        CheckpointHandlerScript.instance.SaveCheckpoint();
+        CheckpointHandlerScript.instance.LoadCheckpoint();
+        Steps(1);
+        Assert.Equal(-2, Move(boss));
+        Assert.Equal(-16, player.transform.position.x, 0.5f);
+
         WakeBoss(boss);
         Assert.Equal(1, BossHealthBarScript.instance.transform.Find("HealthBar").localScale.x);
 
