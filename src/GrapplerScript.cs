@@ -22,6 +22,7 @@ public class GrapplerScript : MonoBehaviour
     {
         activeGrappler = null;
         line.gameObject.SetActive(false);
+        if (activateDoOnce) interactScript.enabled = true;
         activateDoOnce = false;
     }
     
