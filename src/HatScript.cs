@@ -70,6 +70,11 @@ public class HatScript : MonoBehaviour
 		LvlBuilderScript.enterEditMode.AddListener(enterEditMode);
 	}
 
+	void OnDestroy()
+	{
+		LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+	}
+
 	void Update ()
     {
 		if (activeHat != this)
