@@ -163,9 +163,9 @@ public class HitScript : MonoBehaviour
 			}
 		}
 
-		if (!hit)
+		if (!hit && !hitAfterDelay)
 		{
-			// hitByExplosion lasts only as long as hit stays set.
+			// hitByExplosion lasts only as long as hit stays set or a delayed hit is pending.
 			hitByExplosion = false;
 		}
 
