@@ -90,12 +90,17 @@ public class ImageEditorScript : MonoBehaviour
         // Undo points newer than the current one are dropped before the new state is inserted at
         // index 0, so a new edit after Undo discards the redo history. Index 0 is always the
         // latest state.
+        for (int i = 0; i < undoNr; i++)
+        {
+            Destroy(undoPoints[i]);
+        }
         undoPoints.RemoveRange(0, undoNr);
         undoNr = 0;
         undoPoints.Insert(0, tex);
         // At most 100 states are kept; the oldest, at the end of the list, is discarded.
         if (undoPoints.Count > 100)
         {
+            Destroy(undoPoints[100]);
             undoPoints.RemoveAt(100);
         }
     }
@@ -202,6 +207,14 @@ public class ImageEditorScript : MonoBehaviour
     void OnEnable()
     {
         undoNr = 0;
+        foreach (Texture2D oldTex in undoPoints)
+        {
+            Destroy(oldTex);
+        }
+        if (textureEdit != null)
+        {
+            Destroy(textureEdit);
+        }
         undoPoints = new List<Texture2D>();
         textureEdit = new Texture2D(CampaignHandler.activeCampaign.previewImage.width, CampaignHandler.activeCampaign.previewImage.height);
         textureEdit.SetPixels(CampaignHandler.activeCampaign.previewImage.GetPixels());
