@@ -54,6 +54,12 @@ public class IntroScript : MonoBehaviour
         typingSound = GetComponent<AudioSource>();
     }
 
+    void OnDestroy()
+    {
+        LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+        LvlBuilderScript.enterPlayMode.RemoveListener(enterPlayMode);
+    }
+
     void Start()
     {
         fakeCam = transform.Find("FakeCam");
