@@ -356,8 +356,9 @@ public class LevelPlaylistMenuScript : MonoBehaviour
             {
                 // While the submenu is open, focus that leaves both the submenu buttons and the
                 // list rows is pulled back to the first submenu button.
-                if (EventSystem.current.currentSelectedGameObject.transform.parent != levelMenu
-                    && EventSystem.current.currentSelectedGameObject.transform.parent != listHolder)
+                if (EventSystem.current.currentSelectedGameObject == null
+                    || (EventSystem.current.currentSelectedGameObject.transform.parent != levelMenu
+                    && EventSystem.current.currentSelectedGameObject.transform.parent != listHolder))
                 {
                     EventSystem.current.SetSelectedGameObject(levelMenu.transform.GetChild(0).gameObject);
                 }

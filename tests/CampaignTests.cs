@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using Xunit;
 
@@ -175,6 +176,9 @@ public class CampaignTests
         Assert.True(File.Exists(folder + "/Lvls/Two.txt") && !File.Exists(folder + "/Lvls/Second.txt"));
         Assert.Equal(new[] { first, "Two", "Third" }, Playlist());
         playlist.OpenLevelMenu();
+        EventSystem.current.SetSelectedGameObject(null);   // a click on empty space
+        StandInPlayerLoop.Step();
+        Assert.Equal(playlist.levelMenu.GetChild(0).gameObject, EventSystem.current.currentSelectedGameObject);
         playlist.LevelMenuUp();
         Assert.Equal(new[] { "Two", first, "Third" }, Playlist());
         playlist.LevelMenuDown();
