@@ -43,9 +43,15 @@ public class LvlEditorObjInstantiaterScript : MonoBehaviour
             enemyStandStill = objSettings.GetOptionValue(1) > 50;
         }
 
-        // Listeners are added here and never removed in the shown code.
+        // Listeners are added here and removed in OnDestroy.
         LvlBuilderScript.enterEditMode.AddListener(enterEditMode);
         LvlBuilderScript.enterPlayMode.AddListener(enterPlayMode);
+    }
+
+    void OnDestroy()
+    {
+        LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+        LvlBuilderScript.enterPlayMode.RemoveListener(enterPlayMode);
     }
 
     void Update()
