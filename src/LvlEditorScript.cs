@@ -277,31 +277,29 @@ public class LvlEditorScript : MonoBehaviour
                     {
                         if(objSettingsScript.occupyExtraTiles.Length >= 1)
                         {
-                            if (objSettingsScript.allowFlip || objSettingsScript.allowRotation)
-                            {
-                                // Option 0 packs rotation and flip together: values 5 to 8 mean
-                                // flipped, with rotation value minus 5. For example, 7 means
-                                // flipped and rotated by 2.
-                                int curOptionValue = lvlBuilder.GetOptionValue(adjustedPos, 0);
-                                bool flipY = curOptionValue >= 5;
-                                int rotValue = (curOptionValue >= 5 ? curOptionValue - 5 : curOptionValue);
+                            bool hasOrientation = objSettingsScript.allowFlip || objSettingsScript.allowRotation;
+                            // Option 0 packs rotation and flip together: values 5 to 8 mean
+                            // flipped, with rotation value minus 5. For example, 7 means
+                            // flipped and rotated by 2.
+                            int curOptionValue = hasOrientation ? lvlBuilder.GetOptionValue(adjustedPos, 0) : 0;
+                            bool flipY = curOptionValue >= 5;
+                            int rotValue = (curOptionValue >= 5 ? curOptionValue - 5 : curOptionValue);
 
-                                // Extra cells are offsets from the main cell, already turned for
-                                // this rotation and flip. They are only looked up when the piece
-                                // can rotate or flip.
-                                Vector2[] adjustedPosAlt = objSettingsScript.GetAdjustedOccupyExtraTiles(rotValue, flipY);
-                                foreach (Vector2 altTilePos in adjustedPosAlt)
+                            // Extra cells are offsets from the main cell, already turned for
+                            // this rotation and flip. A piece that cannot rotate or flip uses
+                            // the unturned offsets.
+                            Vector2[] adjustedPosAlt = objSettingsScript.GetAdjustedOccupyExtraTiles(rotValue, flipY);
+                            foreach (Vector2 altTilePos in adjustedPosAlt)
+                            {
+                                if (add)
                                 {
-                                    if (add)
-                                    {
-                                        selectedTiles.Add(adjustedPos + altTilePos);
-                                        VisuallyMarkTileSelection(adjustedPos + altTilePos);
-                                    }
-                                    else
-                                    {
-                                        selectedTiles.Remove(adjustedPos + altTilePos);
-                                        RemoveVisualMarkTileSelection(adjustedPos + altTilePos);
-                                    }
+                                    selectedTiles.Add(adjustedPos + altTilePos);
+                                    VisuallyMarkTileSelection(adjustedPos + altTilePos);
+                                }
+                                else
+                                {
+                                    selectedTiles.Remove(adjustedPos + altTilePos);
+                                    RemoveVisualMarkTileSelection(adjustedPos + altTilePos);
                                 }
                             }
                         }
@@ -1155,9 +1153,8 @@ public class LvlEditorScript : MonoBehaviour
                 {
                     foreach (ObjSettingsScript.ObjSetting objSetting in objSettings.objSettings)
                     {
-                        // Default settings go to the adjusted position. Rotation and flip above go
-                        // to cursorPos.
-                        lvlBuilder.SetOptionValue(cursorPosAdjusted, objSetting.id, objSetting.value);
+                        // Default settings go to cursorPos, like rotation and flip above.
+                        lvlBuilder.SetOptionValue(cursorPos, objSetting.id, objSetting.value);
                     }
 
                     //Add extra tiles if it occupies multiple spaces
