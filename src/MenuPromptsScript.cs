@@ -133,22 +133,24 @@ public class MenuPromptsScript : MonoBehaviour
 
 	/// <summary>
 	/// Closes first, then invokes, so an OK handler that opens a new prompt gets a fresh panel; the
-	/// listeners are removed last.
+	/// listeners are removed last unless a new prompt was opened.
 	/// </summary>
 	public void OkButton()
     {
         SFX.Play(SFX.instance.clickExecuteAudio, transform.position, 1.2f, 1.4f, 0.8f);
         ClosePrompt();
         OkAction.Invoke();       
-        // Listeners added during Invoke by a follow-up DoPrompt are also cleared here.
-        RemoveListeners();
+        // Listeners added during Invoke by a follow-up DoPrompt are kept.
+        if (!promptHolder.activeSelf)
+            RemoveListeners();
     }
 	public void CancelButton()
     {
         SFX.Play(SFX.instance.clickExecuteAudio, transform.position, 0.5f, 0.7f, 0.8f);
         ClosePrompt();
         CancelAction.Invoke();     
-        RemoveListeners();
+        if (!promptHolder.activeSelf)
+            RemoveListeners();
     }
 
 	public void ClosePrompt()
