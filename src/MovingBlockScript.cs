@@ -44,6 +44,11 @@ public class MovingBlockScript : MonoBehaviour
     {
         allMovingBlockScripts.Remove(this);
     }
+    private void OnDestroy()
+    {
+        LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+        LvlBuilderScript.enterPlayMode.RemoveListener(enterPlayMode);
+    }
 
     private void enterEditMode()
     {
