@@ -23,13 +23,14 @@ public class ObjSettingsScript : MonoBehaviour
 
     /// <summary>
     /// True during the frames in which this piece's settings are to be treated as changed. Update
-    /// clears it every frame.
+    /// clears it every frame unless a neighbour raised it earlier in that same frame.
     /// </summary>
     internal bool optionsHaveBeenUpdated = true;
     internal Vector2 pos;
     internal int tileType;
 
     private bool editModeDoOnce;
+    private int neighbourFlagFrame = -1;
 
     [System.Serializable]
     public class ObjSetting
@@ -176,7 +177,7 @@ public class ObjSettingsScript : MonoBehaviour
     /// </summary>
     private void Update()
     {
-        optionsHaveBeenUpdated = false;
+        optionsHaveBeenUpdated = neighbourFlagFrame == Time.frameCount;
 
         if (LvlEditorScript.editMode)
         {
@@ -263,7 +264,7 @@ public class ObjSettingsScript : MonoBehaviour
         )
         {
             CopySettings(pos, neighbour);
-            LvlBuilderScript
+            ObjSettingsScript neighbourScript = LvlBuilderScript
                 .instance
                 .lvlGameObjectRef[
                     (int)neighbour.x,
@@ -271,9 +272,10 @@ public class ObjSettingsScript : MonoBehaviour
                 ]
                 .GetComponent<
                     ObjSettingsScript
-                >()
-                .optionsHaveBeenUpdated =
+                >();
+            neighbourScript.optionsHaveBeenUpdated =
                 true;
+            neighbourScript.neighbourFlagFrame = Time.frameCount;
         }
     }
 
