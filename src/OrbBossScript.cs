@@ -556,7 +556,7 @@ public class OrbBossScript : MonoBehaviour {
 		// height.
 		bottom.localScale = new Vector3(1, Mathf.Clamp01(bodyHeight / 3f), 1);
 		middle.localPosition = new Vector3(0, bottom.localScale.y * 3, 0);
-		middle.localScale = new Vector3(1, bodyHeight - 1, 1);
+		middle.localScale = new Vector3(1, Mathf.Max(0, bodyHeight - 1), 1);
 		top.localPosition = new Vector3(0, middle.localPosition.y + middle.localScale.y, 0);
 		top.localScale = new Vector3(1 + ((1 - Mathf.Clamp01(bodyHeight * 1.5f))) * 1.5f, Mathf.Clamp01(bodyHeight * 1.5f), 1);
 
