@@ -56,10 +56,6 @@ public class RatingScreenItemScript : MonoBehaviour
             theImage.color = frameImage.color = new Color(0.6f, 0.1f, 0.1f, 0.8f);
         }
 
-        // After this line the frame always matches the image, so on success the frame also takes
-        // the image's start colour.
-        frameImage.color = theImage.color;
-
         statsText.text = text;
 
         gameObject.SetActive(false);
