@@ -497,7 +497,7 @@ public class RootScript : MonoBehaviour
             }
         }
 
-        if (showSkipPrompt)
+        if (showSkipPrompt && skipPrompt != null)
         {
             if (!skipPrompt.activeSelf)
             {
@@ -506,7 +506,7 @@ public class RootScript : MonoBehaviour
 
             showSkipPrompt = false;
         }
-        else if (skipPrompt.activeSelf)
+        else if (skipPrompt != null && skipPrompt.activeSelf)
         {
             skipPrompt.SetActive(false);
         }
