@@ -416,10 +416,10 @@ public class SawBossScript : MonoBehaviour
                     smallBlade.localPosition = new Vector3(Mathf.Cos(bladeMovePhase) * 5.25f, Mathf.Sin(bladeMovePhase) * 5.25f);
                     smallerBlade.localPosition = new Vector3(Mathf.Cos(bladeMovePhase) * 9.25f, Mathf.Sin(bladeMovePhase) * 9.25f);
                     smallestBlade.localPosition = new Vector3(Mathf.Cos(bladeMovePhase) * 12.25f, Mathf.Sin(bladeMovePhase) * 12.25f);
-                    // True only on the frame the phase wraps past 0 degrees (the wrapped angle
-                    // becomes smaller than the angle 30 degrees back), so the swoosh plays once
-                    // per turn.
-                    if (Mathf.Repeat(bladeMovePhase * Mathf.Rad2Deg, 360) < Mathf.Repeat(bladeMovePhase * Mathf.Rad2Deg - 30, 360))
+                    // True only on the frame the phase wraps past 0 degrees (the phase falls each
+                    // frame, so the wrapped angle becomes larger than last frame's), so the swoosh
+                    // plays once per turn.
+                    if (Mathf.Repeat(bladeMovePhase * Mathf.Rad2Deg, 360) > Mathf.Repeat((bladeMovePhase + RootScript.timescale / 20f) * Mathf.Rad2Deg, 360))
                     {
                         SFX.Play(spinSwoosh, smallestBlade.position, 0.8f, 1.1f, 0.7f);
                     }
