@@ -155,6 +155,7 @@ public class SkeletonBossScript : MonoBehaviour
 			areaStart = base.transform.position.x - num;
 			areaEnd = base.transform.position.x + num2;
 			areaTop = base.transform.position.y + areaHeight;
+			areaWidth = num + num2;
 			// Final boss health is a third of the base, 160 / 3 ≈ 53.3; maxHealth is divided too
 			// so the health ratios stay in 0..1.
 			health = (maxHealth /= 3f);
