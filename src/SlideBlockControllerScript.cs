@@ -124,7 +124,7 @@ public class SlideBlockControllerScript : MonoBehaviour
 			// A rectangle spanning n tiles is n*2 units wide minus 0.05, so touching neighbours do
 			// not register as overlaps.
 			boxCollider2D.size = new Vector2((item3.z - item3.x) * 2f + 1.95f, (item3.w - item3.y) * 2f + 1.95f);
-			boxCollider2D.offset = new Vector2(item3.x * 2f + boxCollider2D.size.x / 2f - 1f + 0.025f, num6 + item3.y * 2f + boxCollider2D.size.y / 2f - 1f + 0.025f);
+			boxCollider2D.offset = new Vector2(bounds.min.x * 2f - base.transform.position.x + item3.x * 2f + boxCollider2D.size.x / 2f - 1f + 0.025f, num6 + item3.y * 2f + boxCollider2D.size.y / 2f - 1f + 0.025f);
 			Debug.DrawLine(base.transform.position + new Vector3(item3.x * 2f, item3.y * 2f), base.transform.position + new Vector3(item3.z * 2f, item3.w * 2f), Color.magenta, 4f);
 		}
 		LvlBuilderScript.enterEditMode.AddListener(enterEditMode);
