@@ -74,7 +74,7 @@ public class SpeechTriggerScript : MonoBehaviour
                 }
 
                 //Normal speech
-                if (speechId < speechText.Length)
+                else if (speechId < speechText.Length)
                 {
                     if (zoomIn)
                     {
