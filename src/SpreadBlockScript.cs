@@ -212,4 +212,10 @@ public class SpreadBlockScript : MonoBehaviour
         //reset globalstuff since we've broadcasted it now!
         haveDoneGlobalProcessing = false;
     }
+
+    private void OnDestroy()
+    {
+        LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+        LvlBuilderScript.enterPlayMode.RemoveListener(enterPlayMode);
+    }
 }
