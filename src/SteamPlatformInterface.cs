@@ -127,7 +127,7 @@ public class SteamPlatformInterface : PlatformInterface
 
         // Success listeners open the item page on both OK and Cancel. When the Workshop agreement
         // is needed, the terms prompt is shown instead.
-        if (success && !needsWorkshopAgreement)
+        if (!needsWorkshopAgreement)
         {
             if (updatingItem)
             {
@@ -138,8 +138,11 @@ public class SteamPlatformInterface : PlatformInterface
                 MenuPromptsScript.instance.DoPrompt(I2.Loc.LocalizationManager.GetTranslation("mccUploadStatus"), success ? I2.Loc.LocalizationManager.GetTranslation("mccUploadSuccess") : I2.Loc.LocalizationManager.GetTranslation("mccUploadFail"), false);
             }
 
-            MenuPromptsScript.instance.OkAction.AddListener(OpenSteamWorkshopItemInBrowser);
-            MenuPromptsScript.instance.CancelAction.AddListener(OpenSteamWorkshopItemInBrowser);
+            if (success)
+            {
+                MenuPromptsScript.instance.OkAction.AddListener(OpenSteamWorkshopItemInBrowser);
+                MenuPromptsScript.instance.CancelAction.AddListener(OpenSteamWorkshopItemInBrowser);
+            }
         }
 
         if (needsWorkshopAgreement)
@@ -177,6 +180,11 @@ public class SteamPlatformInterface : PlatformInterface
         while (true)
         {
             var page = await query.GetPageAsync(pageNr);
+
+            if (!page.HasValue)
+            {
+                break;
+            }
 
             Debug.Log("Page " + pageNr + " results: " + page.Value.ResultCount);
 

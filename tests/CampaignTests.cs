@@ -358,6 +358,12 @@ public class CampaignTests
         EditCampaignMenuScript.instance.UploadToSteamWorkshop();
         Assert.Equal("mccUpdateSuccess", MenuPromptsScript.instance.bodyText.text);
         MenuPromptsScript.instance.OkButton();
+        string folder = dir + "/SteamWorkshopStandIn/" + id;        // the item gone from the workshop: the update fails, and says so
+        Directory.Move(folder, folder + "Gone");
+        EditCampaignMenuScript.instance.UploadToSteamWorkshop();
+        Assert.Equal("mccUpdateFail", MenuPromptsScript.instance.bodyText.text);
+        MenuPromptsScript.instance.OkButton();
+        Directory.Move(folder + "Gone", folder);
         Assert.Equal(id, CampaignHandler.activeCampaign.info.steamworksFileId);
         string item = Assert.Single(Directory.GetDirectories(dir + "/SteamWorkshopStandIn"));
         Assert.Equal(id.ToString(), Path.GetFileName(item));
