@@ -39,6 +39,12 @@ public class TimerGateScript : MonoBehaviour
         CheckpointHandlerScript.componentsToHandle.Add(this);
     }
 
+    void OnDestroy()
+    {
+        LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+        LvlBuilderScript.enterPlayMode.RemoveListener(enterPlayMode);
+    }
+
 
     void Update()
     {
