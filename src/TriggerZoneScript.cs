@@ -61,6 +61,14 @@ public class TriggerZoneScript : MonoBehaviour
         CheckpointHandlerScript.CheckpointLoaded.AddListener(CheckpointLoaded);
     }
 
+    void OnDestroy()
+    {
+        LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+        LvlBuilderScript.enterPlayMode.RemoveListener(enterPlayMode);
+        CheckpointHandlerScript.CheckpointSaved.RemoveListener(CheckpointSaved);
+        CheckpointHandlerScript.CheckpointLoaded.RemoveListener(CheckpointLoaded);
+    }
+
 
     void Update()
     {
