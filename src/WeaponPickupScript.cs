@@ -62,6 +62,12 @@ public class WeaponPickupScript : MonoBehaviour {
 		}
 	}
 
+	void OnDestroy () {
+		CheckpointHandlerScript.componentsToHandle.Remove(this);
+		CheckpointHandlerScript.tranformsToHandle.Remove(gameObject.transform);
+		CheckpointHandlerScript.CheckpointLoaded.RemoveListener(CheckpointLoaded);
+	}
+
 	// Use this for initialization
 	void Start () {
 		theMeshRenderer = GetComponent<SpriteRenderer>();
