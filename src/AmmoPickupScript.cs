@@ -43,6 +43,11 @@ public class AmmoPickupScript : MonoBehaviour
         CheckpointHandlerScript.CheckpointLoaded.AddListener(CheckpointLoaded);
     }
 
+    void OnDestroy()
+    {
+        CheckpointHandlerScript.CheckpointLoaded.RemoveListener(CheckpointLoaded);
+    }
+
     void Update()
     {
         if (!pickedUp)

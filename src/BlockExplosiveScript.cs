@@ -20,6 +20,11 @@ public class BlockExplosiveScript : MonoBehaviour
         CheckpointHandlerScript.AddTransformAndChildrenToHandleList(transform);
     }
 
+    void OnDestroy()
+    {
+        LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+    }
+
     void Update()
     {
         if (hitScript.hit)

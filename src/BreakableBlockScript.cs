@@ -89,6 +89,11 @@ public class BreakableBlockScript : MonoBehaviour {
 		CheckpointHandlerScript.CheckpointLoaded.AddListener(CheckpointLoaded);
 	}
 
+	void OnDestroy () {
+		LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+		CheckpointHandlerScript.CheckpointLoaded.RemoveListener(CheckpointLoaded);
+	}
+
 	void Update () {
 		if (!LvlEditorScript.editMode) {
 			if (!broken) {

@@ -21,6 +21,11 @@ public class BubbleEmitterScript : MonoBehaviour
         CheckpointHandlerScript.componentsToHandle.Add(this);
     }
 
+    private void OnDestroy()
+    {
+        LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+    }
+
     // Update is called once per frame
     private void Update()
     {

@@ -23,6 +23,11 @@ public class ButtonScript : MonoBehaviour
         CheckpointHandlerScript.componentsToHandle.Add(this);
     }
 
+    void OnDestroy()
+    {
+        LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+    }
+
     void Update()
     {
         if (interactScript.isInteracting)

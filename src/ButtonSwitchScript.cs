@@ -38,6 +38,12 @@ public class ButtonSwitchScript : MonoBehaviour
         CheckpointHandlerScript.CheckpointLoaded.AddListener(CheckpointLoaded);
     }
 
+    void OnDestroy()
+    {
+        CheckpointHandlerScript.CheckpointSaved.RemoveListener(CheckpointSaved);
+        CheckpointHandlerScript.CheckpointLoaded.RemoveListener(CheckpointLoaded);
+    }
+
     void Update()
     {
         if (objSettings.optionsHaveBeenUpdated)

@@ -73,6 +73,10 @@ public class DoorScript : MonoBehaviour {
 		}
 	}
 
+	void OnDestroy() {
+		CheckpointHandlerScript.CheckpointLoaded.RemoveListener(CheckpointLoaded);
+	}
+
 	void Update () {
 		if (isController) {
 			if (objSettings.optionsHaveBeenUpdated) {

@@ -56,6 +56,11 @@ public class EndOfChapterDoorScript : MonoBehaviour
         CheckpointHandlerScript.CheckpointLoaded.AddListener(OnCheckpointLoad);
     }
 
+    void OnDestroy()
+    {
+        CheckpointHandlerScript.CheckpointLoaded.RemoveListener(OnCheckpointLoad);
+    }
+
     //Called every frame.
     void Update()
     {

@@ -269,6 +269,11 @@ public class EnemyScript : MonoBehaviour {
     
   }
 
+  void OnDestroy () {
+      LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+      CheckpointHandlerScript.CheckpointLoaded.RemoveListener(CheckpointLoad);
+  }
+
   void Update () {
 
     if (enemyType == EnemyType.Druid && !druidTriggered) {

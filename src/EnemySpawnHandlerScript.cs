@@ -84,6 +84,12 @@ public class EnemySpawnHandlerScript : MonoBehaviour
 		CheckpointHandlerScript.componentsToHandle.Add(this);
 
 	}
+
+	void OnDestroy ()
+	{
+		LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+		LvlBuilderScript.enterPlayMode.RemoveListener(enterPlayMode);
+	}
 	
 	// Update is called once per frame
 	void Update ()

@@ -60,6 +60,8 @@ public class EnemySpawnPointScript : MonoBehaviour
 
 	void OnDestroy()
 	{
+		LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+		LvlBuilderScript.enterPlayMode.RemoveListener(enterPlayMode);
 		allEnemySpawnPoints.Remove(this);
 	}
 

@@ -150,6 +150,11 @@ public class FakePhysics : MonoBehaviour
 		CheckpointHandlerScript.tranformsToHandle.Add(this.transform);
 	}
 
+	void OnDestroy()
+	{
+		LvlBuilderScript.enterEditMode.RemoveListener(onEnterEditMode);
+	}
+
 	void DisableOptimizationCheck()
 	{
 		// Any non-static collider within twice the radius cancels optimization mode so the object

@@ -460,6 +460,12 @@ public class FinalBossScript : MonoBehaviour
         CheckpointHandlerScript.CheckpointLoaded.AddListener(CheckpointLoad);
     }
 
+    void OnDestroy()
+    {
+        CheckpointHandlerScript.CheckpointSaved.RemoveListener(CheckpointSave);
+        CheckpointHandlerScript.CheckpointLoaded.RemoveListener(CheckpointLoad);
+    }
+
     // Update is called once per frame
     void Update()
     {

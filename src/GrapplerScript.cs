@@ -38,6 +38,11 @@ public class GrapplerScript : MonoBehaviour
 
         LvlBuilderScript.enterEditMode.AddListener(enterEditMode);
     }
+
+    void OnDestroy()
+    {
+        LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+    }
     
     void Update()
     {

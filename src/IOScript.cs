@@ -56,6 +56,8 @@ public class IOScript : MonoBehaviour
 
     void OnDestroy()
     {
+        LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+        LvlBuilderScript.enterPlayMode.RemoveListener(enterPlayMode);
         allIoScripts.Remove(this);
     }
 

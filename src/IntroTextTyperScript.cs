@@ -49,6 +49,12 @@ public class IntroTextTyperScript : MonoBehaviour
         LvlBuilderScript.enterPlayMode.AddListener(enterPlayMode);
     }
 
+    void OnDestroy()
+    {
+        LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+        LvlBuilderScript.enterPlayMode.RemoveListener(enterPlayMode);
+    }
+
     void Update()
     {
         // Uses <= so the final pass shows the whole string (Substring up to Length); curChar is

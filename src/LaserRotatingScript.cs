@@ -55,6 +55,12 @@ public class LaserRotatingScript : MonoBehaviour
         CheckpointHandlerScript.CheckpointSaved.AddListener(CheckpointSaved);
     }
 
+    void OnDestroy()
+    {
+        CheckpointHandlerScript.CheckpointLoaded.RemoveListener(CheckpointLoaded);
+        CheckpointHandlerScript.CheckpointSaved.RemoveListener(CheckpointSaved);
+    }
+
     void Update()
     {
         if (objSettings.optionsHaveBeenUpdated)

@@ -31,6 +31,12 @@ public class LogicGateScript : MonoBehaviour
         LvlBuilderScript.enterPlayMode.AddListener(enterPlayMode);
     }
 
+    void OnDestroy()
+    {
+        LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+        LvlBuilderScript.enterPlayMode.RemoveListener(enterPlayMode);
+    }
+
     // Update is called once per frame
     void Update()
     {

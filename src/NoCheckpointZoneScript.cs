@@ -40,6 +40,12 @@ public class NoCheckpointZoneScript : MonoBehaviour
 		LvlBuilderScript.enterPlayMode.AddListener(enterPlayMode);
 	}
 
+	void OnDestroy()
+	{
+		LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+		LvlBuilderScript.enterPlayMode.RemoveListener(enterPlayMode);
+	}
+
     void Update()
     {
 		if(objSettings.optionsHaveBeenUpdated)

@@ -97,6 +97,11 @@ public class SatanScript : MonoBehaviour
 		LvlBuilderScript.enterPlayMode.AddListener(enterPlayMode);
     }
 
+	void OnDestroy()
+	{
+		LvlBuilderScript.enterPlayMode.RemoveListener(enterPlayMode);
+	}
+
 	void Update()
 	{
 		if (objSettings.optionsHaveBeenUpdated)

@@ -37,6 +37,12 @@ public class SawBladeRotatingScript : MonoBehaviour
 		CheckpointHandlerScript.CheckpointSaved.AddListener(CheckpointSaved);
     }
 
+	void OnDestroy()
+	{
+		CheckpointHandlerScript.CheckpointLoaded.RemoveListener(CheckpointLoaded);
+		CheckpointHandlerScript.CheckpointSaved.RemoveListener(CheckpointSaved);
+	}
+
     void Update()
 	{
 		if (objSettings.optionsHaveBeenUpdated)

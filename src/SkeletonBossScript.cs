@@ -167,6 +167,12 @@ public class SkeletonBossScript : MonoBehaviour
 		}
 	}
 
+	private void OnDestroy()
+	{
+		LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+		LvlBuilderScript.enterPlayMode.RemoveListener(enterPlayMode);
+	}
+
 	private void Update()
 	{
 		if (objSettings.optionsHaveBeenUpdated && !finalBoss)

@@ -132,6 +132,11 @@ public class SlideBlockControllerScript : MonoBehaviour
 		CheckpointHandlerScript.AddTransformAndChildrenToHandleList(base.transform);
 	}
 
+	private void OnDestroy()
+	{
+		LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+	}
+
 	private void CalculateSpeed()
 	{
 		// Eases to the target at a quarter of the gap per tick, capped at 0.5 units; e.g. a 2-unit

@@ -38,6 +38,10 @@ public class SlowBulletCannonScript : MonoBehaviour {
         CheckpointHandlerScript.componentsToHandle.Add(this);
     }
 
+    void OnDestroy() {
+        LvlBuilderScript.enterPlayMode.RemoveListener(enterPlayMode);
+    }
+
 
     void Update() {
 

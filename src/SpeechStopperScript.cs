@@ -27,6 +27,12 @@ public class SpeechStopperScript : MonoBehaviour
         LvlBuilderScript.enterPlayMode.AddListener(enterPlayMode);
     }
 
+    void OnDestroy()
+    {
+        LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+        LvlBuilderScript.enterPlayMode.RemoveListener(enterPlayMode);
+    }
+
     void Update()
     {
         if (ioScript.IsInputActive())

@@ -43,6 +43,13 @@ public class SpeechTriggerScript : MonoBehaviour
         LvlBuilderScript.enterEditMode.AddListener(enterEditMode);
         LvlBuilderScript.enterPlayMode.AddListener(enterPlayMode);
     }
+
+    void OnDestroy()
+    {
+        LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+        LvlBuilderScript.enterPlayMode.RemoveListener(enterPlayMode);
+    }
+
     void Update()
     {
         //Obj settings

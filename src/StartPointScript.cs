@@ -74,6 +74,12 @@ public class StartPointScript : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+        LvlBuilderScript.enterPlayMode.RemoveListener(enterPlayMode);
+    }
+
     void Update()
     {
         //Update settings

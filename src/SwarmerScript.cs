@@ -71,6 +71,12 @@ public class SwarmerScript : MonoBehaviour
 		#endregion
 	}
 
+	private void OnDestroy()
+	{
+		CheckpointHandlerScript.CheckpointSaved.RemoveListener(CheckpointSaved);
+		CheckpointHandlerScript.CheckpointLoaded.RemoveListener(CheckpointLoaded);
+	}
+
     private Vector2 GetTargetPos()
 	{
 		// The angle is wrapped to 0 to 360. The cosine term sways the orbit back and forth by up

@@ -32,6 +32,12 @@ public class TestCheckpointScript : MonoBehaviour
         CheckpointHandlerScript.CheckpointLoaded.AddListener(CheckpointLoaded);
     }
 
+    void OnDestroy()
+    {
+        CheckpointHandlerScript.CheckpointSaved.RemoveListener(CheckpointSaved);
+        CheckpointHandlerScript.CheckpointLoaded.RemoveListener(CheckpointLoaded);
+    }
+
     void Update()
     {
         if (Input.GetKeyDown(KeyCode.F8))

@@ -63,6 +63,12 @@ public class ToggleDangerScript : MonoBehaviour
         CheckpointHandlerScript.CheckpointLoaded.AddListener(CheckpointLoaded);
     }
 
+    void OnDestroy()
+    {
+        CheckpointHandlerScript.CheckpointSaved.RemoveListener(CheckpointSaved);
+        CheckpointHandlerScript.CheckpointLoaded.RemoveListener(CheckpointLoaded);
+    }
+
     void Update()
     {
         // The first instance to update each frame counts down the shared cooldown; LateUpdate
