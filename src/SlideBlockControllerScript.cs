@@ -59,73 +59,73 @@ public class SlideBlockControllerScript : MonoBehaviour
 		terrainContactFilter.useLayerMask = true;
 		targetPos = base.transform.position;
 		startPos = base.transform.position;
-		List<Vector2> list = new List<Vector2>();
+		List<Vector2> tilePositions = new List<Vector2>();
 		for (int i = 0; i < base.transform.childCount; i++)
 		{
 			// Child positions are halved to work in tile units, where a tile is 2 world units.
-			list.Add(base.transform.GetChild(i).position / 2f);
+			tilePositions.Add(base.transform.GetChild(i).position / 2f);
 		}
-		Bounds bounds = new Bounds(list[0], Vector3.zero);
-		foreach (Vector2 item in list)
+		Bounds bounds = new Bounds(tilePositions[0], Vector3.zero);
+		foreach (Vector2 tilePos in tilePositions)
 		{
-			bounds.Encapsulate(item);
+			bounds.Encapsulate(tilePos);
 		}
 		// Occupancy grid of the children; +1 because bounds size counts gaps, e.g. tiles at 0 and
 		// 2 give size 2 and need 3 cells.
-		bool[,] array = new bool[(int)bounds.size.x + 1, (int)bounds.size.y + 1];
-		foreach (Vector2 item2 in list)
+		bool[,] occupied = new bool[(int)bounds.size.x + 1, (int)bounds.size.y + 1];
+		foreach (Vector2 tilePos in tilePositions)
 		{
-			array[(int)(item2.x - bounds.min.x), (int)(item2.y - bounds.min.y)] = true;
+			occupied[(int)(tilePos.x - bounds.min.x), (int)(tilePos.y - bounds.min.y)] = true;
 		}
-		List<Vector4> list2 = new List<Vector4>();
-		for (int j = 0; j < array.GetLength(0); j++)
+		List<Vector4> rects = new List<Vector4>();
+		for (int j = 0; j < occupied.GetLength(0); j++)
 		{
-			for (int k = 0; k < array.GetLength(1); k++)
+			for (int k = 0; k < occupied.GetLength(1); k++)
 			{
-				if (!array[j, k])
+				if (!occupied[j, k])
 				{
 					continue;
 				}
 				// Greedy rectangle merge: from the first free cell, grow right while cells are
 				// filled, shrinking the height to the shortest filled column, then clear the
 				// rectangle so no tile is covered twice.
-				int num = j;
-				int num2 = k;
-				int num3 = j;
-				int num4 = array.GetLength(1) - 1;
-				for (int l = j; l < array.GetLength(0) && array[l, k]; l++)
+				int rectMinX = j;
+				int rectMinY = k;
+				int rectMaxX = j;
+				int rectMaxY = occupied.GetLength(1) - 1;
+				for (int l = j; l < occupied.GetLength(0) && occupied[l, k]; l++)
 				{
-					num3 = l;
-					for (int m = k; m <= num4; m++)
+					rectMaxX = l;
+					for (int m = k; m <= rectMaxY; m++)
 					{
-						if (!array[l, m])
+						if (!occupied[l, m])
 						{
-							num4 = m - 1;
+							rectMaxY = m - 1;
 							break;
 						}
 					}
 				}
-				for (int n = num; n <= num3; n++)
+				for (int x = rectMinX; x <= rectMaxX; x++)
 				{
-					for (int num5 = num2; num5 <= num4; num5++)
+					for (int y = rectMinY; y <= rectMaxY; y++)
 					{
-						array[n, num5] = false;
+						occupied[x, y] = false;
 					}
 				}
-				list2.Add(new Vector4(num, num2, num3, num4));
+				rects.Add(new Vector4(rectMinX, rectMinY, rectMaxX, rectMaxY));
 			}
 		}
 		// The single prefab collider is replaced with one box per merged rectangle.
 		Object.Destroy(GetComponent<Collider2D>());
-		float num6 = bounds.min.y * 2f - base.transform.position.y;
-		foreach (Vector4 item3 in list2)
+		float boundsBottomOffset = bounds.min.y * 2f - base.transform.position.y;
+		foreach (Vector4 rect in rects)
 		{
 			BoxCollider2D boxCollider2D = base.gameObject.AddComponent<BoxCollider2D>();
 			// A rectangle spanning n tiles is n*2 units wide minus 0.05, so touching neighbours do
 			// not register as overlaps.
-			boxCollider2D.size = new Vector2((item3.z - item3.x) * 2f + 1.95f, (item3.w - item3.y) * 2f + 1.95f);
-			boxCollider2D.offset = new Vector2(bounds.min.x * 2f - base.transform.position.x + item3.x * 2f + boxCollider2D.size.x / 2f - 1f + 0.025f, num6 + item3.y * 2f + boxCollider2D.size.y / 2f - 1f + 0.025f);
-			Debug.DrawLine(base.transform.position + new Vector3(item3.x * 2f, item3.y * 2f), base.transform.position + new Vector3(item3.z * 2f, item3.w * 2f), Color.magenta, 4f);
+			boxCollider2D.size = new Vector2((rect.z - rect.x) * 2f + 1.95f, (rect.w - rect.y) * 2f + 1.95f);
+			boxCollider2D.offset = new Vector2(bounds.min.x * 2f - base.transform.position.x + rect.x * 2f + boxCollider2D.size.x / 2f - 1f + 0.025f, boundsBottomOffset + rect.y * 2f + boxCollider2D.size.y / 2f - 1f + 0.025f);
+			Debug.DrawLine(base.transform.position + new Vector3(rect.x * 2f, rect.y * 2f), base.transform.position + new Vector3(rect.z * 2f, rect.w * 2f), Color.magenta, 4f);
 		}
 		LvlBuilderScript.enterEditMode.AddListener(enterEditMode);
 		CheckpointHandlerScript.componentsToHandle.Add(this);
@@ -172,10 +172,10 @@ public class SlideBlockControllerScript : MonoBehaviour
 					moveInDirWhenShot.x = 0f;
 				}
 				moveInDirWhenShot = moveInDirWhenShot.normalized;
-				List<RaycastHit2D> list = new List<RaycastHit2D>();
+				List<RaycastHit2D> terrainHits = new List<RaycastHit2D>();
 				// A push against terrain within one tile is refused.
-				rBody.Cast(-moveInDirWhenShot, terrainContactFilter, list, LvlBuilderScript.tileSize);
-				if (list.Count > 0)
+				rBody.Cast(-moveInDirWhenShot, terrainContactFilter, terrainHits, LvlBuilderScript.tileSize);
+				if (terrainHits.Count > 0)
 				{
 					hitScript.hitCoolDownTimer = 0f;
 				}
@@ -200,10 +200,9 @@ public class SlideBlockControllerScript : MonoBehaviour
 			Collider2D[] results = new Collider2D[16];
 			if (rBody.OverlapCollider(terrainContactFilter, results) > 0)
 			{
-				Collider2D[] array = results;
-				foreach (Collider2D collider2D in array)
+				foreach (Collider2D collider2D in results)
 				{
-					if ((bool)collider2D && (bool)collider2D.transform.parent && collider2D.transform.parent != base.transform && collider2D.transform != PlayerScript.instance.transform && (collider2D.gameObject.isStatic || (!collider2D.gameObject.GetComponent<MovingBlockScript>() && !collider2D.gameObject.GetComponent<DoorScript>())))
+					if (collider2D && collider2D.transform.parent && collider2D.transform.parent != base.transform && collider2D.transform != PlayerScript.instance.transform && (collider2D.gameObject.isStatic || (!collider2D.gameObject.GetComponent<MovingBlockScript>() && !collider2D.gameObject.GetComponent<DoorScript>())))
 					{
 						intersecting = true;
 						break;
@@ -236,31 +235,30 @@ public class SlideBlockControllerScript : MonoBehaviour
 		}
 		if (!intersecting && magnitude > 0f)
 		{
-			bool flag = false;
-			bool flag2 = false;
+			bool snappedToHit = false;
+			bool hitPlayer = false;
 			rHits = new RaycastHit2D[16];
 			if (rBody.Cast(speed, contactFilter, rHits, magnitude) > 0)
 			{
-				RaycastHit2D[] array2 = rHits;
-				foreach (RaycastHit2D raycastHit2D in array2)
+				foreach (RaycastHit2D raycastHit2D in rHits)
 				{
-					if ((bool)raycastHit2D)
+					if (raycastHit2D)
 					{
 						if (raycastHit2D.transform.gameObject.layer == 3 && raycastHit2D.transform == PlayerScript.instance.transform)
 						{
-							if (!flag2)
+							if (!hitPlayer)
 							{
-								flag2 = true;
+								hitPlayer = true;
 							}
 						}
-						else if (!flag && raycastHit2D.transform.parent != base.transform)
+						else if (!snappedToHit && raycastHit2D.transform.parent != base.transform)
 						{
 							// Hitting anything but the player or its own colliders snaps the block
 							// to the grid cell at the hit point and recomputes speed before
 							// moving.
 							base.transform.position = (targetPos = LvlBuilderScript.GetGridSnappedPosition(raycastHit2D.centroid));
 							CalculateSpeed();
-							flag = true;
+							snappedToHit = true;
 						}
 					}
 				}
@@ -268,7 +266,7 @@ public class SlideBlockControllerScript : MonoBehaviour
 			base.transform.position += (Vector3)speed * RootScript.timescale;
 			// A player in the way is pushed along, unless already standing on this block and
 			// carried by it.
-			if (flag2 && (!PlayerScript.instance.onGround || PlayerScript.instance.groundTransform != base.transform))
+			if (hitPlayer && (!PlayerScript.instance.onGround || PlayerScript.instance.groundTransform != base.transform))
 			{
 				PlayerScript.instance.transform.position += (Vector3)speed * RootScript.timescale;
 			}
