@@ -35,26 +35,26 @@ public class SlideBlockScript : MonoBehaviour
 
 	private List<SlideBlockScript> GetSurroundingBlocks()
 	{
-		List<SlideBlockScript> list = new List<SlideBlockScript>();
+		List<SlideBlockScript> blocks = new List<SlideBlockScript>();
 		SlideBlockScript blockInDir = GetBlockInDir(Vector3.right);
-		if ((bool)blockInDir)
+		if (blockInDir)
 		{
-			list.Add(blockInDir);
+			blocks.Add(blockInDir);
 		}
 		blockInDir = GetBlockInDir(-Vector3.right);
-		if ((bool)blockInDir)
+		if (blockInDir)
 		{
-			list.Add(blockInDir);
+			blocks.Add(blockInDir);
 		}
 		blockInDir = GetBlockInDir(Vector3.up);
-		if ((bool)blockInDir)
+		if (blockInDir)
 		{
-			list.Add(blockInDir);
+			blocks.Add(blockInDir);
 		}
 		blockInDir = GetBlockInDir(-Vector3.up);
-		if ((bool)blockInDir)
+		if (blockInDir)
 		{
-			list.Add(blockInDir);
+			blocks.Add(blockInDir);
 		}
 		if (expandedHorizontal)
 		{
@@ -68,7 +68,7 @@ public class SlideBlockScript : MonoBehaviour
 		{
 			boxColliderVertical.enabled = true;
 		}
-		return list;
+		return blocks;
 	}
 
 	private SlideBlockScript GetBlockInDir(Vector3 dir)
@@ -78,12 +78,12 @@ public class SlideBlockScript : MonoBehaviour
 		Collider2D collider2D = Physics2D.OverlapPoint(base.transform.position + dir * LvlBuilderScript.tileSize, 64);
 		if (collider2D != null)
 		{
-			SlideBlockScript component = collider2D.GetComponent<SlideBlockScript>();
+			SlideBlockScript block = collider2D.GetComponent<SlideBlockScript>();
 			// Only blocks with the same isAlt value join; a touching block of the other kind stays
 			// separate.
-			if (component != null && component.isAlt == isAlt)
+			if (block != null && block.isAlt == isAlt)
 			{
-				return component;
+				return block;
 			}
 		}
 		return null;
@@ -95,15 +95,13 @@ public class SlideBlockScript : MonoBehaviour
 		{
 			expandedHorizontal = true;
 			boxColliderHorizontal.size += new Vector2(Mathf.Abs(dir.x), Mathf.Abs(dir.y)) * 0.025f;
-			BoxCollider2D obj = boxColliderHorizontal;
-			obj.offset += dir * 0.0125f;
+			boxColliderHorizontal.offset += dir * 0.0125f;
 		}
 		else
 		{
 			expandedVertical = true;
 			boxColliderVertical.size += new Vector2(Mathf.Abs(dir.x), Mathf.Abs(dir.y)) * 0.025f;
-			BoxCollider2D obj2 = boxColliderVertical;
-			obj2.offset += dir * 0.0125f;
+			boxColliderVertical.offset += dir * 0.0125f;
 		}
 	}
 
