@@ -149,13 +149,13 @@ public class SkeletonBossScript : MonoBehaviour
 		{
 			// The final boss gets a fixed arena 15 tiles either side and 8 tiles high instead of
 			// the editor options.
-			float num = 15f * LvlBuilderScript.tileSize;
-			float num2 = 15f * LvlBuilderScript.tileSize;
+			float leftExtent = 15f * LvlBuilderScript.tileSize;
+			float rightExtent = 15f * LvlBuilderScript.tileSize;
 			areaHeight = 8f * LvlBuilderScript.tileSize;
-			areaStart = base.transform.position.x - num;
-			areaEnd = base.transform.position.x + num2;
+			areaStart = base.transform.position.x - leftExtent;
+			areaEnd = base.transform.position.x + rightExtent;
 			areaTop = base.transform.position.y + areaHeight;
-			areaWidth = num + num2;
+			areaWidth = leftExtent + rightExtent;
 			// Final boss health is a third of the base, 160 / 3 ≈ 53.3; maxHealth is divided too
 			// so the health ratios stay in 0..1.
 			health = (maxHealth /= 3f);
@@ -179,15 +179,15 @@ public class SkeletonBossScript : MonoBehaviour
 		{
 			// Options 3 and 4 are extents to the left and right in tiles; the extra half tile
 			// reaches the outer edge of the edge tile, e.g. 5 gives 5.5 tiles.
-			float num = (objSettings.GetOptionValue(3) + 0.5f) * LvlBuilderScript.tileSize;
-			float num2 = (objSettings.GetOptionValue(4) + 0.5f) * LvlBuilderScript.tileSize;
+			float leftExtent = (objSettings.GetOptionValue(3) + 0.5f) * LvlBuilderScript.tileSize;
+			float rightExtent = (objSettings.GetOptionValue(4) + 0.5f) * LvlBuilderScript.tileSize;
 			areaHeight = (objSettings.GetOptionValue(5) + 1f) * LvlBuilderScript.tileSize;
-			areaStart = base.transform.position.x - num;
-			areaEnd = base.transform.position.x + num2;
+			areaStart = base.transform.position.x - leftExtent;
+			areaEnd = base.transform.position.x + rightExtent;
 			areaTop = base.transform.position.y + areaHeight;
-			areaWidth = num + num2;
+			areaWidth = leftExtent + rightExtent;
 			areaMarker.transform.position = new Vector3(areaStart + areaWidth / 2f, base.transform.position.y - LvlBuilderScript.tileSize / 2f + areaHeight / 2f, 0f);
-			areaMarker.size = new Vector2(num + num2, areaHeight);
+			areaMarker.size = new Vector2(leftExtent + rightExtent, areaHeight);
 		}
 		// Output fires and the boss hides only once the killed head has deactivated itself.
 		if (dead && !bossHead.gameObject.activeSelf)
@@ -219,12 +219,12 @@ public class SkeletonBossScript : MonoBehaviour
 					SFX.Play(startSound, base.transform.position);
 					changeMoveDoOnce = true;
 				}
-				AnimatorStateInfo currentAnimatorStateInfo = theAnimator.GetCurrentAnimatorStateInfo(0);
-				if (currentAnimatorStateInfo.normalizedTime >= 1f && currentAnimatorStateInfo.IsName("StartTaunt"))
+				AnimatorStateInfo stateInfo = theAnimator.GetCurrentAnimatorStateInfo(0);
+				if (stateInfo.normalizedTime >= 1f && stateInfo.IsName("StartTaunt"))
 				{
 					ChangeMove(0);
 				}
-				if (currentAnimatorStateInfo.normalizedTime >= 0.15f && currentAnimatorStateInfo.normalizedTime < 0.5f && currentAnimatorStateInfo.IsName("StartTaunt"))
+				if (stateInfo.normalizedTime >= 0.15f && stateInfo.normalizedTime < 0.5f && stateInfo.IsName("StartTaunt"))
 				{
 					CameraScript.instance.Screenshake(0.4f);
 				}
@@ -267,8 +267,8 @@ public class SkeletonBossScript : MonoBehaviour
 				}
 				if (curMoveStage == 0)
 				{
-					AnimatorStateInfo currentAnimatorStateInfo2 = theAnimator.GetCurrentAnimatorStateInfo(0);
-					if (currentAnimatorStateInfo2.normalizedTime >= 0.8f && currentAnimatorStateInfo2.IsName("Jump"))
+					AnimatorStateInfo stateInfo = theAnimator.GetCurrentAnimatorStateInfo(0);
+					if (stateInfo.normalizedTime >= 0.8f && stateInfo.IsName("Jump"))
 					{
 						jumpFromPos = base.transform.position;
 						// The landing point is clamped into the arena and kept at the spawn height
@@ -310,8 +310,8 @@ public class SkeletonBossScript : MonoBehaviour
 				}
 				if (curMoveStage == 0)
 				{
-					AnimatorStateInfo currentAnimatorStateInfo3 = theAnimator.GetCurrentAnimatorStateInfo(0);
-					if (currentAnimatorStateInfo3.normalizedTime >= 0.95f && currentAnimatorStateInfo3.IsName("Throw_Charge"))
+					AnimatorStateInfo stateInfo = theAnimator.GetCurrentAnimatorStateInfo(0);
+					if (stateInfo.normalizedTime >= 0.95f && stateInfo.IsName("Throw_Charge"))
 					{
 						curMoveStage = 1;
 						theAnimator.Play("Throw_Throwing");
@@ -336,8 +336,8 @@ public class SkeletonBossScript : MonoBehaviour
 				}
 				else if (curMoveStage == 2)
 				{
-					AnimatorStateInfo currentAnimatorStateInfo4 = theAnimator.GetCurrentAnimatorStateInfo(0);
-					if (currentAnimatorStateInfo4.normalizedTime >= 1f && currentAnimatorStateInfo4.IsName("Throw_Catching"))
+					AnimatorStateInfo stateInfo = theAnimator.GetCurrentAnimatorStateInfo(0);
+					if (stateInfo.normalizedTime >= 1f && stateInfo.IsName("Throw_Catching"))
 					{
 						swordR.localPosition = Vector3.zero;
 						swordR.localRotation = Quaternion.Euler(0f, 0f, 0f);
@@ -357,15 +357,15 @@ public class SkeletonBossScript : MonoBehaviour
 				}
 				if (curMoveStage == 0)
 				{
-					AnimatorStateInfo currentAnimatorStateInfo5 = theAnimator.GetCurrentAnimatorStateInfo(0);
-					if (currentAnimatorStateInfo5.IsName("HeadDetach_Start"))
+					AnimatorStateInfo stateInfo = theAnimator.GetCurrentAnimatorStateInfo(0);
+					if (stateInfo.IsName("HeadDetach_Start"))
 					{
-						if (!playedNecktwistSound && currentAnimatorStateInfo5.normalizedTime >= 0.5f)
+						if (!playedNecktwistSound && stateInfo.normalizedTime >= 0.5f)
 						{
 							SFX.Play(necktwistSound, base.transform.position, 0.9f, 1.1f, 0.8f);
 							playedNecktwistSound = true;
 						}
-						if (currentAnimatorStateInfo5.normalizedTime >= 1f)
+						if (stateInfo.normalizedTime >= 1f)
 						{
 							curMoveStage = 1;
 							bossHead.DetachHead();
@@ -383,8 +383,8 @@ public class SkeletonBossScript : MonoBehaviour
 				}
 				else if (curMoveStage == 2)
 				{
-					AnimatorStateInfo currentAnimatorStateInfo6 = theAnimator.GetCurrentAnimatorStateInfo(0);
-					if (currentAnimatorStateInfo6.normalizedTime >= 1f && currentAnimatorStateInfo6.IsName("HeadDetach_End"))
+					AnimatorStateInfo stateInfo = theAnimator.GetCurrentAnimatorStateInfo(0);
+					if (stateInfo.normalizedTime >= 1f && stateInfo.IsName("HeadDetach_End"))
 					{
 						ChangeMove(0);
 					}
