@@ -139,10 +139,10 @@ public class BombScript : MonoBehaviour
             // fewer than 130 units remain.
             if (timer < BombScript.maxTimer * 0.3f)
             {
-                float num = 1f + Mathf.Sin(timer + (1f - Mathf.Clamp01(timer / (0.3f * BombScript.maxTimer))) * 30f) * ((1f - Mathf.Clamp01(timer / 130f)) * 0.4f);
-                transform.localScale = new Vector3(num, num, 1f);
+                float pulseScale = 1f + Mathf.Sin(timer + (1f - Mathf.Clamp01(timer / (0.3f * BombScript.maxTimer))) * 30f) * ((1f - Mathf.Clamp01(timer / 130f)) * 0.4f);
+                transform.localScale = new Vector3(pulseScale, pulseScale, 1f);
 
-                fuseAudio.pitch += (num - 1f) * 0.4f;
+                fuseAudio.pitch += (pulseScale - 1f) * 0.4f;
             }
             if (timer <= 0f)
             {

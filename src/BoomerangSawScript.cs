@@ -95,15 +95,15 @@ public class BoomerangSawScript : MonoBehaviour
             if (attackTimer <= 0f)
             {
                 // Layer mask 192 selects layers 6 and 7.
-                Collider2D[] array = Physics2D.OverlapCircleAll(transform.position, 1f, 192);
-                for (int i = 0; i < array.Length; i++)
+                Collider2D[] touching = Physics2D.OverlapCircleAll(transform.position, 1f, 192);
+                for (int i = 0; i < touching.Length; i++)
                 {
-                    if (array[i] != theCollider)
+                    if (touching[i] != theCollider)
                     {
-                        HitScript component = array[i].GetComponent<HitScript>();
-                        if (component)
+                        HitScript targetHit = touching[i].GetComponent<HitScript>();
+                        if (targetHit)
                         {
-                            component.DoHit(false, true, 4f, PlayerScript.instance.aimDir, -PlayerScript.instance.aimDir, transform.position, false, false, null);
+                            targetHit.DoHit(false, true, 4f, PlayerScript.instance.aimDir, -PlayerScript.instance.aimDir, transform.position, false, false, null);
                         }
                     }
                 }

@@ -65,7 +65,7 @@ public class BoulderScript : MonoBehaviour
 			this.ySpeed = Mathf.Clamp(this.ySpeed - 0.005f * RootScript.timescale, -1.5f, 0f);
 			return;
 		}
-		bool flag = true;
+		bool allPiecesFallen = true;
 		for (int i = 0; i < this.pieces.Count; i++)
 		{
 			this.pieces[i].position += this.pVel[i] * RootScript.timescale;
@@ -78,10 +78,10 @@ public class BoulderScript : MonoBehaviour
 			this.pieces[i].localScale = Dampen.Damp(new Vector3(0.25f, 0.25f, 1f), this.pieces[i].localScale, 0.05f);
 			if (this.pieces[i].position.y > this.floorYPos - 5f)
 			{
-				flag = false;
+				allPiecesFallen = false;
 			}
 		}
-		if (flag)
+		if (allPiecesFallen)
 		{
 			base.gameObject.SetActive(false);
 			this.ResetBoulder();

@@ -48,7 +48,7 @@ public class SawBladeScript : MonoBehaviour
 				if (colDetection.collidedFakePhysics.transform != PlayerScript.instance.transform)
 				{
 					HitScript hit = colDetection.collidedFakePhysics.GetComponent<HitScript>();
-					if ((bool)hit)
+					if (hit)
 					{
 						hit.DoHit(true, true, 3f, colDetection.collidedFakePhysics.speed.normalized, Vector3.up, colDetection.collidedFakePhysics.transform.position);
 
