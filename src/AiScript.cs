@@ -77,7 +77,7 @@ public class AiScript : MonoBehaviour
 
                     // The line runs half a unit above both positions so floor contact does not
                     // block it.
-                    if (Physics2D.Linecast(transform.position + Vector3.up * .5f, PlayerScript.instance.transform.position + Vector3.up * .5f, 64))
+                    if (Physics2D.Linecast(transform.position + Vector3.up * .5f, PlayerScript.instance.transform.position + Vector3.up * .5f, (int)LayerMasks.solid))
                     {
                         canSeePlayer = false;
                     }

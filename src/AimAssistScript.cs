@@ -31,9 +31,9 @@ public class AimAssistScript : MonoBehaviour
                         float distToRay = Vector2.Distance(checkFrom + dir * distToTarget, aimPos);
                         if (distToRay < snapRangeToUse)
                         {
-                            // Layer mask 64 is layer 6 only; a hit on the target's own transform
-                            // still counts as a clear line. ignoreObstructions skips the check.
-                            var hit = Physics2D.Linecast(checkFrom, aimPos, 64);
+                            // A hit on the target's own transform still counts as a clear line.
+                            // ignoreObstructions skips the check.
+                            var hit = Physics2D.Linecast(checkFrom, aimPos, (int)LayerMasks.solid);
                             if (ignoreObstructions || !hit || hit.transform == aimAssistScript.transform)
                             {
                                 // Shrinking the snap range makes each later candidate beat the

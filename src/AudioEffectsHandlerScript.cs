@@ -24,7 +24,7 @@ public class AudioEffectsHandlerScript : MonoBehaviour
         {
             totalChecks++;
 
-            RaycastHit2D rHit = Physics2D.Raycast(PlayerScript.instance.transform.position, new Vector2(Mathf.Cos(a * Mathf.Deg2Rad), Mathf.Sin(a * Mathf.Deg2Rad)), maxCheckDist, 64);
+            RaycastHit2D rHit = Physics2D.Raycast(PlayerScript.instance.transform.position, new Vector2(Mathf.Cos(a * Mathf.Deg2Rad), Mathf.Sin(a * Mathf.Deg2Rad)), maxCheckDist, (int)LayerMasks.solid);
             // Rays that hit nothing count as the full 40, so open areas push the average toward 1.
             if (rHit) totalDist += rHit.distance;
             else totalDist += maxCheckDist;

@@ -94,8 +94,7 @@ public class BoomerangSawScript : MonoBehaviour
             attackTimer -= RootScript.timescale;
             if (attackTimer <= 0f)
             {
-                // Layer mask 192 selects layers 6 and 7.
-                Collider2D[] touching = Physics2D.OverlapCircleAll(transform.position, 1f, 192);
+                Collider2D[] touching = Physics2D.OverlapCircleAll(transform.position, 1f, (int)LayerMasks.solid | (int)LayerMasks.livingEnemy);
                 for (int i = 0; i < touching.Length; i++)
                 {
                     if (touching[i] != theCollider)

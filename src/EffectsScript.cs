@@ -327,7 +327,7 @@ public class EffectsScript : MonoBehaviour
 
     /// <summary>
     /// Same as ExplosionSmall but with the blood effect and 3 damage. Hits are blocked by anything
-    /// on layer mask 64, unless the target itself is a BreakableBlockScript.
+    /// on the solid layer, unless the target itself is a BreakableBlockScript.
     /// </summary>
     public void BloodExplosionSmall(Vector3 pos, Vector3 dir, bool deliverDamage, float damageRadius, bool hurtPlayer = true, bool delayImpact = true, bool playSounds = false)
     {
@@ -370,7 +370,7 @@ public class EffectsScript : MonoBehaviour
                 if (d)
                 {
                     //if the script is attatched to a breakableBlckScirpt, or there are no blocks in the way
-                    if(g.GetComponent<BreakableBlockScript>() || !Physics2D.Linecast(pos, d.transform.position, 64))
+                    if(g.GetComponent<BreakableBlockScript>() || !Physics2D.Linecast(pos, d.transform.position, (int)LayerMasks.solid))
                     {
                        //Do a hit on d, with pos.
                        d.DoHit(true, true, 3f, dir, dir, pos, false, false, null, (delayImpact) ? Mathf.Ceil(Vector2.Distance(d.transform.position, pos)) * 1.5f : 0f);

@@ -2343,8 +2343,7 @@ public class LvlBuilderScript : MonoBehaviour
 
         if (includeLvlTerrain)
         {
-            // Layer mask 64 is bit 6.
-            RaycastHit2D hit = Physics2D.BoxCast(new Vector2(inputCheckBounds.center.x, inputCheckBounds.center.y), new Vector2(inputCheckBounds.size.x, 0.1f), 0, Vector2.up, lvlBounds.size.y, 64);
+            RaycastHit2D hit = Physics2D.BoxCast(new Vector2(inputCheckBounds.center.x, inputCheckBounds.center.y), new Vector2(inputCheckBounds.size.x, 0.1f), 0, Vector2.up, lvlBounds.size.y, (int)LayerMasks.solid);
 
             if (hit)
             {
@@ -2375,7 +2374,7 @@ public class LvlBuilderScript : MonoBehaviour
 
         if (includeLvlTerrain)
         {
-            RaycastHit2D hit = Physics2D.BoxCast(new Vector2(inputCheckBounds.center.x, inputCheckBounds.center.y), new Vector2(inputCheckBounds.size.x, 0.1f), 0, Vector2.down, lvlBounds.size.y, 64);
+            RaycastHit2D hit = Physics2D.BoxCast(new Vector2(inputCheckBounds.center.x, inputCheckBounds.center.y), new Vector2(inputCheckBounds.size.x, 0.1f), 0, Vector2.down, lvlBounds.size.y, (int)LayerMasks.solid);
 
             if (hit)
             {

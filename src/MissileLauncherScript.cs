@@ -45,7 +45,7 @@ public class MissileLauncherScript : MonoBehaviour
             if(!doneLaunchCheck)
             {
                 float launchCheckDistance = 15f; //keep it in sync with the ai too
-                RaycastHit2D hit = Physics2D.Raycast(transform.position + transform.up * 2f, transform.up, launchCheckDistance, 64);// 1 << 6
+                RaycastHit2D hit = Physics2D.Raycast(transform.position + transform.up * 2f, transform.up, launchCheckDistance, (int)LayerMasks.solid);
                 if (hit)
                 {
                     Debug.DrawLine(hit.point, transform.position + transform.up * 2f, Color.green, 5f);

@@ -73,9 +73,9 @@ public class SlideBlockScript : MonoBehaviour
 
 	private SlideBlockScript GetBlockInDir(Vector3 dir)
 	{
-		// Probes the centre of the tile one tileSize away in the given direction, on layer mask
-		// 64.
-		Collider2D collider2D = Physics2D.OverlapPoint(base.transform.position + dir * LvlBuilderScript.tileSize, 64);
+		// Probes the centre of the tile one tileSize away in the given direction, on the solid
+		// layer.
+		Collider2D collider2D = Physics2D.OverlapPoint(base.transform.position + dir * LvlBuilderScript.tileSize, (int)LayerMasks.solid);
 		if (collider2D != null)
 		{
 			SlideBlockScript block = collider2D.GetComponent<SlideBlockScript>();

@@ -55,9 +55,9 @@ public class WallClimbBossScript : MonoBehaviour
     private void SetWheelPos(Transform wheelTransform, float angle)
     {
         // Wheel positions are angles in degrees around the arena centre; a ray from the centre
-        // finds the wall, on layer mask 64, at that angle.
+        // finds the wall, on the solid layer, at that angle.
         var dir = new Vector2(Mathf.Cos(angle * Mathf.Deg2Rad), Mathf.Sin(angle * Mathf.Deg2Rad));
-        var hit = Physics2D.Raycast(bossArea.areaBounds.center, dir, bossArea.areaBounds.size.magnitude, 64);
+        var hit = Physics2D.Raycast(bossArea.areaBounds.center, dir, bossArea.areaBounds.size.magnitude, (int)LayerMasks.solid);
         if (hit)
         {
             // The wheel sits two units off the wall along its normal; if the ray misses, the wheel
