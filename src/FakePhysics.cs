@@ -150,6 +150,11 @@ public class FakePhysics : MonoBehaviour
 		CheckpointHandlerScript.tranformsToHandle.Add(this.transform);
 	}
 
+	void OnDestroy()
+	{
+		LvlBuilderScript.enterEditMode.RemoveListener(onEnterEditMode);
+	}
+
 	void DisableOptimizationCheck()
 	{
 		// Any non-static collider within twice the radius cancels optimization mode so the object
@@ -338,6 +343,7 @@ public class FakePhysics : MonoBehaviour
 										// Reflection is scaled by bounciness, so 0.5 halves speed
 										// on every bounce.
 										speed = Vector2.Reflect(speed, rHit.normal) * bounciness;
+										bounceCaught = true;
 									}
 								}
 								else

@@ -147,6 +147,11 @@ public class FinalBossScript : MonoBehaviour
     /// </summary>
     void CheckpointLoad()
     {
+        if (!hasBeenActivated)
+        {
+            return;
+        }
+
         // Passing true sets prevMove to 0, so the attack rotation restarts from move 1. It also
         // marks Idle as already entered, which is why the Idle animation is played directly below.
         ChangeMove(0, true);
@@ -453,6 +458,12 @@ public class FinalBossScript : MonoBehaviour
 
         CheckpointHandlerScript.CheckpointSaved.AddListener(CheckpointSave);
         CheckpointHandlerScript.CheckpointLoaded.AddListener(CheckpointLoad);
+    }
+
+    void OnDestroy()
+    {
+        CheckpointHandlerScript.CheckpointSaved.RemoveListener(CheckpointSave);
+        CheckpointHandlerScript.CheckpointLoaded.RemoveListener(CheckpointLoad);
     }
 
     // Update is called once per frame

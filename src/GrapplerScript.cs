@@ -22,6 +22,7 @@ public class GrapplerScript : MonoBehaviour
     {
         activeGrappler = null;
         line.gameObject.SetActive(false);
+        if (activateDoOnce) interactScript.enabled = true;
         activateDoOnce = false;
     }
     
@@ -36,6 +37,11 @@ public class GrapplerScript : MonoBehaviour
         line.gameObject.SetActive(false);
 
         LvlBuilderScript.enterEditMode.AddListener(enterEditMode);
+    }
+
+    void OnDestroy()
+    {
+        LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
     }
     
     void Update()

@@ -43,6 +43,13 @@ public class SpeechTriggerScript : MonoBehaviour
         LvlBuilderScript.enterEditMode.AddListener(enterEditMode);
         LvlBuilderScript.enterPlayMode.AddListener(enterPlayMode);
     }
+
+    void OnDestroy()
+    {
+        LvlBuilderScript.enterEditMode.RemoveListener(enterEditMode);
+        LvlBuilderScript.enterPlayMode.RemoveListener(enterPlayMode);
+    }
+
     void Update()
     {
         //Obj settings
@@ -74,7 +81,7 @@ public class SpeechTriggerScript : MonoBehaviour
                 }
 
                 //Normal speech
-                if (speechId < speechText.Length)
+                else if (speechId < speechText.Length)
                 {
                     if (zoomIn)
                     {

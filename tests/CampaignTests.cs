@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using Xunit;
 
@@ -175,6 +176,9 @@ public class CampaignTests
         Assert.True(File.Exists(folder + "/Lvls/Two.txt") && !File.Exists(folder + "/Lvls/Second.txt"));
         Assert.Equal(new[] { first, "Two", "Third" }, Playlist());
         playlist.OpenLevelMenu();
+        EventSystem.current.SetSelectedGameObject(null);   // a click on empty space
+        StandInPlayerLoop.Step();
+        Assert.Equal(playlist.levelMenu.GetChild(0).gameObject, EventSystem.current.currentSelectedGameObject);
         playlist.LevelMenuUp();
         Assert.Equal(new[] { "Two", first, "Third" }, Playlist());
         playlist.LevelMenuDown();
@@ -354,6 +358,12 @@ public class CampaignTests
         EditCampaignMenuScript.instance.UploadToSteamWorkshop();
         Assert.Equal("mccUpdateSuccess", MenuPromptsScript.instance.bodyText.text);
         MenuPromptsScript.instance.OkButton();
+        string folder = dir + "/SteamWorkshopStandIn/" + id;        // the item gone from the workshop: the update fails, and says so
+        Directory.Move(folder, folder + "Gone");
+        EditCampaignMenuScript.instance.UploadToSteamWorkshop();
+        Assert.Equal("mccUpdateFail", MenuPromptsScript.instance.bodyText.text);
+        MenuPromptsScript.instance.OkButton();
+        Directory.Move(folder + "Gone", folder);
         Assert.Equal(id, CampaignHandler.activeCampaign.info.steamworksFileId);
         string item = Assert.Single(Directory.GetDirectories(dir + "/SteamWorkshopStandIn"));
         Assert.Equal(id.ToString(), Path.GetFileName(item));
