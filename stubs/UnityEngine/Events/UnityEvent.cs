@@ -45,8 +45,6 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
 
-        public void RemoveListener(UnityAction<T0> call) => listeners.RemoveAll(d => d.Equals(call));
-
 
         public void Invoke(T0 arg0)
         {
