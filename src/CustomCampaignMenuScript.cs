@@ -132,9 +132,9 @@ public class CustomCampaignMenuScript : MonoBehaviour
             headerText.text = I2.Loc.LocalizationManager.GetTranslation("mCustomCamp");
 
             CampaignHandler.isUGC = false;
+            CampaignHandler.showBonusLevels = false;
             BuildList();
             scrollPos = 0;
-            CampaignHandler.showBonusLevels = false;
             campaignMenuRef.anchoredPosition = campaignMenuRefStartPos;
             backButton.anchoredPosition = backButtonStartPos;
             newCampaignButton.gameObject.SetActive(true);

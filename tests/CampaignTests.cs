@@ -149,6 +149,9 @@ public class CampaignTests
         ModeSelectorScript.instance.ActivateCustomCampaignMenu(true);
         StandInPlayerLoop.Step();
         Assert.Empty(CampaignHandler.campaignList);
+        CustomCampaignMenuScript.instance.ShowMyCampaigns();
+        Assert.Equal("Mine", CampaignHandler.campaignList.Single().name);
+        ModeSelectorScript.instance.ActivateCustomCampaignMenu(true);
         CustomCampaignMenuScript.instance.BackButton();
         ModeSelectorScript.instance.ActivateCustomCampaignMenu(false);
         Assert.Equal("Mine", CampaignHandler.campaignList.Single().name);
